@@ -1,0 +1,2125 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Globalization;
+using System.Linq;
+using System.Reflection;
+using Autodesk.Revit.DB;
+using Autodesk.Revit.DB.Architecture;
+using Autodesk.Revit.DB.ExtensibleStorage;
+using LAUtility;
+
+namespace ThresholdResults;
+
+public class ResultsDataUtil
+{
+	public struct RoomsWithElevation
+	{
+		public Room room;
+
+		public double zmax;
+
+		public double zmin;
+
+		public ElementId phId;
+
+		public RoomsWithElevation(Room rm, double zmn, double zmx, ElementId pid)
+		{
+			room = rm;
+			zmax = zmx;
+			zmin = zmn;
+			phId = pid;
+		}
+	}
+
+	private Document _revitDocument;
+
+	private bool doesModelHaveRooms;
+
+	private View3D _viewSpd;
+
+	private Dictionary<ElementId, IList<ElementId>> levelFloorMap;
+
+	private Dictionary<ElementId, ElementId> floorLevelMap;
+
+	private Dictionary<ElementId, IList<ResultPointBase>> levelResultsMap;
+
+	private Dictionary<ElementId, IList<ResultPointBase>> roomResultsMap;
+
+	private Dictionary<ElementId, IList<ResultPointBase>> floorResultsMap;
+
+	private static double luxConversion = 0.0929;
+
+	private static double percentOf3650Conversion = 36.5;
+
+	private IEnumerable<RoomsWithElevation> elevationRooms;
+
+	private ICollection<Element> placedValidRooms;
+
+	private double edgeBuffer;
+
+	public Dictionary<AnalysisType, int> AnalysisTypeThreshold = new Dictionary<AnalysisType, int>(4);
+
+	public static double PercentOf3650Conversion
+	{
+		get
+		{
+			return percentOf3650Conversion;
+		}
+		set
+		{
+			percentOf3650Conversion = value;
+		}
+	}
+
+	public double EdgeBuffer
+	{
+		get
+		{
+			return edgeBuffer;
+		}
+		set
+		{
+			edgeBuffer = value;
+		}
+	}
+
+	public static double LuxConversion
+	{
+		get
+		{
+			return luxConversion;
+		}
+		set
+		{
+			luxConversion = value;
+		}
+	}
+
+	public bool DoesModelHaveRooms => doesModelHaveRooms;
+
+	public Dictionary<ElementId, IList<ResultPointBase>> LevelResultsMap
+	{
+		get
+		{
+			return levelResultsMap;
+		}
+		set
+		{
+			levelResultsMap = value;
+		}
+	}
+
+	public IEnumerable<RoomsWithElevation> ElevationRooms
+	{
+		get
+		{
+			if (elevationRooms == null)
+			{
+				elevationRooms = GetRoomsWithElevation();
+			}
+			return elevationRooms;
+		}
+		set
+		{
+			elevationRooms = value;
+		}
+	}
+
+	public ICollection<Element> PlacedValidRooms
+	{
+		get
+		{
+			if (placedValidRooms == null)
+			{
+				placedValidRooms = GetPlacedValidRooms(_revitDocument, null, null, true);
+			}
+			return placedValidRooms;
+		}
+		set
+		{
+			placedValidRooms = value;
+		}
+	}
+
+	public ResultsDataUtil(Document document, View3D spdView = null)
+	{
+		_revitDocument = document;
+		_viewSpd = spdView;
+		levelResultsMap = new Dictionary<ElementId, IList<ResultPointBase>>();
+	}
+
+	public void SetLevelResults(IList<ResultPointBase> results, ElementId levelId)
+	{
+		levelResultsMap[levelId] = results;
+	}
+
+	public IList<ResultPointBase> GetLevelResultPoints(ElementId levelId)
+	{
+		IList<ResultPointBase> value = null;
+		if (levelResultsMap.TryGetValue(levelId, out value))
+		{
+			return value;
+		}
+		return null;
+	}
+
+	public IList<ResultPointBase> GetLevelFloorsResultPoints(ElementId levelId, View view)
+	{
+		IList<ResultPointBase> list = null;
+		foreach (Floor item in GetFloorsAtLevel(levelId, view))
+		{
+			IList<ResultPointBase> floorResultPoints = GetFloorResultPoints(item.Id);
+			if (floorResultPoints == null)
+			{
+				continue;
+			}
+			if (list == null)
+			{
+				list = floorResultPoints;
+				continue;
+			}
+			list = list.Concat(floorResultPoints).ToList();
+		}
+		return list;
+	}
+
+	public IList<ResultPointBase> GetRoomResultPoints(ElementId roomId)
+	{
+		IList<ResultPointBase> value = null;
+		if (roomResultsMap.TryGetValue(roomId, out value))
+		{
+			return value;
+		}
+		return null;
+	}
+
+	public IList<ResultPointBase> GetFloorResultPoints(ElementId floorId)
+	{
+		IList<ResultPointBase> value = null;
+		if (floorResultsMap.TryGetValue(floorId, out value))
+		{
+			return value;
+		}
+		return null;
+	}
+
+	public bool DoResultsExist(AnalysisType analysisType)
+	{
+		return LoadResultsFromStorage(analysisType);
+	}
+
+	public bool DoesRoomHaveResults(ElementId roomId)
+	{
+		return roomResultsMap.ContainsKey(roomId);
+	}
+
+	public void InitResults(AnalysisRunInfoLive runJobsInfo, bool isUIMode, out bool warnNoRoomPoints, View3D viewSpd, bool loadFromStorage = true, bool export = false)
+	{
+		RDALogger.LogMessage(RDALogger.MainLog, MethodInfo.GetCurrentMethod().Name, 0);
+		RDALogger.LogMessage(RDALogger.MainLog, "- SavePointResultsLocal is " + export, 0);
+		_viewSpd = viewSpd;
+		warnNoRoomPoints = false;
+		if (loadFromStorage)
+		{
+			LoadResultsFromStorage(runJobsInfo.AnalysisType);
+		}
+		doesModelHaveRooms = Enumerable.Any(PlacedValidRooms);
+		IEnumerable<RoomsWithElevation> enumerable = MapResultPointsToRoomsAndFloors(runJobsInfo, out warnNoRoomPoints, viewSpd, export);
+		RDALogger.LogMessage(RDALogger.MainLog, "MapResultPointsToRoomsAndFloors() returned " + Enumerable.Count(enumerable) + " Rooms, warnNoRoomPoints is " + warnNoRoomPoints, 1);
+		if (!isUIMode || !warnNoRoomPoints)
+		{
+			return;
+		}
+		RDALogger.LogMessage(RDALogger.MainLog, "No rooms defined.", 1);
+		Autodesk.Revit.UI.TaskDialog taskDialog = new Autodesk.Revit.UI.TaskDialog(ThresholdResultsResources.Title);
+		taskDialog.TitleAutoPrefix = false;
+		taskDialog.MainInstruction = ThresholdResultsResources.WarnNoRoomsTitle;
+		taskDialog.MainContent = ThresholdResultsResources.WarnNoRoomsStdTypes;
+		switch (runJobsInfo.AnalysisType)
+		{
+		case AnalysisType.sDA:
+		case AnalysisType.sDAinsight:
+			taskDialog.MainContent = ThresholdResultsResources.WarnNoRoomsDaTypes;
+			break;
+		case AnalysisType.SolarAccess:
+			taskDialog.MainContent = ThresholdResultsResources.WarnNoRoomsSaTypes;
+			break;
+		case AnalysisType.DaylightFactor:
+		case AnalysisType.Custom:
+		case AnalysisType.LEED2009:
+		case AnalysisType.LEEDv40:
+			if (PlacedValidRooms.Count == 0)
+			{
+				taskDialog.MainContent = ThresholdResultsResources.WarnNoRoomsStdTypes;
+			}
+			else
+			{
+				taskDialog.MainContent = ThresholdResultsResources.WarnNoInclRoomsStdTypes;
+			}
+			break;
+		}
+		taskDialog.Show();
+	}
+
+	public bool ClearResultsFromStorage()
+	{
+		bool result = false;
+		try
+		{
+			IList<Element> list = new FilteredElementCollector(_revitDocument).OfClass(typeof(Level)).ToElements();
+			foreach (Element item in list)
+			{
+				ExtensibleStorageUtil.ClearLevelResults(_revitDocument, item as Level);
+			}
+			result = true;
+			return result;
+		}
+		catch
+		{
+			result = false;
+			return result;
+		}
+	}
+
+	public bool SaveResultsToStorage()
+	{
+		bool result = false;
+		try
+		{
+			foreach (KeyValuePair<ElementId, IList<ResultPointBase>> item in levelResultsMap)
+			{
+				if (_revitDocument.GetElement(item.Key) is Level level)
+				{
+					ExtensibleStorageUtil.SetLevelResults(_revitDocument, level, item.Value);
+				}
+			}
+			result = true;
+			return result;
+		}
+		catch
+		{
+			return result;
+		}
+	}
+
+	public bool ClearAggregateResults(AnalysisType analysisType)
+	{
+		bool result = false;
+		try
+		{
+			result = LARDataAccess.ClearAggregateResults(_revitDocument, analysisType);
+			return result;
+		}
+		catch
+		{
+			result = false;
+			return result;
+		}
+	}
+
+	public bool SaveAggregateResultsToStorage(AnalysisType analysisType)
+	{
+		bool result = false;
+		try
+		{
+			foreach (KeyValuePair<ElementId, IList<ResultPointBase>> item in levelResultsMap)
+			{
+				if (_revitDocument.GetElement(item.Key) is Level level)
+				{
+					LARDataAccess.SetAggregateLevelResult(_revitDocument, level.Id, analysisType, item.Value);
+				}
+			}
+			result = true;
+			return result;
+		}
+		catch
+		{
+			return result;
+		}
+	}
+
+	public bool LoadResultsFromStorage(AnalysisType analysisType = AnalysisType.None)
+	{
+		RDALogger.LogMessage(RDALogger.MainLog, MethodInfo.GetCurrentMethod().Name, 0);
+		levelResultsMap = new Dictionary<ElementId, IList<ResultPointBase>>();
+		bool result = false;
+		IList<Element> list = new FilteredElementCollector(_revitDocument).OfClass(typeof(Level)).ToElements();
+		foreach (Element item in list)
+		{
+			if ((int)analysisType > -1)
+			{
+				IList<ResultPointBase> levelPointsFromStorage = GetLevelPointsFromStorage(analysisType, item as Level);
+				if (levelPointsFromStorage.Count > 0)
+				{
+					levelResultsMap[item.Id] = levelPointsFromStorage;
+					result = true;
+				}
+				continue;
+			}
+			Array values = Enum.GetValues(typeof(AnalysisType));
+			foreach (AnalysisType item2 in values)
+			{
+				try
+				{
+					IList<ResultPointBase> levelPointsFromStorage2 = GetLevelPointsFromStorage(item2, item as Level);
+					if (levelPointsFromStorage2.Count > 0)
+					{
+						levelResultsMap[item.Id] = levelPointsFromStorage2;
+						result = true;
+						break;
+					}
+				}
+				catch
+				{
+				}
+			}
+		}
+		return result;
+	}
+
+	public static void GetResultPointFieldsV2(Schema schema, out Field location, out Field illuminanceAM, out Field illuminancePM)
+	{
+		IList<Field> list = schema.ListFields();
+		location = null;
+		illuminanceAM = null;
+		illuminancePM = null;
+		foreach (Field item in list)
+		{
+			if (item.FieldName.CompareTo("Location") == 0)
+			{
+				location = item;
+			}
+			else if (item.FieldName.CompareTo("Illuminance9am") == 0)
+			{
+				illuminanceAM = item;
+			}
+			else if (item.FieldName.CompareTo("Illuminance3pm") == 0)
+			{
+				illuminancePM = item;
+			}
+		}
+	}
+
+	public IList<ResultPointBase> GetLevelPointsFromStorage(AnalysisType analysisType, Level level)
+	{
+		IList<ResultPointBase> list = new List<ResultPointBase>();
+		if (analysisType != AnalysisType.SolarAccess && analysisType != AnalysisType.sDA && analysisType != AnalysisType.sDAinsight)
+		{
+			try
+			{
+				Schema schema = Schema.Lookup(ExtensibleStorageUtil.GuidLeedAnalysisResultsLevel);
+				if (schema == null)
+				{
+					throw new Exception("LEEDAnalysisResultsLevel Schema not found");
+				}
+				Entity entity = level.GetEntity(schema);
+				if (entity != null)
+				{
+					Schema schema2 = Schema.Lookup(ExtensibleStorageUtil.GuidLEEDAnalysisResults);
+					if (schema2 == null)
+					{
+						throw new Exception("LEEDAnalysisResults Schema not found");
+					}
+					GetResultPointFieldsV2(schema2, out var location, out var illuminanceAM, out var illuminancePM);
+					if (location != null && illuminanceAM != null && illuminancePM != null)
+					{
+						IList<Entity> list2 = entity.Get<IList<Entity>>("LevelResults");
+						for (int i = 0; i < list2.Count; i++)
+						{
+							Entity entity2 = list2[i];
+							XYZ location2 = entity2.Get<XYZ>(location, UnitTypeId.Feet);
+							double illuminance = entity2.Get<double>(illuminanceAM, UnitTypeId.Lux);
+							double illuminance2 = entity2.Get<double>(illuminancePM, UnitTypeId.Lux);
+							DaylightingResultPoint item = new DaylightingResultPoint(location2, illuminance, illuminance2);
+							list.Add(item);
+						}
+					}
+				}
+			}
+			catch
+			{
+			}
+		}
+		else
+		{
+			list = LARDataAccess.GetAggregateLevelResults(_revitDocument, level.Id, analysisType);
+		}
+		return list;
+	}
+
+	public static string GetDateTimeStringFormatted(string time1, bool clearSky, string skyType = "Perez", bool includeLux = true)
+	{
+		string empty = "";
+		try
+		{
+			DateTime dateTime = DateTime.ParseExact(time1, "yyyy-MM-dd H:mm:ss", CultureInfo.InvariantCulture);
+			string text = dateTime.ToString("htt").ToLower();
+			string text2 = dateTime.ToString("M/d");
+			if (includeLux)
+			{
+				if (clearSky)
+				{
+					empty = string.Format(ThresholdResultsResources.IlluminanceDate, text2, text);
+				}
+				else if (string.Compare(skyType, "Perez") != 0)
+				{
+					empty = string.Format(ThresholdResultsResources.IlluminanceDateUserDef, text2, text) + skyType;
+				}
+				else
+				{
+					empty = string.Format(ThresholdResultsResources.IlluminanceDateUserDef, text2, text);
+				}
+			}
+			else
+			{
+				empty = $"{text2} {text}";
+			}
+			return empty;
+		}
+		catch
+		{
+			return empty;
+		}
+	}
+
+	public static string GetTimeStringFormatted(string time1, bool clearSky, bool includeLux = true)
+	{
+		string empty = "";
+		string empty2 = "";
+		try
+		{
+			DateTime dateTime = DateTime.ParseExact(time1, "yyyy-MM-dd H:mm:ss", CultureInfo.InvariantCulture);
+			empty2 = dateTime.ToString("htt").ToLower();
+			string text = dateTime.ToString("M/d");
+			if (includeLux)
+			{
+				if (clearSky)
+				{
+					empty = string.Format(ThresholdResultsResources.IlluminanceDate, text, empty2);
+				}
+				else
+				{
+					empty = string.Format(ThresholdResultsResources.IlluminanceDateUserDef, text, empty2);
+				}
+			}
+			else
+			{
+				empty = $"{text} {empty2}";
+			}
+			return empty2;
+		}
+		catch
+		{
+			return empty2;
+		}
+	}
+
+	public static string GetDateStringFormatted(string time, bool shortForm)
+	{
+		string empty = "";
+		try
+		{
+			DateTime dateTime = DateTime.ParseExact(time, "yyyy-MM-dd H:mm:ss", CultureInfo.InvariantCulture);
+			if (shortForm)
+			{
+				return dateTime.ToString("M/d");
+			}
+			return dateTime.ToString("MMMM dd");
+		}
+		catch
+		{
+			return empty;
+		}
+	}
+
+	public static string GetHourStringFormatted(string time)
+	{
+		string empty = "";
+		try
+		{
+			return DateTime.ParseExact(time, "yyyy-MM-dd H:mm:ss", CultureInfo.InvariantCulture).ToString("htt").ToLower();
+		}
+		catch
+		{
+			return empty;
+		}
+	}
+
+	public ICollection<ElementId> GetLevelIdsWithoutResults(bool orRooms = true)
+	{
+		FilteredElementCollector filteredElementCollector = new FilteredElementCollector(_revitDocument);
+		ICollection<ElementId> collection = filteredElementCollector.OfClass(typeof(Level)).ToElementIds();
+		ICollection<ElementId> collection2 = new List<ElementId>(collection);
+		FilteredElementCollector filteredElementCollector2 = new FilteredElementCollector(_revitDocument);
+		RoomFilter filter = new RoomFilter();
+		ICollection<Element> collection3 = filteredElementCollector2.WherePasses(filter).ToElements();
+		if (levelResultsMap != null)
+		{
+			foreach (ElementId levelId in collection)
+			{
+				if (levelResultsMap.ContainsKey(levelId))
+				{
+					if (collection2.Contains(levelId))
+					{
+						collection2.Remove(levelId);
+					}
+				}
+				else if (orRooms)
+				{
+					List<Element> source = collection3.Where((Element r) => r.LevelId == levelId).ToList();
+					if (source.Count() == 0)
+					{
+						collection2.Remove(levelId);
+					}
+				}
+			}
+		}
+		return collection2;
+	}
+
+	public ICollection<ElementId> GetLevelIdsWithResults(bool excludeLevelsWithoutRooms = false)
+	{
+		ICollection<ElementId> collection = new List<ElementId>();
+		if (levelResultsMap != null)
+		{
+			FilteredElementCollector filteredElementCollector = new FilteredElementCollector(_revitDocument);
+			ICollection<ElementId> collection2 = filteredElementCollector.OfClass(typeof(Level)).ToElementIds();
+			foreach (ElementId levelId in collection2)
+			{
+				if (!levelResultsMap.ContainsKey(levelId))
+				{
+					continue;
+				}
+				bool flag = true;
+				if (excludeLevelsWithoutRooms)
+				{
+					IEnumerable<ElementId> source = from e in ElevationRooms
+						where e.room.LevelId == levelId
+						select e.room.Id;
+					if (source.Count() == 0)
+					{
+						flag = false;
+					}
+				}
+				if (flag)
+				{
+					collection.Add(levelId);
+				}
+			}
+		}
+		return collection;
+	}
+
+	public ElementId GetFloorLevel(Floor floor)
+	{
+		ElementId elementId = floor.LevelId;
+		if (elementId == ElementId.InvalidElementId)
+		{
+			elementId = floorLevelMap[floor.Id];
+		}
+		return elementId;
+	}
+
+	public IList<Floor> GetFloorsAtLevel(ElementId levelId, View view = null, bool useLinked = false)
+	{
+		if (levelFloorMap == null || floorLevelMap == null)
+		{
+			MapLevelsAndFloors();
+		}
+		IList<Floor> list = new List<Floor>();
+		if (levelFloorMap.TryGetValue(levelId, out var value))
+		{
+			foreach (ElementId item in value)
+			{
+				if (!(_revitDocument.GetElement(item) is Floor floor))
+				{
+					continue;
+				}
+				if (view == null)
+				{
+					list.Add(floor);
+				}
+				else if (ViewUtil.IsFloorVisibleInView(floor, view, useLinked))
+				{
+					list.Add(floor);
+				}
+			}
+		}
+		return list;
+	}
+
+	public int GetNumFloorsAtLevel(ElementId levelId, View view = null, bool useLinked = false)
+	{
+		FilteredElementCollector filteredElementCollector = new FilteredElementCollector(_revitDocument);
+		IList<Element> collection = filteredElementCollector.OfClass(typeof(Floor)).ToElements();
+		IList<Element> list = collection.Where((Element f) => f.LevelId == levelId).ToList();
+		int num = 0;
+		if (view == null)
+		{
+			return list.Count;
+		}
+		foreach (Element item2 in list)
+		{
+			if (ViewUtil.IsFloorVisibleInView(item2, view, useLinked))
+			{
+				num++;
+			}
+		}
+		return num;
+	}
+
+	public static void CheckAnyFloorsActiveSecondaryDesignOption(Document doc)
+	{
+		FilteredElementCollector filteredElementCollector = new FilteredElementCollector(doc);
+		IList<Element> collection = filteredElementCollector.OfClass(typeof(Floor)).ToElements();
+		foreach (Floor item2 in collection)
+		{
+			if (!(item2.LevelId == ElementId.InvalidElementId) && item2.DesignOption != null && !item2.DesignOption.IsPrimary)
+			{
+				ElementId activeDesignOptionId = DesignOption.GetActiveDesignOptionId(doc);
+				if (activeDesignOptionId != null && activeDesignOptionId != ElementId.InvalidElementId && activeDesignOptionId == item2.DesignOption.Id && doc.GetElement(activeDesignOptionId) is DesignOption { IsPrimary: false })
+				{
+					throw new Exception("Unable to support Floors in an Active Secondary Design Option.  In Manage > Design Options, please make the Design Option primary, or change the Active Design Option, or select the Main Model.");
+				}
+			}
+		}
+	}
+
+	private void MapLevelsAndFloors()
+	{
+		levelFloorMap = new Dictionary<ElementId, IList<ElementId>>();
+		floorLevelMap = new Dictionary<ElementId, ElementId>();
+		FilteredElementCollector filteredElementCollector = new FilteredElementCollector(_revitDocument);
+		IList<Element> collection = filteredElementCollector.OfClass(typeof(Floor)).ToElements();
+		foreach (Floor item in collection)
+		{
+			ElementId levelId = item.LevelId;
+			if (!(levelId == ElementId.InvalidElementId))
+			{
+				floorLevelMap.Add(item.Id, item.LevelId);
+				if (!levelFloorMap.TryGetValue(item.LevelId, out var value))
+				{
+					value = new List<ElementId>();
+				}
+				value.Add(item.Id);
+				levelFloorMap[item.LevelId] = value;
+			}
+		}
+	}
+
+	public bool IsPointInFloorBounds(XYZ pt, Floor floor, bool buffer = true)
+	{
+		bool result = false;
+		Face face = null;
+		IList<Reference> topFaces = HostObjectUtils.GetTopFaces(floor);
+		foreach (Reference item in topFaces)
+		{
+			if (_revitDocument.GetElement(item).GetGeometryObjectFromReference(item) is Face face2)
+			{
+				face = face2;
+				IntersectionResult intersectionResult = face.Project(pt);
+				if (intersectionResult != null && intersectionResult.UVPoint != null)
+				{
+					bool flag = false;
+					if (buffer && EdgeBuffer > 0.0)
+					{
+						flag = IsPointWithinDistOfFaceEdges(face, pt);
+					}
+					result = !flag;
+				}
+			}
+		}
+		return result;
+	}
+
+	public bool IsPointWithinDistOfFaceEdges(Face face, XYZ pt)
+	{
+		try
+		{
+			if (face != null)
+			{
+				XYZ xyzPoint = face.Project(pt).XYZPoint;
+				IList<CurveLoop> edgesAsCurveLoops = face.GetEdgesAsCurveLoops();
+				foreach (CurveLoop item in edgesAsCurveLoops)
+				{
+					foreach (Curve item2 in item)
+					{
+						try
+						{
+							if (item2.Distance(xyzPoint) < EdgeBuffer)
+							{
+								return true;
+							}
+						}
+						catch
+						{
+						}
+					}
+				}
+			}
+			return false;
+		}
+		catch (NullReferenceException)
+		{
+			return false;
+		}
+		catch
+		{
+			return false;
+		}
+	}
+
+	public bool IsPointInRoomFaceBounds(XYZ pt, Room room)
+	{
+		bool result = false;
+		Face bottomFaceOfRoom = ViewUtil.GetBottomFaceOfRoom(room);
+		if (bottomFaceOfRoom != null)
+		{
+			IntersectionResult intersectionResult = bottomFaceOfRoom.Project(pt);
+			if (intersectionResult != null && intersectionResult.UVPoint != null)
+			{
+				result = true;
+			}
+		}
+		return result;
+	}
+
+	private bool IsPointInRoom(ElementId levelId, Room room, XYZ resultPt, double planeHeightInFeet)
+	{
+		bool result = false;
+		if (room != null && room.IsPointInRoom(resultPt))
+		{
+			result = true;
+		}
+		return result;
+	}
+
+	private ICollection<RoomsWithElevation> GetRoomsIncludedInDaylighting(View view = null)
+	{
+		ICollection<RoomsWithElevation> collection = new List<RoomsWithElevation>();
+		bool flag = false;
+		ElementId elementId = ((view != null) ? ViewUtil.GetPhaseIdForView(view) : ElementId.InvalidElementId);
+		Dictionary<ElementId, int> phaseRoomCount = GetPhaseRoomCount();
+		if (Enumerable.Any(phaseRoomCount) && elementId != ElementId.InvalidElementId && phaseRoomCount.ContainsKey(elementId))
+		{
+			flag = true;
+		}
+		foreach (RoomsWithElevation elevationRoom in ElevationRooms)
+		{
+			Room room = elevationRoom.room;
+			if (SharedParamUtil.IsRoomIncludedInDaylighting(room))
+			{
+				if (!flag)
+				{
+					collection.Add(elevationRoom);
+				}
+				else if (ViewUtil.IsRoomValidInPhase(elementId, room))
+				{
+					collection.Add(elevationRoom);
+				}
+			}
+		}
+		RDALogger.LogMessage(RDALogger.MainLog, "- " + collection.Count + " RoomIncludedInDaylighting in doc", 1);
+		return collection;
+	}
+
+	public Dictionary<ElementId, int> GetPhaseRoomCount()
+	{
+		Dictionary<ElementId, int> dictionary = new Dictionary<ElementId, int>();
+		foreach (RoomsWithElevation elevationRoom in ElevationRooms)
+		{
+			ElementId parameterAsId = ModelUtil.GetParameterAsId(elevationRoom.room, BuiltInParameter.ROOM_PHASE);
+			if (dictionary.ContainsKey(parameterAsId))
+			{
+				dictionary[parameterAsId]++;
+			}
+			else
+			{
+				dictionary[parameterAsId] = 1;
+			}
+		}
+		return dictionary;
+	}
+
+	public static Dictionary<ElementId, int> GetPhaseRoomCount(Document doc)
+	{
+		Dictionary<ElementId, int> dictionary = new Dictionary<ElementId, int>();
+		ICollection<Element> collection = GetPlacedValidRooms(doc);
+		foreach (Room item in collection)
+		{
+			ElementId parameterAsId = ModelUtil.GetParameterAsId(item, BuiltInParameter.ROOM_PHASE);
+			if (dictionary.ContainsKey(parameterAsId))
+			{
+				dictionary[parameterAsId]++;
+			}
+			else
+			{
+				dictionary[parameterAsId] = 1;
+			}
+		}
+		return dictionary;
+	}
+
+	public static ICollection<Element> GetAllRooms(Document document)
+	{
+		FilteredElementCollector filteredElementCollector = new FilteredElementCollector(document);
+		RoomFilter filter = new RoomFilter();
+		ICollection<Element> result = filteredElementCollector.WherePasses(filter).ToElements();
+		return result;
+	}
+
+	public static ICollection<Element> GetPlacedRooms(Document document)
+	{
+		ICollection<Element> collection = new List<Element>();
+		foreach (Room allRoom in GetAllRooms(document))
+		{
+			if (allRoom.Area > 0.0)
+			{
+				collection.Add(allRoom);
+			}
+		}
+		return collection;
+	}
+
+	public static ICollection<Element> GetPlacedValidRooms(Document document, View view = null, List<ElementId> levelIds = null, bool report = false)
+	{
+		ICollection<Element> collection = new List<Element>();
+		int num = 0;
+		ICollection<Element> allRooms = GetAllRooms(document);
+		foreach (Room item in allRooms)
+		{
+			if (!(item.Area > 0.0) || (levelIds != null && !levelIds.Contains(item.LevelId)))
+			{
+				continue;
+			}
+			if (ViewUtil.GetGeometryExtents(item.ClosedShell, out var _, out var _))
+			{
+				if (view == null)
+				{
+					collection.Add(item);
+					continue;
+				}
+				ElementId phaseIdForView = ViewUtil.GetPhaseIdForView(view);
+				if (ViewUtil.IsRoomValidInPhase(phaseIdForView, item))
+				{
+					collection.Add(item);
+				}
+			}
+			else if (report)
+			{
+				RDALogger.LogMessage(RDALogger.MainLog, "- " + item.Name + ", Id " + item.Id.ToString() + " geometry is corrupt", 3);
+				num++;
+			}
+		}
+		RDALogger.LogMessage(RDALogger.MainLog, MethodInfo.GetCurrentMethod().Name, 0);
+		RDALogger.LogMessage(RDALogger.MainLog, "- View Phase check is " + (view != null), 1);
+		RDALogger.LogMessage(RDALogger.MainLog, "- " + allRooms.Count + " Rooms in doc", 1);
+		RDALogger.LogMessage(RDALogger.MainLog, "  (" + collection.Count + " Valid Placed Rooms)", 1);
+		RDALogger.LogMessage(RDALogger.MainLog, "  (" + num + " Corrupt Rooms)", 1);
+		return collection;
+	}
+
+	public ICollection<ElementId> GetPlacedRoomIdsAtLevel(ElementId levelId, View view = null)
+	{
+		IList<Room> rooms = GetPlacedRoomsAtLevel(levelId, view);
+		return rooms.Select((Room r) => r.Id).ToList();
+	}
+
+	public IList<Room> GetPlacedRoomsAtLevel(ElementId levelId, View view = null)
+	{
+		List<Room> list = PlacedValidRooms.Where((Element r) => r.LevelId == levelId).Cast<Room>().ToList();
+		if (view == null)
+		{
+			return list;
+		}
+		ElementId phaseIdForView = ViewUtil.GetPhaseIdForView(view);
+		List<Room> list2 = new List<Room>();
+		foreach (Room item in list)
+		{
+			if (ViewUtil.IsRoomValidInPhase(phaseIdForView, item))
+			{
+				list2.Add(item);
+			}
+		}
+		return list2;
+	}
+
+	public ICollection<ElementId> GetRoomIdsAtLevelElevation(ElementId levelId, View view = null)
+	{
+		ICollection<Room> rooms = GetRoomsAtLevelElevation(levelId, view);
+		return rooms.Select((Room r) => r.Id).ToList();
+	}
+
+	public IList<Room> GetRoomsAtLevelElevation(ElementId levelId, View view = null)
+	{
+		IList<Room> list = new List<Room>();
+		Level level = _revitDocument.GetElement(levelId) as Level;
+		double elevation = level.Elevation;
+		foreach (Element placedValidRoom in PlacedValidRooms)
+		{
+			if (!(placedValidRoom is Room room))
+			{
+				continue;
+			}
+			LocationPoint locationPoint = room.Location as LocationPoint;
+			double z = locationPoint.Point.Z;
+			if (Math.Abs(z - elevation) < 3.0)
+			{
+				if (view == null)
+				{
+					list.Add(room);
+					continue;
+				}
+				ElementId phaseIdForView = ViewUtil.GetPhaseIdForView(view);
+				if (ViewUtil.IsRoomValidInPhase(phaseIdForView, room))
+				{
+					list.Add(room);
+				}
+			}
+		}
+		return list;
+	}
+
+	public IEnumerable<RoomsWithElevation> GetRoomsWithElevation()
+	{
+		List<RoomsWithElevation> list = new List<RoomsWithElevation>();
+		foreach (Element placedValidRoom in PlacedValidRooms)
+		{
+			bool flag = false;
+			double num = double.MaxValue;
+			double num2 = double.MinValue;
+			if (placedValidRoom is Room room)
+			{
+				GeometryElement geometryElement = room.ClosedShell;
+				if (geometryElement != null)
+				{
+					foreach (GeometryObject item in geometryElement)
+					{
+						if (!(item is Solid solid))
+						{
+							continue;
+						}
+						FaceArray faces = solid.Faces;
+						foreach (Face item2 in faces)
+						{
+							if (!(item2 is PlanarFace))
+							{
+								continue;
+							}
+							PlanarFace planarFace = item2 as PlanarFace;
+							if (!(Math.Abs(planarFace.FaceNormal.Z - 1.0) < 0.01) && !(Math.Abs(planarFace.FaceNormal.Z + 1.0) < 0.01))
+							{
+								continue;
+							}
+							if (planarFace.Origin.Z < num)
+							{
+								num = planarFace.Origin.Z;
+							}
+							if (planarFace.Origin.Z > num2)
+							{
+								num2 = planarFace.Origin.Z;
+							}
+							flag = true;
+						}
+					}
+				}
+			}
+			ElementId parameterAsId = ModelUtil.GetParameterAsId(placedValidRoom as Room, BuiltInParameter.ROOM_PHASE);
+			if (flag)
+			{
+				list.Add(new RoomsWithElevation(placedValidRoom as Room, num, num2, parameterAsId));
+				continue;
+			}
+			list.Add(new RoomsWithElevation(placedValidRoom as Room, double.MinValue, double.MaxValue, parameterAsId));
+			RDALogger.LogMessage(RDALogger.MainLog, "* Adding ElevationRoom without found geometry: [" + placedValidRoom.Id?.ToString() + "]", 1);
+		}
+		return list;
+	}
+
+	public IEnumerable<RoomsWithElevation> OrderRoomsByElevation(bool top = false, bool descending = false)
+	{
+		IEnumerable<RoomsWithElevation> result = ((!top) ? ElevationRooms.OrderByDescending((RoomsWithElevation rm) => rm.zmin) : ElevationRooms.OrderByDescending((RoomsWithElevation rm) => rm.zmax));
+		return result;
+	}
+
+	public IEnumerable<RoomsWithElevation> MapResultPointsToRoomsAndFloors(AnalysisRunInfoLive runJobsInfo, out bool warnNoRoomPoints, View3D viewSpd, bool export = false)
+	{
+		_viewSpd = viewSpd;
+		RDALogger.LogMessage(RDALogger.MainLog, MethodInfo.GetCurrentMethod().Name, 0);
+		Stopwatch stopwatch = new Stopwatch();
+		Stopwatch stopwatch2 = new Stopwatch();
+		Stopwatch stopwatch3 = new Stopwatch();
+		Stopwatch stopwatch4 = new Stopwatch();
+		roomResultsMap = new Dictionary<ElementId, IList<ResultPointBase>>();
+		floorResultsMap = new Dictionary<ElementId, IList<ResultPointBase>>();
+		Dictionary<ElementId, IList<ResultPointBase>> dictionary = new Dictionary<ElementId, IList<ResultPointBase>>();
+		Dictionary<ElementId, IList<ResultPointBase>> dictionary2 = new Dictionary<ElementId, IList<ResultPointBase>>();
+		FilteredElementCollector filteredElementCollector = new FilteredElementCollector(_revitDocument);
+		IList<Element> list = filteredElementCollector.OfClass(typeof(Level)).ToElements();
+		warnNoRoomPoints = true;
+		bool flag = false;
+		stopwatch.Reset();
+		stopwatch.Start();
+		ICollection<RoomsWithElevation> roomsIncludedInDaylighting = GetRoomsIncludedInDaylighting(_viewSpd);
+		foreach (RoomsWithElevation item in roomsIncludedInDaylighting)
+		{
+			dictionary[item.room.Id] = new List<ResultPointBase>();
+		}
+		RDALogger.LogMessage(RDALogger.MainLog, "MapResultPointsToRoomsAndFloors for " + list.Count + " Levels", 1);
+		RDALogger.LogMessage(RDALogger.MainLog, "- Export is " + export, 1);
+		stopwatch3.Reset();
+		stopwatch4.Reset();
+		foreach (Level item2 in list.Cast<Level>())
+		{
+			levelResultsMap.TryGetValue(item2.Id, out var value);
+			if (value == null || value.Count <= 0)
+			{
+				RDALogger.LogMessage(RDALogger.MainLog, "No results for Level [" + item2.Name + "]", 2);
+				continue;
+			}
+			stopwatch2.Reset();
+			stopwatch2.Start();
+			double resPtsElMin = value.Select((ResultPointBase x) => x.Location.Z).Min();
+			double resPtsElMax = value.Select((ResultPointBase x) => x.Location.Z).Max();
+			RDALogger.LogMessage(RDALogger.MainLog, "Working on Level [" + item2.Name + "]", 2);
+			RDALogger.LogMessage(RDALogger.MainLog, "- " + value.Count + " Points", 2);
+			RDALogger.LogMessage(RDALogger.MainLog, "- Point Z-range " + resPtsElMin.ToString("F2") + " to " + resPtsElMax.ToString("F2"), 2);
+			RDALogger.LogMessage(RDALogger.MainLog, "- " + roomsIncludedInDaylighting.Count + " Total Daylighting Rooms", 2);
+			List<RoomsWithElevation> list2 = roomsIncludedInDaylighting.Where((RoomsWithElevation x) => x.zmin <= resPtsElMax && x.zmax >= resPtsElMin).ToList();
+			List<RoomsWithElevation> list3 = new List<RoomsWithElevation>();
+			list3.AddRange(list2.Where((RoomsWithElevation r) => r.room.LevelId == item2.Id));
+			int num = list3.Count;
+			RDALogger.LogMessage(RDALogger.MainLog, "  (" + list3.Count + " Daylighting Rooms spanning Point Z-range on Level)", 2);
+			list3.AddRange(list2.Where((RoomsWithElevation r) => r.room.LevelId != item2.Id));
+			RDALogger.LogMessage(RDALogger.MainLog, "  (" + (list3.Count - num) + " Daylighting Rooms spanning Point Z-range not on Level)", 2);
+			IList<Floor> floorsAtLevel = GetFloorsAtLevel(item2.Id, _viewSpd);
+			foreach (Floor item3 in floorsAtLevel)
+			{
+				dictionary2[item3.Id] = new List<ResultPointBase>();
+			}
+			RDALogger.LogMessage(RDALogger.MainLog, "- " + floorsAtLevel.Count + " Floors", 2);
+			foreach (ResultPointBase item4 in value)
+			{
+				foreach (RoomsWithElevation item5 in list3)
+				{
+					if (item5.room.IsPointInRoom(item4.Location))
+					{
+						try
+						{
+							flag = true;
+							bool flag2 = false;
+							if (EdgeBuffer > 0.0)
+							{
+								flag2 = IsPointWithinDistOfFaceEdges(ViewUtil.GetBottomFaceOfRoom(item5.room), item4.Location);
+							}
+							if (!flag2)
+							{
+								dictionary[item5.room.Id].Add(item4);
+								break;
+							}
+						}
+						catch
+						{
+						}
+					}
+				}
+				foreach (Floor item6 in floorsAtLevel)
+				{
+					try
+					{
+						if (IsPointInFloorBounds(item4.Location, item6))
+						{
+							dictionary2[item6.Id].Add(item4);
+							break;
+						}
+					}
+					catch
+					{
+					}
+				}
+			}
+			stopwatch2.Stop();
+			string text = ((double)stopwatch2.ElapsedMilliseconds / 1000.0).ToString("F2");
+			RDALogger.LogMessage(RDALogger.MainLog, "- " + text + "s for Level", 2);
+			stopwatch2.Reset();
+		}
+		(from x in dictionary
+			where x.Value.Count > 0
+			select x).ToList().ForEach(delegate(KeyValuePair<ElementId, IList<ResultPointBase>> x)
+		{
+			roomResultsMap.Add(x.Key, x.Value);
+		});
+		(from x in dictionary2
+			where x.Value.Count > 0
+			select x).ToList().ForEach(delegate(KeyValuePair<ElementId, IList<ResultPointBase>> x)
+		{
+			floorResultsMap.Add(x.Key, x.Value);
+		});
+		stopwatch.Stop();
+		string text2 = ((double)stopwatch.ElapsedMilliseconds / 1000.0).ToString("F2");
+		RDALogger.LogMessage(RDALogger.MainLog, "- " + text2 + "s for all Levels", 1);
+		stopwatch.Reset();
+		if (export)
+		{
+			RDALogger.LogMessage(RDALogger.MainLog, "Running export of points to CSV", 1);
+			stopwatch.Start();
+			List<List<string>> allResults = new List<List<string>>();
+			List<List<string>> allRoomResults = new List<List<string>>();
+			List<List<string>> allFloorResults = new List<List<string>>();
+			foreach (Level item7 in list.Cast<Level>())
+			{
+				IList<Floor> floorsAtLevel2 = GetFloorsAtLevel(item7.Id, _viewSpd);
+				IEnumerable<Element> floors = roomsIncludedInDaylighting.Select((RoomsWithElevation d) => d.room);
+				ExportUtil.AddResultsToLists(item7, floorsAtLevel2, floors, roomResultsMap, floorResultsMap, (int)runJobsInfo.AnalysisType == 0 || runJobsInfo.AnalysisType == AnalysisType.DaylightFactor, ref allResults, ref allRoomResults, ref allFloorResults);
+			}
+			string exportFileName = (string.IsNullOrEmpty(runJobsInfo.UserRunName) ? AnalysisUtil.AnalysisTypeDisplayNameMap[runJobsInfo.AnalysisType] : runJobsInfo.UserRunName);
+			string timestamp = runJobsInfo.GetAnalysisTimeStamp().Replace(":", "_").Replace("/", "_");
+			ExportUtil.WriteListsToCsv(exportFileName, timestamp, (int)runJobsInfo.AnalysisType == 0 || runJobsInfo.AnalysisType == AnalysisType.DaylightFactor, allResults, allRoomResults, allFloorResults);
+			stopwatch.Stop();
+			string text3 = ((double)stopwatch.ElapsedMilliseconds / 1000.0).ToString("F2");
+			RDALogger.LogMessage(RDALogger.MainLog, "- " + text3 + "s to write export csv data", 1);
+			stopwatch.Reset();
+		}
+		warnNoRoomPoints = roomResultsMap.Count == 0 && !flag;
+		return roomsIncludedInDaylighting;
+	}
+
+	public bool CalcRoomResults(AnalysisRunInfoLive runJobsInfo)
+	{
+		RDALogger.LogMessage(RDALogger.MainLog, MethodInfo.GetCurrentMethod().Name, 0);
+		Stopwatch stopwatch = new Stopwatch();
+		stopwatch.Reset();
+		stopwatch.Start();
+		bool result = false;
+		runJobsInfo.RoomResults.Clear();
+		switch (runJobsInfo.AnalysisType)
+		{
+		case AnalysisType.DaylightFactor:
+		case AnalysisType.Custom:
+		case AnalysisType.LEED2009:
+		case AnalysisType.LEEDv40:
+			result = CalcLeedRoomData(runJobsInfo);
+			break;
+		case AnalysisType.SolarAccess:
+			result = CalcSolarAccessRoomData(runJobsInfo);
+			break;
+		case AnalysisType.sDA:
+		case AnalysisType.sDAinsight:
+		{
+			result = CalcSDARoomData(runJobsInfo);
+			break;
+		}
+		}
+		stopwatch.Stop();
+		string text = ((double)stopwatch.ElapsedMilliseconds / 1000.0).ToString("F2");
+		RDALogger.LogMessage(RDALogger.MainLog, "- " + text + "s for CalcRoomResults()", 1);
+		stopwatch.Reset();
+		return result;
+	}
+
+	public void CalcWholeBuildingResults(AnalysisRunInfoLive runJobsInfo)
+	{
+		RDALogger.LogMessage(RDALogger.MainLog, MethodInfo.GetCurrentMethod().Name, 0);
+		Stopwatch stopwatch = new Stopwatch();
+		stopwatch.Reset();
+		stopwatch.Start();
+		runJobsInfo.WholeBuildingResults.Clear();
+		switch (runJobsInfo.AnalysisType)
+		{
+		case AnalysisType.DaylightFactor:
+		case AnalysisType.Custom:
+		case AnalysisType.LEED2009:
+		case AnalysisType.LEEDv40:
+			CalcLeedFloorData(runJobsInfo);
+			CalcLeedLevelData(runJobsInfo);
+			CalcLeedWholeBuildingResults(runJobsInfo);
+			break;
+		case AnalysisType.SolarAccess:
+			CalcSolarAccessWholeBuildingResults(runJobsInfo);
+			break;
+		case AnalysisType.sDA:
+		case AnalysisType.sDAinsight:
+			CalcSdaAseWholeBuildingResults(runJobsInfo);
+			break;
+		}
+		stopwatch.Stop();
+		string text = ((double)stopwatch.ElapsedMilliseconds / 1000.0).ToString("F2");
+		RDALogger.LogMessage(RDALogger.MainLog, "- " + text + "s for CalcWholeBuildingResults()", 1);
+		stopwatch.Reset();
+	}
+
+	private bool CalcLeedRoomData(AnalysisRunInfoLive runJobsInfo)
+	{
+		RDALogger.LogMessage(RDALogger.MainLog, MethodInfo.GetCurrentMethod().Name, 0);
+		bool result = true;
+		try
+		{
+			ICollection<ElementId> levelIdsWithResults = GetLevelIdsWithResults();
+			RDALogger.LogMessage(RDALogger.MainLog, "- " + levelIdsWithResults.Count + " Levels with Results", 0);
+			foreach (ElementId item in levelIdsWithResults)
+			{
+				ICollection<ElementId> placedRoomIdsAtLevel = GetPlacedRoomIdsAtLevel(item);
+				RDALogger.LogMessage(RDALogger.MainLog, "- " + placedRoomIdsAtLevel.Count + " Rooms at Level to check for Results", 1);
+				foreach (ElementId item2 in placedRoomIdsAtLevel)
+				{
+					Room room = _revitDocument.GetElement(item2) as Room;
+					if (room == null || !SharedParamUtil.IsRoomIncludedInDaylighting(room))
+					{
+						continue;
+					}
+					IList<ResultPointBase> roomResultPoints = GetRoomResultPoints(room.Id);
+					if (roomResultPoints != null && roomResultPoints.Count > 0)
+					{
+						double percentBelow1;
+						double percentWithin1;
+						double percentAbove1;
+						double percentBelow2;
+						double percentWithin2;
+						double percentAbove2;
+						double percentBelows;
+						double percentWithins;
+						double percentAboves;
+						double average;
+						double average2;
+						ResultCalcs.GetThresholdResults(roomResultPoints, SharedParamUtil.GetAutomatedShades(room), runJobsInfo.MinThreshold, runJobsInfo.MaxThreshold, out percentBelow1, out percentWithin1, out percentAbove1, out percentBelow2, out percentWithin2, out percentAbove2, out percentBelows, out percentWithins, out percentAboves, out average, out average2, -1.0);
+						Dictionary<string, double> dictionary = new Dictionary<string, double>();
+						dictionary["AMPercentBelow"] = percentBelow1;
+						dictionary["AMPercentWithin"] = percentWithin1;
+						dictionary["AMPercentAbove"] = percentAbove1;
+						dictionary["PMPercentBelow"] = percentBelow2;
+						dictionary["PMPercentWithin"] = percentWithin2;
+						dictionary["PMPercentAbove"] = percentAbove2;
+						dictionary["EitherPercentBelow"] = percentBelows;
+						dictionary["BothPercentWithin"] = percentWithins;
+						dictionary["EitherPercentAbove"] = percentAboves;
+						dictionary["AMAverage"] = average;
+						dictionary["PMAverage"] = average2;
+						runJobsInfo.RoomResults[room.Id.Value] = dictionary;
+					}
+				}
+			}
+			return result;
+		}
+		catch
+		{
+			result = false;
+			return result;
+		}
+	}
+
+	private bool CalcSolarAccessRoomData(AnalysisRunInfoLive runJobsInfo)
+	{
+		RDALogger.LogMessage(RDALogger.MainLog, MethodInfo.GetCurrentMethod().Name, 0);
+		bool result = true;
+		try
+		{
+			ICollection<ElementId> levelIdsWithResults = GetLevelIdsWithResults();
+			RDALogger.LogMessage(RDALogger.MainLog, "- " + levelIdsWithResults.Count + " Levels with Results", 0);
+			foreach (ElementId item in levelIdsWithResults)
+			{
+				ICollection<ElementId> placedRoomIdsAtLevel = GetPlacedRoomIdsAtLevel(item);
+				RDALogger.LogMessage(RDALogger.MainLog, "- " + placedRoomIdsAtLevel.Count + " Rooms at Level to check for Results", 1);
+				foreach (ElementId item2 in placedRoomIdsAtLevel)
+				{
+					if (!(_revitDocument.GetElement(item2) is Room room) || !SharedParamUtil.IsRoomIncludedInDaylighting(room))
+					{
+						continue;
+					}
+					int hours = -1;
+					IList<ResultPointBase> roomResultPoints = GetRoomResultPoints(room.Id);
+					if (ResultCalcs.GetSolarAccessRoomThresholdResults(roomResultPoints, out hours))
+					{
+						Dictionary<string, double> dictionary = new Dictionary<string, double>();
+						dictionary["RoomHoursValAboveSolarAccess"] = hours;
+						runJobsInfo.RoomResults[room.Id.Value] = dictionary;
+					}
+				}
+			}
+			return result;
+		}
+		catch
+		{
+			result = false;
+			return result;
+		}
+	}
+
+	private bool CalcSDARoomData(AnalysisRunInfoLive runJobsInfo)
+	{
+		RDALogger.LogMessage(RDALogger.MainLog, MethodInfo.GetCurrentMethod().Name, 0);
+		bool result = true;
+		SDAResultSettings settings = new SDAResultSettings(runJobsInfo.SDAPctHrThresh, runJobsInfo.ASENumHrThresh, runJobsInfo.ASEArPctThresh, 3650);
+		try
+		{
+			ICollection<ElementId> levelIdsWithResults = GetLevelIdsWithResults();
+			RDALogger.LogMessage(RDALogger.MainLog, "- " + levelIdsWithResults.Count + " Levels with Results", 0);
+			foreach (ElementId item in levelIdsWithResults)
+			{
+				ICollection<ElementId> placedRoomIdsAtLevel = GetPlacedRoomIdsAtLevel(item);
+				RDALogger.LogMessage(RDALogger.MainLog, "- " + placedRoomIdsAtLevel.Count + " Rooms at Level to check for Results", 1);
+				foreach (ElementId item2 in placedRoomIdsAtLevel)
+				{
+					if (!(_revitDocument.GetElement(item2) is Room room) || !SharedParamUtil.IsRoomIncludedInDaylighting(room))
+					{
+						continue;
+					}
+					int percentageSdaPass = -1;
+					int percentageAseFail = -1;
+					int percentageSdaPassAndAseFail = -1;
+					IList<ResultPointBase> roomResultPoints = GetRoomResultPoints(room.Id);
+					if (ResultCalcs.GetSDARoomThresholdResults(roomResultPoints, out percentageSdaPass, out percentageAseFail, out percentageSdaPassAndAseFail, settings))
+					{
+						Dictionary<string, double> dictionary = new Dictionary<string, double>();
+						dictionary["RoomPercentValBothPass"] = percentageSdaPassAndAseFail;
+						dictionary["RoomPercentValSDAPass"] = percentageSdaPass;
+						dictionary["RoomPercentValASEFail"] = percentageAseFail;
+						runJobsInfo.RoomResults[room.Id.Value] = dictionary;
+					}
+				}
+			}
+			return result;
+		}
+		catch
+		{
+			result = false;
+			return result;
+		}
+	}
+
+	public bool CalcLeedFloorData(AnalysisRunInfoLive runJobsInfo)
+	{
+		bool result = true;
+		runJobsInfo.FloorResults.Clear();
+		try
+		{
+			FilteredElementCollector filteredElementCollector = new FilteredElementCollector(_revitDocument);
+			IList<Element> collection = filteredElementCollector.OfClass(typeof(Floor)).ToElements();
+			foreach (Floor item in collection)
+			{
+				double num = ((runJobsInfo.AnalysisType == AnalysisType.DaylightFactor) ? 100 : (-1));
+				IList<ResultPointBase> floorResultPoints = runJobsInfo.ResultsDataMgr.GetFloorResultPoints(item.Id);
+				if (floorResultPoints == null || floorResultPoints.Count <= 0)
+				{
+					continue;
+				}
+				double percentBelow;
+				double percentWithin;
+				double percentAbove;
+				double percentBelow2;
+				double percentWithin2;
+				double percentAbove2;
+				double percentBelows;
+				double percentWithins;
+				double percentAboves;
+				double average;
+				double average2;
+				ResultCalcs.GetThresholdResults(floorResultPoints, applyAutomatedShades: false, runJobsInfo.MinThreshold, runJobsInfo.MaxThreshold, out percentBelow, out percentWithin, out percentAbove, out percentBelow2, out percentWithin2, out percentAbove2, out percentBelows, out percentWithins, out percentAboves, out average, out average2, num);
+				Dictionary<string, double> dictionary = new Dictionary<string, double>();
+				dictionary["AMPercentBelow"] = percentBelow;
+				dictionary["AMPercentWithin"] = percentWithin;
+				dictionary["AMPercentAbove"] = percentAbove;
+				dictionary["PMPercentBelow"] = percentBelow2;
+				dictionary["PMPercentWithin"] = percentWithin2;
+				dictionary["PMPercentAbove"] = percentAbove2;
+				dictionary["EitherPercentBelow"] = percentBelows;
+				dictionary["BothPercentWithin"] = percentWithins;
+				dictionary["EitherPercentAbove"] = percentAboves;
+				dictionary["AMAverage"] = average;
+				dictionary["PMAverage"] = average2;
+				runJobsInfo.FloorResults[item.Id.Value] = dictionary;
+			}
+			return result;
+		}
+		catch
+		{
+			result = false;
+			return result;
+		}
+	}
+
+	public bool CalcLeedLevelData(AnalysisRunInfoLive runJobsInfo)
+	{
+		bool result = true;
+		runJobsInfo.LevelResults.Clear();
+		try
+		{
+			FilteredElementCollector filteredElementCollector = new FilteredElementCollector(_revitDocument);
+			IList<Element> collection = filteredElementCollector.OfClass(typeof(Level)).ToElements();
+			foreach (Level item in collection)
+			{
+				IList<Floor> floorsAtLevel = runJobsInfo.ResultsDataMgr.GetFloorsAtLevel(item.Id, _viewSpd);
+				if (floorsAtLevel.Count <= 0)
+				{
+					continue;
+				}
+				double percentBelow;
+				double percentWithin;
+				double percentAbove;
+				double percentBelow2;
+				double percentWithin2;
+				double percentAbove2;
+				double percentBelows;
+				double percentWithins;
+				double percentAboves;
+				double floorAreaIncluded;
+				double floorAreaTotal;
+				double average;
+				double average2;
+				if (!Enumerable.Any(runJobsInfo.ResultsDataMgr.PlacedValidRooms))
+				{
+					GetLevelThresholdResultsByFloor(runJobsInfo, floorsAtLevel, out percentBelow, out percentWithin, out percentAbove, out percentBelow2, out percentWithin2, out percentAbove2, out percentBelows, out percentWithins, out percentAboves, out average, out average2, out floorAreaIncluded, out floorAreaTotal);
+				}
+				else
+				{
+					IList<Room> placedRoomsAtLevel = runJobsInfo.ResultsDataMgr.GetPlacedRoomsAtLevel(item.Id);
+					GetLevelThresholdResultsByRoom(runJobsInfo, placedRoomsAtLevel, out percentBelow, out percentWithin, out percentAbove, out percentBelow2, out percentWithin2, out percentAbove2, out percentBelows, out percentWithins, out percentAboves, out average, out average2, out floorAreaIncluded, out floorAreaTotal);
+				}
+				Dictionary<string, double> dictionary = new Dictionary<string, double>();
+				dictionary["AMPercentBelow"] = percentBelow;
+				dictionary["AMPercentWithin"] = percentWithin;
+				dictionary["AMPercentAbove"] = percentAbove;
+				dictionary["PMPercentBelow"] = percentBelow2;
+				dictionary["PMPercentWithin"] = percentWithin2;
+				dictionary["PMPercentAbove"] = percentAbove2;
+				dictionary["EitherPercentBelow"] = percentBelows;
+				dictionary["BothPercentWithin"] = percentWithins;
+				dictionary["EitherPercentAbove"] = percentAboves;
+				dictionary["FloorAreaIncluded"] = floorAreaIncluded;
+				dictionary["FloorAreaTotal"] = floorAreaTotal;
+				dictionary["AMAverage"] = average;
+				dictionary["PMAverage"] = average2;
+				runJobsInfo.LevelResults[item.Id.Value] = dictionary;
+			}
+			return result;
+		}
+		catch
+		{
+			result = false;
+			return result;
+		}
+	}
+
+	private bool GetLevelThresholdResultsByFloor(AnalysisRunInfoLive runJobsInfo, IList<Floor> floors, out double percentBelow1, out double percentWithin1, out double percentAbove1, out double percentBelow2, out double percentWithin2, out double percentAbove2, out double percentBelows, out double percentWithins, out double percentAboves, out double average1, out double average2, out double daylightingArea, out double totalFloorArea)
+	{
+		bool result = false;
+		percentBelow1 = 0.0;
+		percentWithin1 = 0.0;
+		percentAbove1 = 0.0;
+		percentBelow2 = 0.0;
+		percentWithin2 = 0.0;
+		percentAbove2 = 0.0;
+		percentBelows = 0.0;
+		percentWithins = 0.0;
+		percentAboves = 0.0;
+		average1 = 0.0;
+		average2 = 0.0;
+		daylightingArea = 0.0;
+		totalFloorArea = 0.0;
+		double num = 0.0;
+		double num2 = 0.0;
+		double num3 = 0.0;
+		double num4 = 0.0;
+		double num5 = 0.0;
+		double num6 = 0.0;
+		double num7 = 0.0;
+		double num8 = 0.0;
+		double num9 = 0.0;
+		double num10 = 0.0;
+		double num11 = 0.0;
+		foreach (Floor floor in floors)
+		{
+			double floorArea = SharedParamUtil.GetFloorArea(floor);
+			totalFloorArea += floorArea;
+			Dictionary<string, double> value = null;
+			if (runJobsInfo.FloorResults.TryGetValue(floor.Id.Value, out value))
+			{
+				num += TryGetDictDouble(value, "AMPercentBelow") * floorArea;
+				num2 += TryGetDictDouble(value, "AMPercentWithin") * floorArea;
+				num3 += TryGetDictDouble(value, "AMPercentAbove") * floorArea;
+				num4 += TryGetDictDouble(value, "PMPercentBelow") * floorArea;
+				num5 += TryGetDictDouble(value, "PMPercentWithin") * floorArea;
+				num6 += TryGetDictDouble(value, "PMPercentAbove") * floorArea;
+				num7 += TryGetDictDouble(value, "EitherPercentBelow") * floorArea;
+				num8 += TryGetDictDouble(value, "BothPercentWithin") * floorArea;
+				num9 += TryGetDictDouble(value, "EitherPercentAbove") * floorArea;
+				num10 += TryGetDictDouble(value, "AMAverage") * floorArea;
+				num11 += TryGetDictDouble(value, "PMAverage") * floorArea;
+			}
+		}
+		if (totalFloorArea > 0.01)
+		{
+			percentAbove1 = num3 / totalFloorArea;
+			percentBelow1 = num / totalFloorArea;
+			percentWithin1 = num2 / totalFloorArea;
+			percentAbove2 = num6 / totalFloorArea;
+			percentBelow2 = num4 / totalFloorArea;
+			percentWithin2 = num5 / totalFloorArea;
+			percentAboves = num9 / totalFloorArea;
+			percentBelows = num7 / totalFloorArea;
+			percentWithins = num8 / totalFloorArea;
+			average1 = num10 / totalFloorArea;
+			average2 = num11 / totalFloorArea;
+			daylightingArea = totalFloorArea;
+			result = true;
+		}
+		return result;
+	}
+
+	private bool GetLevelThresholdResultsByRoom(AnalysisRunInfoLive runJobsInfo, IList<Room> rooms, out double percentBelow1, out double percentWithin1, out double percentAbove1, out double percentBelow2, out double percentWithin2, out double percentAbove2, out double percentBelows, out double percentWithins, out double percentAboves, out double average1, out double average2, out double daylightingArea, out double totalFloorArea)
+	{
+		bool result = true;
+		percentBelow1 = 0.0;
+		percentWithin1 = 0.0;
+		percentAbove1 = 0.0;
+		percentBelow2 = 0.0;
+		percentWithin2 = 0.0;
+		percentAbove2 = 0.0;
+		percentBelows = 0.0;
+		percentWithins = 0.0;
+		percentAboves = 0.0;
+		average1 = 0.0;
+		average2 = 0.0;
+		daylightingArea = 0.0;
+		totalFloorArea = 0.0;
+		double num = 0.0;
+		double num2 = 0.0;
+		double num3 = 0.0;
+		double num4 = 0.0;
+		double num5 = 0.0;
+		double num6 = 0.0;
+		double num7 = 0.0;
+		double num8 = 0.0;
+		double num9 = 0.0;
+		double num10 = 0.0;
+		double num11 = 0.0;
+		foreach (Room room in rooms)
+		{
+			double area = room.Area;
+			totalFloorArea += area;
+			Dictionary<string, double> value = null;
+			if (runJobsInfo.RoomResults.TryGetValue(room.Id.Value, out value))
+			{
+				if (runJobsInfo.ResultsDataMgr.DoesRoomHaveResults(room.Id))
+				{
+					daylightingArea += area;
+					num += TryGetDictDouble(value, "AMPercentBelow") * area;
+					num2 += TryGetDictDouble(value, "AMPercentWithin") * area;
+					num3 += TryGetDictDouble(value, "AMPercentAbove") * area;
+					num4 += TryGetDictDouble(value, "PMPercentBelow") * area;
+					num5 += TryGetDictDouble(value, "PMPercentWithin") * area;
+					num6 += TryGetDictDouble(value, "PMPercentAbove") * area;
+					num7 += TryGetDictDouble(value, "EitherPercentBelow") * area;
+					num8 += TryGetDictDouble(value, "BothPercentWithin") * area;
+					num9 += TryGetDictDouble(value, "EitherPercentAbove") * area;
+					num10 += TryGetDictDouble(value, "AMAverage") * area;
+					num11 += TryGetDictDouble(value, "PMAverage") * area;
+				}
+			}
+		}
+		if (daylightingArea > 0.01)
+		{
+			percentAbove1 = num3 / daylightingArea;
+			percentBelow1 = num / daylightingArea;
+			percentWithin1 = num2 / daylightingArea;
+			percentAbove2 = num6 / daylightingArea;
+			percentBelow2 = num4 / daylightingArea;
+			percentWithin2 = num5 / daylightingArea;
+			percentAboves = num9 / daylightingArea;
+			percentBelows = num7 / daylightingArea;
+			percentWithins = num8 / daylightingArea;
+			average1 = num10 / totalFloorArea;
+			average2 = num11 / totalFloorArea;
+		}
+		return result;
+	}
+
+	public static double TryGetDictDouble(Dictionary<string, double> dict, string key)
+	{
+		double value = 0.0;
+		if (!dict.TryGetValue(key, out value))
+		{
+			return 0.0;
+		}
+		return value;
+	}
+
+	public void CalcLeedWholeBuildingResults(AnalysisRunInfoLive runJobsInfo)
+	{
+		double num = 0.0;
+		double num2 = 0.0;
+		double num3 = 0.0;
+		double num4 = 0.0;
+		double num5 = 0.0;
+		double num6 = 0.0;
+		double num7 = 0.0;
+		double num8 = 0.0;
+		double num9 = 0.0;
+		double num10 = 0.0;
+		double num11 = 0.0;
+		double num12 = 0.0;
+		ICollection<ElementId> levelIdsWithResults = GetLevelIdsWithResults();
+		foreach (ElementId item in levelIdsWithResults)
+		{
+			if (!(_revitDocument.GetElement(item) is Level level))
+			{
+				continue;
+			}
+			if (runJobsInfo.LevelResults.TryGetValue(level.Id.Value, out var value) && value.TryGetValue("FloorAreaIncluded", out var value2) && value2 > 0.0)
+			{
+				num += TryGetDictDouble(value, "AMPercentBelow") * value2;
+				num2 += TryGetDictDouble(value, "AMPercentWithin") * value2;
+				num3 += TryGetDictDouble(value, "AMPercentAbove") * value2;
+				num4 += TryGetDictDouble(value, "PMPercentBelow") * value2;
+				num5 += TryGetDictDouble(value, "PMPercentWithin") * value2;
+				num6 += TryGetDictDouble(value, "PMPercentAbove") * value2;
+				num7 += TryGetDictDouble(value, "EitherPercentBelow") * value2;
+				num8 += TryGetDictDouble(value, "BothPercentWithin") * value2;
+				num9 += TryGetDictDouble(value, "EitherPercentAbove") * value2;
+				num10 += TryGetDictDouble(value, "AMAverage") * value2;
+				num11 += TryGetDictDouble(value, "PMAverage") * value2;
+				if (Math.Abs(num) > 0.0 || Math.Abs(num2) > 0.0 || Math.Abs(num3) > 0.0)
+				{
+					num12 += value2;
+				}
+			}
+		}
+		if (num12 > 0.0)
+		{
+			runJobsInfo.WholeBuildingResults[AnalysisInfo.IllumPercentBelowTime1] = num / num12;
+			runJobsInfo.WholeBuildingResults[AnalysisInfo.IllumPercentWithinTime1] = num2 / num12;
+			runJobsInfo.WholeBuildingResults[AnalysisInfo.IllumPercentAboveTime1] = num3 / num12;
+			runJobsInfo.WholeBuildingResults[AnalysisInfo.IllumPercentBelowTime2] = num4 / num12;
+			runJobsInfo.WholeBuildingResults[AnalysisInfo.IllumPercentWithinTime2] = num5 / num12;
+			runJobsInfo.WholeBuildingResults[AnalysisInfo.IllumPercentAboveTime2] = num6 / num12;
+			runJobsInfo.WholeBuildingResults[AnalysisInfo.IllumPercentBelowTimes] = num7 / num12;
+			runJobsInfo.WholeBuildingResults[AnalysisInfo.IllumPercentWithinTimes] = num8 / num12;
+			runJobsInfo.WholeBuildingResults[AnalysisInfo.IllumPercentAboveTimes] = num9 / num12;
+			runJobsInfo.WholeBuildingResults[AnalysisInfo.IllumAverageTime1] = num10 / num12;
+			runJobsInfo.WholeBuildingResults[AnalysisInfo.IllumAverageTime2] = num11 / num12;
+		}
+	}
+
+	public void CalcSdaAseWholeBuildingResults(AnalysisRunInfoLive runJobsInfo)
+	{
+		int aSEArPctThresh = runJobsInfo.ASEArPctThresh;
+		int sDA2PtThresh = runJobsInfo.SDA2PtThresh;
+		int sDA3PtThresh = runJobsInfo.SDA3PtThresh;
+		double num = 0.0;
+		double num2 = 0.0;
+		double num3 = 0.0;
+		double num4 = 0.0;
+		double num5 = 0.0;
+		double num6 = 0.0;
+		double num7 = 0.0;
+		double num8 = 0.0;
+		IEnumerable<RoomsWithElevation> roomsIncludedInDaylighting = GetRoomsIncludedInDaylighting(_viewSpd);
+		foreach (RoomsWithElevation item in roomsIncludedInDaylighting)
+		{
+			Room room = item.room;
+			if (!runJobsInfo.RoomResults.TryGetValue(room.Id.Value, out var value))
+			{
+				continue;
+			}
+			num4 += room.Area;
+			double num10 = TryGetDictDouble(value, "RoomPercentValSDAPass");
+			double num11 = TryGetDictDouble(value, "RoomPercentValASEFail");
+			num2 += num10 / 100.0 * room.Area;
+			num3 += num11 / 100.0 * room.Area;
+			if (num10 >= (double)sDA2PtThresh)
+			{
+				num5 += room.Area;
+				if (num10 >= (double)sDA3PtThresh)
+				{
+					num6 += room.Area;
+				}
+			}
+			if (num11 <= (double)aSEArPctThresh)
+			{
+				num += num10 / 100.0 * room.Area;
+				continue;
+			}
+			num8 += num10 / 100.0 * room.Area;
+			num7 += room.Area;
+		}
+		if (num4 > 0.0)
+		{
+			runJobsInfo.WholeBuildingResults[AnalysisInfo.DAPercentAreaRoomsSDA2] = num5 / num4 * 100.0;
+			runJobsInfo.WholeBuildingResults[AnalysisInfo.DAPercentAreaRoomsSDA3] = num6 / num4 * 100.0;
+			runJobsInfo.WholeBuildingResults[AnalysisInfo.DAPercentAreaRoomsFailingASE] = num7 / num4 * 100.0;
+			runJobsInfo.WholeBuildingResults[AnalysisInfo.DAPercentBuildingAreaPassingBoth] = num / num4 * 100.0;
+			runJobsInfo.WholeBuildingResults[AnalysisInfo.DAPercentBuildingAreaPassingSDA] = num2 / num4 * 100.0;
+			runJobsInfo.WholeBuildingResults[AnalysisInfo.DAPercentBuildingAreaFailingASE] = num3 / num4 * 100.0;
+			runJobsInfo.WholeBuildingResults[AnalysisInfo.DAPercentBldgAreaFailingAsePassingSda] = num8 / num4 * 100.0;
+		}
+		else
+		{
+			RDALogger.LogMessage(RDALogger.MainLog, "No Room area Included in " + MethodInfo.GetCurrentMethod().Name, 0);
+		}
+	}
+
+	public void CalcSolarAccessWholeBuildingResults(AnalysisRunInfoLive runJobsInfo)
+	{
+		int num = 0;
+		int num2 = 0;
+		IEnumerable<RoomsWithElevation> roomsIncludedInDaylighting = GetRoomsIncludedInDaylighting(_viewSpd);
+		int num3 = roomsIncludedInDaylighting.Count();
+		foreach (RoomsWithElevation item in roomsIncludedInDaylighting)
+		{
+			Room room = item.room;
+			if (runJobsInfo.RoomResults.TryGetValue(room.Id.Value, out var value))
+			{
+				int num4 = Convert.ToInt32(TryGetDictDouble(value, "RoomHoursValAboveSolarAccess"));
+				if (num4 >= runJobsInfo.SolarAccessMinimumNmHours)
+				{
+					num++;
+				}
+				if (num4 == 0)
+				{
+					num2++;
+				}
+			}
+			else
+			{
+				num3--;
+			}
+		}
+		runJobsInfo.WholeBuildingResults[AnalysisInfo.SolarAccessPercentPassing] = (double)num / (double)num3 * 100.0;
+		runJobsInfo.WholeBuildingResults[AnalysisInfo.SolarAccessPercentAtZero] = (double)num2 / (double)num3 * 100.0;
+	}
+
+	public List<RefObject> GetFloorDataForXML(IList<ElementId> floorIds)
+	{
+		List<RefObject> list = new List<RefObject>();
+		foreach (ElementId floorId in floorIds)
+		{
+			RefObject refObject = new RefObject();
+			refObject.ObjectId = floorId.ToString();
+			Floor floor = _revitDocument.GetElement(floorId) as Floor;
+			refObject.ObjectType = floor.Category.ToString();
+			refObject.ObjectName = floor.Name;
+			refObject.LevelId = floor.LevelId.ToString();
+			Level level = _revitDocument.GetElement(floor.LevelId) as Level;
+			refObject.LevelName = level.Name;
+			List<RefSurface> list2 = new List<RefSurface>();
+			IList<Reference> topFaces = HostObjectUtils.GetTopFaces(floor);
+			foreach (Reference item in topFaces)
+			{
+				if (_revitDocument.GetElement(item).GetGeometryObjectFromReference(item) is Face face)
+				{
+					List<PolyLoop> list3 = new List<PolyLoop>();
+					EdgeArrayArray edgeLoops = face.EdgeLoops;
+					foreach (EdgeArray item2 in edgeLoops)
+					{
+						List<CartesianPoint> list4 = new List<CartesianPoint>();
+						for (int i = 0; i < item2.Size; i++)
+						{
+							Edge edge = item2[i];
+							Curve curve = edge.AsCurveFollowingFace(face);
+							CartesianPoint item3 = new CartesianPoint(curve.GetEndPoint(0).X, curve.GetEndPoint(0).Y, curve.GetEndPoint(0).Z);
+							list4.Add(item3);
+							if (i == item2.Size - 1)
+							{
+								item3 = new CartesianPoint(curve.GetEndPoint(1).X, curve.GetEndPoint(1).Y, curve.GetEndPoint(1).Z);
+								list4.Add(item3);
+							}
+						}
+						list3.Add(new PolyLoop(list4));
+					}
+					list2.Add(new RefSurface(list3));
+				}
+			}
+			refObject.RefSurfaces = list2;
+			list.Add(refObject);
+		}
+		return list;
+	}
+
+	public void SaveResultSettingsForXML(AnalysisRunInfoLive runJobsInfo)
+	{
+		if (runJobsInfo.AnalysisRunData != null && runJobsInfo.AnalysisRunData.AnalysisResults.Count == 1)
+		{
+			AnalysisResult analysisResult = runJobsInfo.AnalysisRunData.AnalysisResults[0];
+			switch (runJobsInfo.AnalysisType)
+			{
+			case AnalysisType.DaylightFactor:
+				analysisResult.MinIllumThreshold = runJobsInfo.MinThreshold;
+				analysisResult.MaxIllumThreshold = runJobsInfo.MaxThreshold;
+				analysisResult.Percent1ptThreshold = 75;
+				analysisResult.Percent2ptThreshold = 90;
+				break;
+			case AnalysisType.Custom:
+			case AnalysisType.LEED2009:
+			case AnalysisType.LEEDv40:
+				analysisResult.MinIllumThreshold = runJobsInfo.MinThreshold;
+				analysisResult.MaxIllumThreshold = runJobsInfo.MaxThreshold;
+				analysisResult.Percent1ptThreshold = 75;
+				analysisResult.Percent2ptThreshold = 90;
+				break;
+			case AnalysisType.SolarAccess:
+				analysisResult.MinSolarAccessHours = runJobsInfo.SolarAccessMinimumNmHours;
+				analysisResult.DirectSolarIllumThreshold = runJobsInfo.SolarAccessIllumThreshold;
+				break;
+			case AnalysisType.sDA:
+			case AnalysisType.sDAinsight:
+				analysisResult.SdaIllumThreshold = runJobsInfo.SDAIllumThresh;
+				analysisResult.AseIllumThreshold = runJobsInfo.ASEIllumThresh;
+				analysisResult.SdaHrsThreshold = runJobsInfo.SDAPctHrThresh;
+				analysisResult.AseHrsThreshold = runJobsInfo.ASENumHrThresh;
+				analysisResult.Percent2ptThreshold = runJobsInfo.SDA2PtThresh;
+				analysisResult.Percent3ptThreshold = runJobsInfo.SDA3PtThresh;
+				analysisResult.PercentAseFailThreshold = runJobsInfo.ASEArPctThresh;
+				break;
+			}
+			switch (runJobsInfo.AnalysisType)
+			{
+			case AnalysisType.DaylightFactor:
+				break;
+			default:
+				return;
+			case AnalysisType.Custom:
+				analysisResult.ResultType = ThresholdResultsResources.AnalysisTypeForDisplayCustom;
+				break;
+			case AnalysisType.LEED2009:
+				analysisResult.ResultType = ThresholdResultsResources.AnalysisTypeForDisplayLEED2009;
+				break;
+			case AnalysisType.LEEDv40:
+				analysisResult.ResultType = ThresholdResultsResources.AnalysisTypeForDisplayLEEDv40o2;
+				break;
+			case AnalysisType.SolarAccess:
+				analysisResult.ResultType = ThresholdResultsResources.AnalysisTypeForDisplaySolarAccess;
+				break;
+			case AnalysisType.sDA:
+				analysisResult.ResultType = ThresholdResultsResources.AnalysisTypeForDisplayLEEDv40o1;
+				break;
+			case AnalysisType.sDAinsight:
+				analysisResult.ResultType = ThresholdResultsResources.AnalysisTypeForDisplaySDAforInsight;
+				break;
+			}
+		}
+	}
+
+	public void SaveLevelPointResultsForXML(AnalysisRunInfoLive runJobsInfo)
+	{
+		if (runJobsInfo.AnalysisRunData == null || runJobsInfo.AnalysisRunData.AnalysisResults.Count != 1)
+		{
+			return;
+		}
+		AnalysisResult analysisResult = runJobsInfo.AnalysisRunData.AnalysisResults[0];
+		List<BuildingLevel> buildingLevels = analysisResult.BuildingLevels;
+		foreach (KeyValuePair<ElementId, IList<ResultPointBase>> item in levelResultsMap)
+		{
+			if (_revitDocument.GetElement(item.Key) is Level level)
+			{
+				BuildingLevel buildingLevel = new BuildingLevel();
+				buildingLevel.Id = level.Id.ToString();
+				buildingLevel.Name = level.Name;
+				buildingLevel.Elevation = level.Elevation;
+				IList<ResultPointBase> value = item.Value;
+				for (int i = 0; i < value.Count; i++)
+				{
+					ResultPointBase baseRoomPt = value[i];
+					PointResult pointResult = GetPointResult(runJobsInfo.AnalysisType, baseRoomPt);
+					buildingLevel.PointResults.Add(pointResult);
+				}
+				if (runJobsInfo.LevelResults.TryGetValue(level.Id.Value, out var value2))
+				{
+					foreach (KeyValuePair<string, double> item2 in value2)
+					{
+						Result item3 = new Result(item2.Key, item2.Value);
+						buildingLevel.LevelResults.Add(item3);
+					}
+				}
+				buildingLevels.Add(buildingLevel);
+			}
+		}
+		foreach (KeyValuePair<string, double> wholeBuildingResult in runJobsInfo.WholeBuildingResults)
+		{
+			Result item4 = new Result(wholeBuildingResult.Key, wholeBuildingResult.Value);
+			analysisResult.BuildingResults.Add(item4);
+		}
+	}
+
+	public void SaveLevelRoomResultsForXML(AnalysisRunInfoLive runJobsInfo)
+	{
+		if (runJobsInfo.AnalysisRunData == null || runJobsInfo.AnalysisRunData.AnalysisResults.Count != 1)
+		{
+			return;
+		}
+		AnalysisResult analysisResult = runJobsInfo.AnalysisRunData.AnalysisResults[0];
+		List<BuildingLevel> buildingLevels = analysisResult.BuildingLevels;
+		foreach (BuildingLevel item2 in buildingLevels)
+		{
+			if (!ElementId.TryParse(item2.Id, out var id))
+			{
+				continue;
+			}
+			ICollection<ElementId> placedRoomIdsAtLevel = GetPlacedRoomIdsAtLevel(id);
+			foreach (ElementId item3 in placedRoomIdsAtLevel)
+			{
+				if (_revitDocument.GetElement(item3) is Room room)
+				{
+					RoomObject roomObject = new RoomObject();
+					roomObject.Id = room.Id.ToString();
+					roomObject.Name = room.Name;
+					roomObject.IncludeInDaylighting = SharedParamUtil.IsRoomIncludedInDaylighting(room);
+					roomObject.AutomatedShades = SharedParamUtil.GetAutomatedShades(room);
+					roomObject.RoomArea = room.Area;
+					IList<ResultPointBase> roomResultPoints = runJobsInfo.ResultsDataMgr.GetRoomResultPoints(item3);
+					if (roomResultPoints != null && roomResultPoints.Count > 0)
+					{
+						for (int i = 0; i < roomResultPoints.Count; i++)
+						{
+							ResultPointBase baseRoomPt = roomResultPoints[i];
+							PointResult pointResult = GetPointResult(runJobsInfo.AnalysisType, baseRoomPt);
+							roomObject.PointResults.Add(pointResult);
+						}
+					}
+					if (runJobsInfo.RoomResults.TryGetValue(item3.Value, out var value))
+					{
+						foreach (KeyValuePair<string, double> item4 in value)
+						{
+							Result item = new Result(item4.Key, item4.Value);
+							roomObject.Results.Add(item);
+						}
+					}
+					item2.Rooms.Add(roomObject);
+				}
+			}
+		}
+	}
+
+	public void SaveLevelFloorResultsForXML(AnalysisRunInfoLive runJobsInfo)
+	{
+		if (runJobsInfo.AnalysisRunData == null || runJobsInfo.AnalysisRunData.AnalysisResults.Count != 1)
+		{
+			return;
+		}
+		AnalysisResult analysisResult = runJobsInfo.AnalysisRunData.AnalysisResults[0];
+		List<BuildingLevel> buildingLevels = analysisResult.BuildingLevels;
+		foreach (BuildingLevel item2 in buildingLevels)
+		{
+			if (!ElementId.TryParse(item2.Id, out var id))
+			{
+				continue;
+			}
+			ICollection<Floor> floorsAtLevel = GetFloorsAtLevel(id, _viewSpd);
+			foreach (Floor item3 in floorsAtLevel)
+			{
+				if (item3 != null)
+				{
+					LevelRefObject levelRefObject = new LevelRefObject();
+					levelRefObject.Id = item3.Id.ToString();
+					IList<ResultPointBase> floorResultPoints = runJobsInfo.ResultsDataMgr.GetFloorResultPoints(item3.Id);
+					if (floorResultPoints != null && floorResultPoints.Count > 0)
+					{
+						for (int i = 0; i < floorResultPoints.Count; i++)
+						{
+							ResultPointBase baseRoomPt = floorResultPoints[i];
+							PointResult pointResult = GetPointResult(runJobsInfo.AnalysisType, baseRoomPt);
+							levelRefObject.PointResults.Add(pointResult);
+						}
+					}
+					if (runJobsInfo.FloorResults.TryGetValue(item3.Id.Value, out var value))
+					{
+						foreach (KeyValuePair<string, double> item4 in value)
+						{
+							Result item = new Result(item4.Key, item4.Value);
+							levelRefObject.Results.Add(item);
+						}
+					}
+					item2.LevelRefObjects.Add(levelRefObject);
+				}
+			}
+		}
+	}
+
+	private static PointResult GetPointResult(AnalysisType analysisType, ResultPointBase baseRoomPt)
+	{
+		PointResult pointResult = new PointResult(baseRoomPt.Location.X, baseRoomPt.Location.Y, baseRoomPt.Location.Z);
+		switch (analysisType)
+		{
+		case AnalysisType.Custom:
+		case AnalysisType.LEED2009:
+		case AnalysisType.LEEDv40:
+			if (baseRoomPt is DaylightingResultPoint daylightingResultPoint)
+			{
+				Result item = new Result
+				{
+					Name = ThresholdResultsResources.Illuminance1,
+					Description = ThresholdResultsResources.Illuminance1Desc,
+					Unit = ThresholdResultsResources.LUX,
+					Value = daylightingResultPoint.Illuminance1
+				};
+				pointResult.Values.Add(item);
+				Result item2 = new Result
+				{
+					Name = ThresholdResultsResources.Illuminance2,
+					Description = ThresholdResultsResources.Illuminance2Desc,
+					Unit = ThresholdResultsResources.LUX,
+					Value = daylightingResultPoint.Illuminance2
+				};
+				pointResult.Values.Add(item2);
+			}
+			break;
+		default:
+			if (analysisType == AnalysisType.DaylightFactor)
+			{
+				if (baseRoomPt is DaylightingResultPoint daylightingResultPoint2)
+				{
+					Result item3 = new Result
+					{
+						Name = ThresholdResultsResources.DaylightFactor1,
+						Description = ThresholdResultsResources.DaylightFactor1Desc,
+						Unit = ThresholdResultsResources.Percent,
+						Value = daylightingResultPoint2.Illuminance1
+					};
+					pointResult.Values.Add(item3);
+					Result item4 = new Result
+					{
+						Name = ThresholdResultsResources.DaylightFactor2,
+						Description = ThresholdResultsResources.DaylightFactor2Desc,
+						Unit = ThresholdResultsResources.Percent,
+						Value = daylightingResultPoint2.Illuminance2
+					};
+					pointResult.Values.Add(item4);
+				}
+			}
+			else if (analysisType == AnalysisType.SolarAccess)
+			{
+				if (baseRoomPt is AggregateResultPoint aggregateResultPoint)
+				{
+					Result item5 = new Result
+					{
+						Name = ThresholdResultsResources.DirectSunHours,
+						Description = ThresholdResultsResources.DirectSunHoursDesc,
+						Unit = ThresholdResultsResources.Hours,
+						Value = aggregateResultPoint.HoursAboveThreshold
+					};
+					pointResult.Values.Add(item5);
+				}
+			}
+			else if (baseRoomPt is AggregateSDAResultPoint aggregateSDAResultPoint)
+			{
+				Result item6 = new Result
+				{
+					Name = ThresholdResultsResources.SDAHours,
+					Description = ThresholdResultsResources.SDAHoursDesc,
+					Unit = ThresholdResultsResources.Hours,
+					Value = aggregateSDAResultPoint.HoursAboveSDAThreshold
+				};
+				Result item7 = new Result
+				{
+					Name = ThresholdResultsResources.ASEHours,
+					Description = ThresholdResultsResources.ASEHoursDesc,
+					Unit = ThresholdResultsResources.Hours,
+					Value = aggregateSDAResultPoint.HoursAboveASEThreshold
+				};
+				pointResult.Values.Add(item6);
+				pointResult.Values.Add(item7);
+			}
+			break;
+		}
+		return pointResult;
+	}
+}
