@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Configuration;
 using System.Reflection;
-using Autodesk.LightingAnalysis.Utility;
 
 namespace LightThresholds
 {

@@ -9,6 +9,7 @@ using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using ThresholdResults;
 using JobMonitor;
+using User = LightThresholds.Properties.Settings;
 
 namespace LightThresholds
 {

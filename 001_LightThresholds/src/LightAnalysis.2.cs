@@ -9,6 +9,7 @@ using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using InsightRaaS;
 using ThresholdResults;
+using User = LightThresholds.Properties.Settings;
 
 namespace LightThresholds
 {

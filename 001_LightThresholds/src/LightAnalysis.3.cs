@@ -1,6 +1,6 @@
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
-using Autodesk.LightingAnalysis.Utility;
+using User = LightThresholds.Properties.Settings;
 using System.Linq;
 using System.Windows.Forms;
 using System.IO;
@@ -14,7 +14,7 @@ using Environment = InsightRaaS.Environment;
 using Result = InsightRaaS.Result;
 using LAUtility;
 using InsightRaaS;
-using UI;
+using LightThresholds.UI;
 using JobMonitor;
 
 namespace LightThresholds

@@ -13,18 +13,13 @@ using CCManager;
 using ClimateData;
 using ThresholdResults;
 using System.Linq;
-using UI;
-using AnalysisTools;
-using UtilityWPF;
-using Mapping;
+using LightThresholds.UI;
 using System.Reflection;
 using System.IO;
 using JobMonitor;
 
 using static ThresholdResults.ModelUtil;
 using static ThresholdResults.ViewUtil;
-using static ThresholdResults.TimeUtil;
-using static ThresholdResults.ExportToCSV;
 
 
 namespace LightThresholds
@@ -100,17 +95,6 @@ namespace LightThresholds
 
 
 
-      public struct FloorsWithElevation
-      {
-         public Floor floor;
-         public double elevation;
-
-         public FloorsWithElevation(Floor flr, double elev)
-         {
-            floor = flr;
-            elevation = elev;
-         }
-      }
 
       public static IEnumerable<FloorsWithElevation> OrderFloorsByElevation(Document doc, ICollection<Floor> floors, bool descending = true)
       {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Reflection;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
-using Autodesk.LightingAnalysis.Utility;
+using User = LightThresholds.Properties.Settings;
 using Autodesk.Revit.UI.Selection;
 using LightThresholds.UI;
 using Autodesk.Revit.Attributes;
@@ -357,7 +357,7 @@ namespace LightThresholds
 
 
 					var sensorFloors = this.dataUtil.GetFloorsAtLevel(levelId, view, false);
-					var floorElevationsOrderedPairs = this.OrderFloorsByElevation(_revitDocument, sensorFloors, true);
+					var floorElevationsOrderedPairs = OrderFloorsByElevation(_revitDocument, sensorFloors, true);
 
 					foreach (var pair in floorElevationsOrderedPairs) {
 						var floor = pair.floor;

@@ -1,4 +1,4 @@
-using Autodesk.LightingAnalysis.Utility;
+using User = LightThresholds.Properties.Settings;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using ClimateData;
@@ -292,12 +292,12 @@ namespace LightThresholds
                                     break;
 
                                 case AnalysisType.SDA300_50:
-                                    hasClearDate = GetSpatialDaylightAutonomyEnvironments(load100Threshold: false);
+                                    hasClearDate = GetSpatialDaylightAutonomyEnvironments(special: false);
                                     break;
 
                                 case AnalysisType.SDA200_50_sDA300_05:
                                     includeTmyDate = true;
-                                    hasClearDate = GetSpatialDaylightAutonomyEnvironments(load100Threshold: includeTmyDate);
+                                    hasClearDate = GetSpatialDaylightAutonomyEnvironments(special: includeTmyDate);
                                     break;
 
                                 case AnalysisType.Leed3:

@@ -12,11 +12,10 @@ using Autodesk.Revit.UI.Events;
 using System.Reflection;
 using System.ComponentModel;
 using ClimateData;
-using Autodesk.LightingAnalysis.Utility;
-using Autodesk.LightingAnalysis.Utility.RevitRAASMessages;
+using User = LightThresholds.Properties.Settings;
 using InsightRaaS;
 
-using UI = TaskDialogEx.UI;
+using UI = LightThresholds.UI;
 
 namespace LightThresholds
 {

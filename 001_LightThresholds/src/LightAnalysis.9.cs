@@ -6,17 +6,16 @@ using System.Text;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using InsightRaaS;
-using InsightRaaS.Model;
 using JobMonitor;
 using LAUtility;
 using ThresholdResults;
-using UI;
+using LightThresholds.UI;
 
 namespace LightThresholds
 {
     public partial class LightAnalysis
     {
-        public static bool DoJobsComplete(Autodesk.Revit.DB.Document doc, AnalysisRunInfoLive runJobsInfo, bool fromGenerate)
+        public static bool DoJobsComplete(Autodesk.Revit.DB.Document doc, AnalysisRunInfoLive runJobsInfo, bool fromGenerate = false)
         {
             RDALogger.LogMessage(RDALogger.MainLog, MethodInfo.GetCurrentMethod().Name, 1);
             RDALogger.LogMessage(RDALogger.ProcLog, MethodInfo.GetCurrentMethod().Name, 1);

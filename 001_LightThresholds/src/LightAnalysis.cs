@@ -1,15 +1,10 @@
-using Autodesk.LightingAnalysis.CloudCredits;
-using Autodesk.LightingAnalysis.InsightRaaS;
-using Autodesk.LightingAnalysis.Utility;
 using Autodesk.Revit.DB;
 using LightThresholds.Properties;
 using LightThresholds.UI;
-using ModelData;
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
-using UserInterfaceUtility;
 
 namespace LightThresholds
 {

@@ -12,12 +12,11 @@ using System.Drawing;
 using System.Drawing.Imaging;
 
 using JobMonitor;
-using UserInterfaceUtility;
+using User = LightThresholds.Properties.Settings;
 using InsightRaaS;
 using ThresholdResults;
-using LayoutResults;
+using Result = Autodesk.Revit.UI.Result;
 
-using Autodesk.LightingAnalysis.Utility;
 
 namespace LightThresholds
 {
@@ -445,7 +444,7 @@ namespace LightThresholds
 
                         // regardless of previous we must update
                         bool resultsChanged = false;
-                        runJobsInfo.ResultsDataMgr.InitResults(runJobsInfo, isUIMode, ref resultsChanged, viewSpd, !downloadResults, savePointsResultsLocal);
+                        runJobsInfo.ResultsDataMgr.InitResults(runJobsInfo, isUIMode, out resultsChanged, viewSpd, !downloadResults, savePointsResultsLocal);
 
                         // given results we must now do any further calcs for them to be complete
                         // for LEED this is sensor selection and Daylight Autonomy calcs

@@ -8,11 +8,11 @@ using Autodesk.Revit.DB.ExtensibleStorage;
 using Autodesk.Revit.DB.Analysis;
 using Autodesk.Revit.UI;
 using InsightRaaS;
-using RDA = Autodesk.LightingAnalysis.Utility;
 using RTH = ThresholdResults;
 
 using User = LightThresholds.Properties.Settings;
 using TaskDialogEx = LightThresholds.UI.TaskDialogEx;
+using LightThresholds.UI;
 using Environment = InsightRaaS.Environment;
 
 namespace LightThresholds
@@ -133,7 +133,7 @@ namespace LightThresholds
                 transConvert.Start();
                 bool convertedModel1 = RTH.ExtensibleStorageUtil.ConvertDaylightingAnalysisInfo(document);
                 bool convertedModel3 = RTH.ExtensibleStorageUtil.ConvertLEEDParameterSchema(document);
-                bool convertedModel2 = RTH.ExtensibleStorageUtil.ConvertOldFloorJobInfo(document, ref datedDocument);
+                bool convertedModel2 = RTH.ExtensibleStorageUtil.ConvertOldFloorJobInfo(document, out datedDocument);
 
                 transConvert.Commit();
 
@@ -218,7 +218,7 @@ namespace LightThresholds
                     case RTH.AnalysisType.IlluminanceDFFuture:
                     case RTH.AnalysisType.IlluminanceStatic:
                     case RTH.AnalysisType.IlluminanceIESSky:
-                        RTH.ExtensibleStorageUtil.GetPendingAnalysisPlaneHeight(document, ref analysisPlaneHeight);
+                        RTH.ExtensibleStorageUtil.GetPendingAnalysisPlaneHeight(document, out analysisPlaneHeight);
                         environments = GetEnvironmentsFromPendingExtensibleStorageUtil(document, out userDefined);
                         break;
                     case RTH.AnalysisType.SolarAccess:
@@ -639,7 +639,7 @@ namespace LightThresholds
             catch (Exception ex)
             {
                 RTH.RDALogger.LogMessage(RTH.RDALogger.MainLog, "**Exception in " + System.Reflection.MethodBase.GetCurrentMethod().Name);
-                RTH.RDALogger.LogMessage(RTH.RDALogger.MainLog, string.Format(LightThresholdsResources.ExceptionLogMessage, ex.Message), isForDebugOnly: true);
+                RTH.RDALogger.LogMessage(RTH.RDALogger.MainLog, string.Format(LightThresholdsResources.ExceptionLogMessage, ex.Message));
             }
             return runJobsInfo;
         }
@@ -659,7 +659,7 @@ namespace LightThresholds
             string designOptionName = "";
             List<long> primaryDesignOptionIds = new List<long>();
             List<string> primaryDesignOptionNames = new List<string>();
-            RTH.LARDataAccess.GetSpdViewPhaseDOSettings(doc, ref phaseFilteredId, ref phaseFilteredName, ref phaseId, ref phaseName, ref designOptionId, ref designOptionName, ref primaryDesignOptionIds, ref primaryDesignOptionNames, timestamp);
+            RTH.LARDataAccess.GetSpdViewPhaseDOSettings(doc, out phaseFilteredId, out phaseFilteredName, out phaseId, out phaseName, out designOptionId, out designOptionName, out primaryDesignOptionIds, out primaryDesignOptionNames, timestamp);
             runJobsInfo.SpdPhaseFilterId = (doc.GetElement(new ElementId(phaseFilteredId)) == null) ? ElementId.InvalidElementId : new ElementId(phaseFilteredId);
             runJobsInfo.SpdPhaseFilterName = phaseFilteredName;
             runJobsInfo.SpdPhaseId = (doc.GetElement(new ElementId(phaseId)) == null) ? ElementId.InvalidElementId : new ElementId(phaseId);

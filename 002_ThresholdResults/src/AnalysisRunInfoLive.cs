@@ -12,7 +12,6 @@ using System.Linq;
 using static JobMonitor.JobBase;
 using ThresholdResults;
 using LAUtility;
-using System.Windows;
 
 namespace ThresholdResults
 {
@@ -89,7 +88,7 @@ namespace ThresholdResults
 			this.levelResults = new Dictionary<long, Dictionary<string, double>>();
 			this.roomResults = new Dictionary<long, Dictionary<string, double>>();
 			this.analysisRunData = new LAUtility.AnalysisRun();
-            this.listFont = null;
+            this.listFont = SystemFonts.DefaultFont;
         }
 
         public AnalysisRunInfoLive(AnalysisRunInfoLive runInfo)

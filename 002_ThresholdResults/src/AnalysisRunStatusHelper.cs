@@ -15,6 +15,23 @@ public enum MainProcessType {
     GenerateResultsStored = 8,
     ExportResultsCloud = 9,
     ExportResultsStored = 10,
+
+    // Names used by LightThresholds: aliases, and the flush of the logs after an analysis.
+    BASEVALUE = Default,
+    NONE = Default,
+    kNone = Default,
+    STARTUP = ViewList,
+    ERROR = Exception,
+    InitOnDocOpened = InitializeModel,
+    kLBSim = IdleProcesses,
+    Analysis = IdleProcesses,
+    PROC_NEW_ANALYSIS = RunNewAnalysis,
+    PROC_SELECT_ANALYSIS = GenerateResults,
+    VIEW_RESULTS_FROM_CLOUD = GenerateResultsCloud,
+    VIEW_RESULTS_IN_FROM_ACTIVE_MODEL = GenerateResultsStored,
+    PROC_RESULTS_FROM_CLOUD = ExportResultsCloud,
+    PROC_RESULTS_IN_FROM_ACTIVE_MODEL = ExportResultsStored,
+    PostAnalysis = 11,
 }
 
 /// <summary>
@@ -34,6 +51,33 @@ public enum AnalysisRunStatus {
     CompleteFailed,
     Paid,
     NonOwner,
+
+    // Names used by LightThresholds. What is stored is parsed back by LARDataAccess.GetRunStatusFromString,
+    // which knows only the values above, so every stored state is an alias of one of them.
+    Undetermined = NotStarted,
+    JobPending = Processing,
+    InProgress = Processing,
+    Pending = Processing,
+    Canceled = Processing,      // tested only to keep the status of a run still to be charged
+    READY_TO_PRESENT = Complete,
+    ReadyForDisplayResults = Complete,
+    Completed = Complete,
+    MissingResult = Complete,
+    CompletedWithWarnings = CompleteWithErrors,
+    CompletedWithErrors = CompleteWithErrors,
+    AnalysisComplete = CompleteWithErrors,
+    AnalysisRequestFailure = CompleteFailed,
+    Abandoned = CompleteFailed,
+    Deleted = CompleteFailed,
+    FAILED = CompleteFailed,
+    Error = CompleteFailed,
+
+    // States of the current session only (never set, or not stored).
+    UpdatingData = 7,
+    UNFINISHED = 8,
+    RenderingSubmitted = 9,
+    RenderingStarted = 10,
+    CompleteReconnectedSuccessful = 11,
 }
 
 public enum JobStatus {
@@ -43,6 +87,8 @@ public enum JobStatus {
     Complete,
     Canceled,
     Error,
+
+    Cancelled = Canceled,
 }
 
 /// <summary>
@@ -56,6 +102,13 @@ public enum AnalysisResultsStatus {
     ready, /* job completed and results are available */
     outdated, /* job was canceled, should not be displayed. Display previous results. */
     current, /* results display up to date information */
-    unpaid
+    unpaid,
+
+    // Values of the older DaylightStatus, read when older models are converted.
+    InValid = unavailable,
+    PendingRevitRun = pending,
+    Complete = ready,
+    IncompleteResults = outdated,
+    PendingCCReview = unpaid,
 
 }

@@ -6,8 +6,6 @@ using Autodesk.Revit.UI;
 using System.Reflection;
 using System.Diagnostics;
 using LAUtility;
-using LAUtility.ZipStore;
-using LAUtility.Util;
 using System.Collections.Generic;
 using System.Linq;
 using Autodesk.Revit.DB.Analysis;

@@ -1,4 +1,3 @@
-using Autodesk.LightingAnalysis.Utility;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Architecture;
 using InsightRaaS;

@@ -6,6 +6,7 @@ using Autodesk.Revit.DB.Architecture;
 using InsightRaaS;
 using LAUtility;
 using Autodesk.Revit.UI;
+using Result = InsightRaaS.Result;
 
 
 namespace ThresholdResults

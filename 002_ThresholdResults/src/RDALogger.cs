@@ -9,6 +9,15 @@ namespace ThresholdResults
 {
   public class RDALogger
   {
+    // Kinds of messages; a message's kind is given as its indent.
+    public enum MessageType
+    {
+      STARTUP = 0,
+      VERBOSE = 1,
+      COMMENTED = 2,
+      ERROR = 3
+    }
+
     static public RDALogger MainLog = null;
     static public RDALogger ProcLog = null;
     private StringBuilder logMessages = null;

@@ -1414,7 +1414,7 @@ public class ResultsDataUtil
 				double percentAboves;
 				double average;
 				double average2;
-				ResultCalcs.GetThresholdResults(floorResultPoints, applyAutomatedShades: false, runJobsInfo.MinThreshold, runJobsInfo.MaxThreshold, out percentBelow, out percentWithin, out percentAbove, out percentBelow2, out percentWithin2, out percentAbove2, out percentBelows, out percentWithins, out percentAboves, out average, out average2, num);
+				ResultCalcs.GetThresholdResults(floorResultPoints, automatedShades: false, runJobsInfo.MinThreshold, runJobsInfo.MaxThreshold, out percentBelow, out percentWithin, out percentAbove, out percentBelow2, out percentWithin2, out percentAbove2, out percentBelows, out percentWithins, out percentAboves, out average, out average2, num);
 				Dictionary<string, double> dictionary = new Dictionary<string, double>();
 				dictionary["AMPercentBelow"] = percentBelow;
 				dictionary["AMPercentWithin"] = percentWithin;

@@ -42,7 +42,7 @@ namespace ThresholdResults
             set { this.maxThreshold = value; }
         }
 
-        public static ViewSchedule GetLARSchedule(Document document, string scheduleName, bool clearSchedule)
+        public static ViewSchedule GetLARSchedule(Document document, string scheduleName, bool clearSchedule = false)
         {           
             ViewSchedule returnSchedule = null;
 

@@ -1,7 +1,6 @@
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Architecture;
 using LAUtility;
-using Autodesk.LightingAnalysis;
 using ThresholdResults;
 using System;
 using System.Collections.Generic;

@@ -1,5 +1,4 @@
 using Autodesk.Revit.DB;
-using Autodesk.RevitLighting.Utility;
 using InsightRaaS;
 using System;
 using System.Collections.Generic;
