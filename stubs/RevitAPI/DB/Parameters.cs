@@ -81,7 +81,8 @@ namespace Autodesk.Revit.DB
             const string view = "Autodesk.Revit.DB.View";
             Register(view, BuiltInParameter.VIEW_PHASE, "Phase", StorageType.ElementId,
                 defaultValue: e => e.Document?.Phases.LastPhaseId ?? ElementId.InvalidElementId);
-            Register(view, BuiltInParameter.VIEW_PHASE_FILTER, "Phase Filter", StorageType.ElementId);
+            Register(view, BuiltInParameter.VIEW_PHASE_FILTER, "Phase Filter", StorageType.ElementId,
+                defaultValue: e => e.Document?.AllElements.OfType<PhaseFilter>().FirstOrDefault()?.Id ?? ElementId.InvalidElementId);
 
             const string option = "Autodesk.Revit.DB.DesignOption";
             Register(option, BuiltInParameter.OPTION_NAME, "Name", StorageType.String, e => e.Name, (e, v) => e.Name = (string)v);

@@ -26,7 +26,7 @@ namespace CCManager
             { AnalysisQuality.QUARTER, "LightingAnalysis.Standard" },
         };
 
-        /// <summary>Credits charged per 1000 points, by quality (FREE costs nothing).</summary>
+        /// <summary>Credits charged per 1000 points, by quality (the stand-in gives no quality away for nothing).</summary>
         private static readonly Dictionary<AnalysisQuality, double> CreditsPerThousandPoints = new Dictionary<AnalysisQuality, double>
         {
             { AnalysisQuality.Low, 1.0 },
@@ -37,7 +37,7 @@ namespace CCManager
             { AnalysisQuality.SDA_Insight, 4.0 },
             { AnalysisQuality.SDA_HighRes, 8.0 },
             { AnalysisQuality.SDA_Insight_HighRes, 8.0 },
-            { AnalysisQuality.FREE, 0.0 },
+            { AnalysisQuality.FREE, 1.0 },
             { AnalysisQuality.FULL, 2.0 },
             { AnalysisQuality.HALF, 1.0 },
             { AnalysisQuality.QUARTER, 0.5 },
