@@ -48,6 +48,41 @@ namespace LightingAnalysis.Tests
             Assert.Equal((50.0, 0.0), (withinBoth, aboveEither));
         }
 
+        static AggregateSDAResultPoint SdaPoint(int x, int sdaHours, int aseHours)
+        {
+            return new AggregateSDAResultPoint(new XYZ(x, 0, 0)) { HoursSimulated = 3650, HoursAboveSDAThreshold = sdaHours, HoursAboveASEThreshold = aseHours };
+        }
+
+        [Fact]
+        public void RoomSdaPassAseFailAndBothPassFollowTheRunSettings()
+        {
+            // sDA: >= 50 % of hours (1825 of 3650 passes); ASE: fails from 250 of 3650 hours on
+            var points = new List<ResultPointBase> { SdaPoint(0, 2000, 100), SdaPoint(1, 1825, 250), SdaPoint(2, 1000, 0), SdaPoint(3, 3000, 249) };
+
+            Assert.True(ResultCalcs.GetSDARoomThresholdResults(points, out int sda, out int ase, out int both, new SDAResultSettings(50, 250, 10)));
+            Assert.Equal((75, 25, 0), (sda, ase, both));          // ASE fails on 25 % > 10 % of the area: nothing passes both
+
+            ResultCalcs.GetSDARoomThresholdResults(points, out sda, out ase, out both, new SDAResultSettings(50, 250, 25));
+            Assert.Equal((75, 25, 75), (sda, ase, both));         // 25 % <= 25 %: both = the sDA share
+
+            ResultCalcs.GetSDARoomThresholdResults(points, out sda, out ase, out both, new SDAResultSettings(60, 100, 80));
+            Assert.Equal((25, 75, 25), (sda, ase, both));         // the points take the run's thresholds, not their defaults
+        }
+
+        [Fact]
+        public void RoomSolarAccessCountsTheHoursAnyPointIsSunlit()
+        {
+            var a = new AggregateResultPoint(new XYZ(0, 0, 0));
+            var b = new AggregateResultPoint(new XYZ(1, 0, 0));
+            bool[] hoursA = { true, false, false, true, false }, hoursB = { false, false, true, true, false };
+            for (int h = 0; h < 5; h++) { a.SetHour(h, hoursA[h]); b.SetHour(h, hoursB[h]); }
+
+            Assert.True(ResultCalcs.GetSolarAccessRoomThresholdResults(new List<ResultPointBase> { a, b }, out int hours));
+            Assert.Equal(3, hours);
+            Assert.False(ResultCalcs.GetSolarAccessRoomThresholdResults(new List<ResultPointBase>(), out hours));
+            Assert.Equal(0, hours);
+        }
+
         [Fact]
         public void NoPointsGiveNoResult()
         {

@@ -123,7 +123,7 @@ namespace LightThresholds
             string docPath = _revitDocument.PathName;
             if (File.Exists(docPath))
             {
-                string infoPath = Path.GetDirectoryName(docPath) + "\\analysisInfo.json";
+                string infoPath = Path.Combine(Path.GetDirectoryName(docPath), "analysisInfo.json");
                 if (File.Exists(infoPath))
                 {
                     string info_json = File.ReadAllText(infoPath);

@@ -444,31 +444,31 @@ namespace LightThresholds
         {
             RTH.AnalysisType analysisType = RTH.AnalysisType.NoAnalysis;
 
-            if (analysisTypeString.CompareTo(RTH.AnalysisType.DirectIlluminance.ToString()) == 0)
+            if (analysisTypeString.CompareTo(nameof(RTH.AnalysisType.DirectIlluminance)) == 0)
             {
                 analysisType = RTH.AnalysisType.DirectIlluminance;
             }
-            else if (analysisTypeString.CompareTo(RTH.AnalysisType.DirectSunlight.ToString()) == 0)
+            else if (analysisTypeString.CompareTo(nameof(RTH.AnalysisType.DirectSunlight)) == 0)
             {
                 analysisType = RTH.AnalysisType.DirectSunlight;
             }
-            else if (analysisTypeString.CompareTo(RTH.AnalysisType.IlluminanceDaylightFactor.ToString()) == 0)
+            else if (analysisTypeString.CompareTo(nameof(RTH.AnalysisType.IlluminanceDaylightFactor)) == 0)
             {
                 analysisType = RTH.AnalysisType.IlluminanceDaylightFactor;
             }
-            else if (analysisTypeString.CompareTo(RTH.AnalysisType.IlluminanceDFFuture.ToString()) == 0)
+            else if (analysisTypeString.CompareTo(nameof(RTH.AnalysisType.IlluminanceDFFuture)) == 0)
             {
                 analysisType = RTH.AnalysisType.IlluminanceDFFuture;
             }
-            else if (analysisTypeString.CompareTo(RTH.AnalysisType.IlluminanceIESSky.ToString()) == 0)
+            else if (analysisTypeString.CompareTo(nameof(RTH.AnalysisType.IlluminanceIESSky)) == 0)
             {
                 analysisType = RTH.AnalysisType.IlluminanceIESSky;
             }
-            else if (analysisTypeString.CompareTo(RTH.AnalysisType.IlluminanceStatic.ToString()) == 0)
+            else if (analysisTypeString.CompareTo(nameof(RTH.AnalysisType.IlluminanceStatic)) == 0)
             {
                 analysisType = RTH.AnalysisType.IlluminanceStatic;
             }
-            else if (analysisTypeString.CompareTo(RTH.AnalysisType.SolarAccess.ToString()) == 0)
+            else if (analysisTypeString.CompareTo(nameof(RTH.AnalysisType.SolarAccess)) == 0)
             {
                 analysisType = RTH.AnalysisType.SolarAccess;
             }

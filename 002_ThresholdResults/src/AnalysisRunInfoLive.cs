@@ -1019,15 +1019,16 @@ namespace ThresholdResults
 				string sampleText = "*" + AnalysisUtil.AnalysisTypeDisplayNameMap[AnalysisType.sDAinsight] + removedId + "       ";
 				string runDescription = str4 + name + str3 + removedId + "       ";
 
-				Size sz1 = TextRenderer.MeasureText(sampleText, listFont, proposedSize, flags);
-				Size sz2 = TextRenderer.MeasureText(runDescription, listFont, proposedSize, flags);
+				// measured with an end mark: Mono's TextRenderer leaves trailing white space (the padding) out
+				Size sz1 = TextRenderer.MeasureText(sampleText + "|", listFont, proposedSize, flags);
+				Size sz2 = TextRenderer.MeasureText(runDescription + "|", listFont, proposedSize, flags);
 
 				str9 = removedId.ToString();
 				while (sz2.Width < sz1.Width)
 				{
 					str9 += removedId;
 					runDescription = str4 + name + str3 + str9 + "       ";
-					sz2 = TextRenderer.MeasureText(runDescription, listFont, proposedSize, flags);
+					sz2 = TextRenderer.MeasureText(runDescription + "|", listFont, proposedSize, flags);
 				}
 
 				str1 = runDescription + str2;

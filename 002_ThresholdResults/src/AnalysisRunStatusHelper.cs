@@ -58,11 +58,11 @@ public enum AnalysisRunStatus {
     JobPending = Processing,
     InProgress = Processing,
     Pending = Processing,
-    Canceled = Processing,      // tested only to keep the status of a run still to be charged
+    Canceled = Complete,        // tested only to keep a paid run's status when its jobs are reconnected
     READY_TO_PRESENT = Complete,
     ReadyForDisplayResults = Complete,
-    Completed = Complete,
-    MissingResult = Complete,
+    Completed = UpdatingData,   // all jobs reconnected complete: the run is still to be charged
+    MissingResult = AnalysisComplete,
     CompletedWithWarnings = CompleteWithErrors,
     CompletedWithErrors = CompleteWithErrors,
     AnalysisComplete = CompleteWithErrors,

@@ -104,7 +104,7 @@ namespace ThresholdResults
 			string revitModelPath = _revitDocument.PathName;
 			if ( File.Exists(revitModelPath) )
 			{
-				string analysisInfoFile = Path.GetDirectoryName(revitModelPath) + "\\" + ANALYSIS_INFO_FILE_NAME;
+				string analysisInfoFile = Path.Combine(Path.GetDirectoryName(revitModelPath), ANALYSIS_INFO_FILE_NAME);
 				if ( !File.Exists(analysisInfoFile) )
 				{
 					File.WriteAllText( analysisInfoFile, EXR.JSONHelper.ToJson(analysisInfo) );
@@ -128,7 +128,7 @@ namespace ThresholdResults
 
 			if ( File.Exists(jobResultsPath) && File.Exists(revitModelPath) )
 			{
-				string savedJobResultsPath = Path.GetDirectoryName(revitModelPath) + @"\" + Path.GetFileNameWithoutExtension(jobResultsPath) + SDF_RESULTS_INFO_EXT;
+				string savedJobResultsPath = Path.Combine(Path.GetDirectoryName(revitModelPath), Path.GetFileNameWithoutExtension(jobResultsPath) + SDF_RESULTS_INFO_EXT);
 				if ( !File.Exists(savedJobResultsPath) )
 				{
 					File.Copy(jobResultsPath, savedJobResultsPath);
@@ -155,7 +155,7 @@ namespace ThresholdResults
 			string revitModelPath = _revitDocument.PathName;
 			if ( File.Exists(revitModelPath) )
 			{
-				string savedJobResultsPath = Path.GetDirectoryName(revitModelPath) + @"\" + jobId + EXR_RESULTS_INFO_EXT;
+				string savedJobResultsPath = Path.Combine(Path.GetDirectoryName(revitModelPath), jobId + EXR_RESULTS_INFO_EXT);
 				if ( !File.Exists(savedJobResultsPath) )
 				{
 					string cleanedExrResults = CleanEXRResultsInfo(exrResults);

@@ -324,9 +324,7 @@ namespace ThresholdResults
                                                  Autodesk.Revit.DB.ExtensibleStorage.Schema oldLevelSchema,
                                                  Autodesk.Revit.DB.ExtensibleStorage.Schema newLevelSchema)
       {
-         Transaction t = new Transaction(document);
-         t.Start(ThresholdResultsResources.UpgradeResultsSchema);
-
+         // runs inside the caller's transaction (ModelDataUtil.DoModelCheck): a second one cannot be started
          foreach (ElementId elementId in input)
          {
             Element element = document.GetElement(elementId);
@@ -376,7 +374,6 @@ namespace ThresholdResults
             element.DeleteEntity(oldLevelSchema);
             element.SetEntity(newEntity);
          }
-         t.Commit();
       }
 
       public static bool InvalidateResultsAll(Autodesk.Revit.DB.Document revitDoc)

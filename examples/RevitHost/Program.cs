@@ -68,15 +68,44 @@ namespace RevitHost
                     exitCode = status == LightAnalysisCalculationStatus.Success ? 0 : 1;
                     break;
                 case "button":
-                case "journal":
-                    int idleSeconds = args[1] == "button" && args.Length > 2 ? int.Parse(args[2]) : 120;
-                    int presses = args[1] == "button" && args.Length > 3 ? int.Parse(args[3]) : 1;
+                    int idleSeconds = args.Length > 2 ? int.Parse(args[2]) : 120;
+                    int presses = args.Length > 3 ? int.Parse(args[3]) : 1;
                     for (int press = 0; press < presses; press++)
                     {
                         Result result = PressButton(addIn, uiApp);
                         exitCode = result == Result.Succeeded ? 0 : 1;
                         Idle(uiApp, idleSeconds);
                     }
+                    break;
+                case "journal":
+                    // Revit plays the journal back: the input recorded in it answers the add-in's dialogs, no user
+                    // does. The study's journal presses the button twice: "Run New Analysis" and Start (the add-in
+                    // takes the jobs' results from the study recorded beside the model), then the run's results
+                    // (the first run of the list, OK).
+                    int journalPress = 0;
+                    EventHandler playBack = (sender, e) =>
+                    {
+                        var shown = new System.Collections.Generic.List<System.Windows.Forms.Form>();
+                        foreach (System.Windows.Forms.Form form in System.Windows.Forms.Application.OpenForms)
+                            if (form.Visible && form.Modal)
+                                shown.Add(form);
+                        foreach (System.Windows.Forms.Form form in shown)
+                        {
+                            foreach (System.Windows.Forms.Control control in form.Controls)
+                                if (journalPress == 1 && form is LightThresholds.UI.AnalysisListSelect
+                                    && control is System.Windows.Forms.ListBox runList && runList.Items.Count > 1)
+                                    runList.SelectedIndex = 1;
+                            form.DialogResult = System.Windows.Forms.DialogResult.OK;
+                        }
+                    };
+                    System.Windows.Forms.Application.Idle += playBack;
+                    for (; journalPress < 2; journalPress++)
+                    {
+                        Result result = PressButton(addIn, uiApp);
+                        exitCode = result == Result.Succeeded ? 0 : 1;
+                        Idle(uiApp, 120);
+                    }
+                    System.Windows.Forms.Application.Idle -= playBack;
                     break;
                 default:
                     Console.WriteLine("unknown mode " + args[1]);

@@ -98,6 +98,7 @@ namespace Autodesk.Revit.DB
             Registration r = Find(updater.GetUpdaterId());
             if (r == null) registrations.Add(r = new Registration { Updater = updater });
             else if (r.Docs.Count == 0 || r.Docs.Contains(document)) throw new InvalidOperationException("The updater is already registered for this document.");
+            r.Updater = updater;    // the updater given last serves all its documents
             r.Docs.Add(document);
         }
 

@@ -102,7 +102,8 @@ namespace InsightRaaS
     /// <summary>Sky type (e.g. "Perez", "CIEClear", "DaylightFactor") and irradiances in W/m².</summary>
     public class SkyModel
     {
-        public string Type { get; set; }
+        /// <summary>Empty until set (callers read it with Type.ToString()).</summary>
+        public string Type { get; set; } = "";
         public double DNI { get; set; }
         public double DHI { get; set; }
         public double GHI { get; set; }

@@ -1,0 +1,60 @@
+using System;
+using System.IO;
+using Autodesk.Revit.DB;
+using Autodesk.Revit.UI;
+using User = LightThresholds.Properties.Settings;
+using Xunit;
+using RevitApplication = Autodesk.Revit.ApplicationServices.Application;
+
+// The add-in keeps its state in statics (as it does inside Revit): tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace LightingAnalysis.Tests
+{
+    /// <summary>
+    /// Does Revit's part for a test, as examples/RevitHost does: a host application with a copy of the
+    /// example model (examples/Office.rvt) open in a folder of its own, and default add-in settings.
+    /// </summary>
+    public sealed class TestHost : IDisposable
+    {
+        public string Folder { get; }
+        public string ModelPath { get; }
+        public UIApplication UIApp { get; }
+        public UIDocument UIDoc { get; private set; }
+        public Document Doc => UIDoc.Document;
+
+        public TestHost(string modelFile = "Office.rvt")
+        {
+            Folder = Path.Combine(Path.GetTempPath(), "LightingAnalysisTests", Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Folder);
+            ModelPath = Path.Combine(Folder, Path.GetFileName(modelFile));
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, modelFile), ModelPath);
+            Environment.SetEnvironmentVariable("LIGHTING_RAAS_RESULTS", Path.Combine(Folder, "raas"));
+
+            User.Default.Reset();
+            TaskDialog.ClearAnswers();
+            RevitApplication.ReplayingJournal = null;
+            LightThresholds.LightAnalysis.raas = null; // the rendering client belongs to one host application
+
+            UIApp = new UIApplication(new RevitApplication());
+            UIApp.ActiveAddInId = new AddInId(new Guid("5B0D2F4E-7A41-4C55-9A1B-3E5C4D2A9F10"));
+            UIDoc = UIApp.OpenAndActivateDocument(ModelPath);
+        }
+
+        /// <summary>Saves and closes the model, then opens it again, as a user reopening it would.</summary>
+        public void Reopen()
+        {
+            Doc.Save();
+            Doc.Close(false);
+            UIDoc = UIApp.OpenAndActivateDocument(ModelPath);
+        }
+
+        public void Dispose()
+        {
+            Doc.Close(false);
+            TaskDialog.ClearAnswers();
+            RevitApplication.ReplayingJournal = null;
+            try { Directory.Delete(Folder, true); } catch (IOException) { }
+        }
+    }
+}
