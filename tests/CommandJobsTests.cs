@@ -48,6 +48,22 @@ namespace LightingAnalysis.Tests
             Assert.Contains(values, v => v > 0);
         }
 
+        // A LEED 2009 run is generated as an illuminance run: its schedule gets the whole-building results.
+        [Fact]
+        public void AnalyzeLightingOfALeed2009RunFillsTheRoomSchedule()
+        {
+            using var host = new TestHost();
+            MeteringClient.GiveCredits(Environment.UserName, 100000);
+
+            var status = LightAnalysisCommand.AnalyzeLighting(host.UIApp,
+                new LightAnalysisSettings(AnalysisType.LEED2009, AnalysisQuality.High));
+
+            Assert.Equal(LightAnalysisCalculationStatus.Success, status);
+            string table = new FilteredElementCollector(host.Doc).OfClass(typeof(ViewSchedule)).Cast<ViewSchedule>()
+                .Single(v => v.Name.Contains("Rooms")).GetTableText();
+            Assert.Matches(@"(?i)both times: \d+%", table);   // the whole-building results
+        }
+
         [Fact]
         public void AnalyzeLightingOfAModelWithoutFloorsFailsWithItsErrorLine()
         {

@@ -312,7 +312,7 @@ namespace LightThresholds
                             case AnalysisType.Point:
                             case AnalysisType.Contour:
                             case AnalysisType.Daylight:
-                            case AnalysisType.SDA:
+                            case AnalysisType.LEED2009:
 
                                 paramUtil.SetupSharedParametersForLeed();
                                 ViewSchedule leedRoomSchedule = ScheduleUtilBase.GetLARSchedule(revitDoc, LightThresholdsResources.LEEDRoomScheduleName);
@@ -498,7 +498,7 @@ namespace LightThresholds
                             case AnalysisType.Point: // no longer used LEED Illuminance
                             case AnalysisType.Contour:// no longer used LEED Daylight Performance
                             case AnalysisType.Daylight: // no longer used LEED Direct Sunlight
-                            case AnalysisType.SDA:
+                            case AnalysisType.LEED2009:
                                 retVal = retVal && resultsMgr.DisplaySummary(resultsChanged, isUIMode);
                                 break;
                                     case AnalysisType.SolarAccess:

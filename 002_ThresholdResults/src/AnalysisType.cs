@@ -38,9 +38,9 @@ public enum AnalysisType {
     SDA = sDAinsight,
     SDA200_50_sDA300_05 = sDAinsight,
     DirectSunlight = sDAinsight,
+    Daylight2 = sDAinsight,
 
     // Names that are not analysis types of a run (only compared or passed for sky generation).
-    Daylight2 = 7,
     SPRING_SOLSTICE = 8,
     SUMMER_SOLSTICE = 9,
     SIMULATION = 10,
