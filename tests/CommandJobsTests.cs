@@ -84,12 +84,8 @@ namespace LightingAnalysis.Tests
         {
             using var host = new TestHost();
             MeteringClient.GiveCredits(Environment.UserName, 100000);
-            string message = "";
 
-            Result result;
-            using (new DialogDriver())
-                result = ((IExternalCommand)new LightAnalysisCommand()).Execute(
-                    new ExternalCommandData { Application = host.UIApp, View = host.UIDoc.ActiveView }, ref message, new ElementSet());
+            Result result = host.PressButton(form => WinForms.DialogResult.OK);   // Run New Analysis, Start
 
             Assert.Equal(Result.Succeeded, result);
             string run = Assert.Single(LARDataAccess.GetListOfStoredAnalysisRunTimeStamps(host.Doc));
@@ -164,33 +160,6 @@ namespace LightingAnalysis.Tests
             var failure = Assert.Throws<FileNotFoundException>(() => addIn.OnStartup(app));   // WPF is not part of Mono
             Assert.Contains("PresentationCore", failure.Message + failure.FileName);
             Assert.Equal(Result.Succeeded, addIn.OnShutdown(app));
-        }
-
-        /// <summary>Answers the add-in's Windows Forms dialogs: "Run New Analysis" + OK in the run list, Start in the settings.</summary>
-        sealed class DialogDriver : IDisposable
-        {
-            readonly System.Threading.Timer timer;
-
-            public DialogDriver() => timer = new System.Threading.Timer(_ => Answer(), null, 300, 300);
-
-            static void Answer()
-            {
-                foreach (WinForms.Form form in WinForms.Application.OpenForms.Cast<WinForms.Form>().ToArray())
-                {
-                    if (!form.Visible || !form.IsHandleCreated) continue;
-                    if (form is AnalysisListSelect list)
-                        list.BeginInvoke((Action)(() =>
-                        {
-                            var runs = list.Controls.OfType<WinForms.ListBox>().Single();
-                            runs.SelectedIndex = runs.Items.Cast<AnalysisRunInfoLive>().ToList().FindIndex(r => r.DocumentGuid == LightThresholdsResources.RunNewAnalysis);
-                            ((WinForms.IButtonControl)list.AcceptButton).PerformClick();
-                        }));
-                    else if (form is LeedAnalysisForm settings)
-                        settings.BeginInvoke((Action)(() => ((WinForms.IButtonControl)settings.AcceptButton).PerformClick()));
-                }
-            }
-
-            public void Dispose() => timer.Dispose();
         }
     }
 }

@@ -323,21 +323,7 @@ namespace LightingAnalysis.Tests
             ModelUtil._revitDocument = host.Doc;
             var analysis = new LightAnalysis(new LightAnalysisSettings(type, quality), true);
 
-            EventHandler answer = (sender, e) =>
-            {
-                foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
-                    if (form is AnalysisListSelect || form is LeedAnalysisForm)
-                        form.DialogResult = DialogResult.OK;
-            };
-            Application.Idle += answer;
-            try
-            {
-                Assert.Equal(LightAnalysisCalculationStatus.Success, analysis.RunAnalysis(host.UIApp));
-            }
-            finally
-            {
-                Application.Idle -= answer;
-            }
+            Assert.Equal(LightAnalysisCalculationStatus.Success, TestHost.AnswerDialogs(form => DialogResult.OK, () => analysis.RunAnalysis(host.UIApp)));
             return analysis;
         }
 

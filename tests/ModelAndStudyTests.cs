@@ -82,7 +82,7 @@ namespace LightingAnalysis.Tests
             }
 
             // The user starts the command on the older model and closes the run list.
-            Assert.Equal(Result.Succeeded, PressButton(host, form => DialogResult.Cancel));
+            Assert.Equal(Result.Succeeded, host.PressButton(form => DialogResult.Cancel));
 
             string stamp = Assert.Single(LARDataAccess.GetListOfStoredAnalysisRunTimeStamps(doc));
             Assert.StartsWith("10/25/2016 ", stamp);     // a historical run
@@ -115,7 +115,7 @@ namespace LightingAnalysis.Tests
             AnalysisRunInfoLive run = ReadyRun(host);
             host.Reopen();
 
-            Assert.Equal(Result.Succeeded, PressButton(host, form => DialogResult.Cancel));
+            Assert.Equal(Result.Succeeded, host.PressButton(form => DialogResult.Cancel));
 
             AnalysisRunInfoLive loaded = Assert.Single(LightAnalysis.AnalysisMgr.GetAllAnalysisRunInfosForDoc(host.Doc.GetHashCode()));
             Assert.NotSame(run, loaded);
@@ -164,7 +164,7 @@ namespace LightingAnalysis.Tests
                 File.Copy(file, Path.Combine(server.Folder, Path.GetFileName(file)));
             Autodesk.Revit.ApplicationServices.Application.ReplayingJournal = Path.Combine(server.Folder, "journal.txt");
 
-            Assert.Equal(Result.Succeeded, PressButton(server, form => DialogResult.OK));   // Run New Analysis, Start
+            Assert.Equal(Result.Succeeded, server.PressButton(form => DialogResult.OK));   // Run New Analysis, Start
 
             AnalysisRunInfoLive run = Assert.Single(LightAnalysis.AnalysisMgr.GetAllAnalysisRunInfosForDoc(server.Doc.GetHashCode()));
             Assert.Equal(AnalysisRunStatus.READY_TO_PRESENT, run.RunStatus);
@@ -174,7 +174,7 @@ namespace LightingAnalysis.Tests
             Assert.Equal(serviceFiles, Directory.GetFiles(Path.Combine(recording.Folder, "raas"), "*", SearchOption.AllDirectories).Length);   // nothing sent to the service
 
             // The journal then opens the run's results.
-            Assert.Equal(Result.Succeeded, PressButton(server, SelectFirstRun));
+            Assert.Equal(Result.Succeeded, server.PressButton(SelectFirstRun));
             Assert.Equal(run.GetAnalysisTimeStamp(), LARDataAccess.GetRunResultsInMemory(server.Doc));
             Assert.Contains(new FilteredElementCollector(server.Doc).OfClass(typeof(Autodesk.Revit.DB.Architecture.Room)).ToElements(),
                 room => room.LookupParameter(ResourcesNL.BothPercentWithin)?.AsDouble() > 0);
@@ -234,7 +234,7 @@ namespace LightingAnalysis.Tests
         static AnalysisRunInfoLive ReadyRun(TestHost host, AnalysisType type = AnalysisType.Custom)
         {
             MeteringClient.GiveCredits(Environment.UserName, 1000);
-            Assert.Equal(Result.Succeeded, PressButton(host, form =>
+            Assert.Equal(Result.Succeeded, host.PressButton(form =>
             {
                 if (form is LeedAnalysisForm)
                     form.Controls.OfType<ComboBox>().First().SelectedItem = AnalysisUtil.AnalysisTypeDisplayNameMap[type];
@@ -295,31 +295,6 @@ namespace LightingAnalysis.Tests
             SchemaBuilder builder = ExtensibleStorageUtil.CreatePublicSchemaBuilder(guid, name);
             addFields(builder);
             return builder.Finish();
-        }
-
-        /// <summary>
-        /// The ribbon button, with the add-in's forms answered as a user (or a replayed journal) would:
-        /// each form the add-in shows is closed with the answer given for it.
-        /// </summary>
-        static Result PressButton(TestHost host, Func<Form, DialogResult> answer)
-        {
-            EventHandler onIdle = (sender, e) =>
-            {
-                foreach (Form form in System.Windows.Forms.Application.OpenForms.Cast<Form>().ToList())
-                    if (form.Visible && form.Modal)
-                        form.DialogResult = answer(form);
-            };
-            System.Windows.Forms.Application.Idle += onIdle;
-            try
-            {
-                string message = "";
-                var data = new ExternalCommandData { Application = host.UIApp, View = host.UIDoc.ActiveView };
-                return ((IExternalCommand)new LightAnalysisCommand()).Execute(data, ref message, new ElementSet());
-            }
-            finally
-            {
-                System.Windows.Forms.Application.Idle -= onIdle;
-            }
         }
     }
 }

@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.Linq;
 using DialogResult = System.Windows.Forms.DialogResult;
 using Form = System.Windows.Forms.Form;
-using OpenForms = System.Windows.Forms.Application;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Architecture;
 using Autodesk.Revit.UI;
@@ -157,7 +156,7 @@ namespace LightingAnalysis.Tests
             System.Environment.SetEnvironmentVariable("LIGHTING_RAAS_RESULTS", System.IO.Path.Combine(first.Folder, "raas"));
             LightAnalysis.raas = null;
             Assert.False(next.UIApp.HasIdlingHandlers);
-            Assert.Equal(Autodesk.Revit.UI.Result.Succeeded, PressButton(next, f => DialogResult.Cancel));
+            Assert.Equal(Autodesk.Revit.UI.Result.Succeeded, next.PressButton(f => DialogResult.Cancel));
 
             AnalysisRunInfoLive run = LightAnalysis.AnalysisMgr.GetAllAnalysisRunInfosForDoc(next.Doc.GetHashCode()).Single();
             Assert.Equal(ts, run.GetAnalysisTimeStamp());
@@ -184,7 +183,7 @@ namespace LightingAnalysis.Tests
 
             using var next = new TestHost(first.ModelPath);      // the service no longer knows the jobs: they failed
             LightAnalysis.raas = null;
-            Assert.Equal(Autodesk.Revit.UI.Result.Succeeded, PressButton(next, f =>
+            Assert.Equal(Autodesk.Revit.UI.Result.Succeeded, next.PressButton(f =>
             {
                 if (f is AnalysisListSelect)
                     f.Controls.OfType<System.Windows.Forms.ListBox>().Single().SelectedIndex = 1; // the failed run
@@ -254,44 +253,13 @@ namespace LightingAnalysis.Tests
                 MeteringClient.DebitAccount(UserId, AnalysisQuality.Low, available * 1000, new string[0], out _, out _);
         }
 
-        /// <summary>The ribbon command in UI mode, its two dialogs answered as a user would.</summary>
-        static Autodesk.Revit.UI.Result PressButton(TestHost host, Func<Form, DialogResult> answer)
-        {
-            using (new DialogDriver(answer))
-                return new LightAnalysisCommand().DoExecute(host.UIApp, host.Doc, host.UIDoc.ActiveView);
-        }
-
         /// <summary>Submits a new analysis ("Run New Analysis", then Start with the default settings).</summary>
         static AnalysisRunInfoLive Submit(TestHost host)
         {
-            Assert.Equal(Autodesk.Revit.UI.Result.Succeeded, PressButton(host, f => DialogResult.OK));
+            Assert.Equal(Autodesk.Revit.UI.Result.Succeeded, host.PressButton(f => DialogResult.OK));
             AnalysisRunInfoLive run = LightAnalysis.AnalysisMgr.GetAllAnalysisRunInfosForDoc(host.Doc.GetHashCode()).First();
             Assert.NotEmpty(run.RDAJobMonitor.Jobs);
             return run;
-        }
-
-        /// <summary>Closes the add-in's Windows Forms dialogs with the given answer once they are shown.</summary>
-        sealed class DialogDriver : IDisposable
-        {
-            readonly System.Threading.Timer timer;
-
-            public DialogDriver(Func<Form, DialogResult> answer)
-            {
-                timer = new System.Threading.Timer(_ =>
-                {
-                    try
-                    {
-                        foreach (Form form in OpenForms.OpenForms.Cast<Form>().ToList())
-                        {
-                            if ((form is AnalysisListSelect || form is LeedAnalysisForm) && form.IsHandleCreated && form.Visible)
-                                form.BeginInvoke((Action)(() => form.DialogResult = answer(form)));
-                        }
-                    }
-                    catch (Exception) { }
-                }, null, 300, 300);
-            }
-
-            public void Dispose() => timer.Dispose();
         }
     }
 }

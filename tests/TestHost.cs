@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Windows.Forms;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using User = LightThresholds.Properties.Settings;
@@ -47,6 +49,31 @@ namespace LightingAnalysis.Tests
             Doc.Save();
             Doc.Close(false);
             UIDoc = UIApp.OpenAndActivateDocument(ModelPath);
+        }
+
+        /// <summary>
+        /// Runs an action that shows the add-in's Windows Forms dialogs, closing each dialog it shows with the
+        /// answer given for it, as a user (or a replayed journal) would.
+        /// </summary>
+        public static T AnswerDialogs<T>(Func<Form, DialogResult> answer, Func<T> action)
+        {
+            EventHandler onIdle = (sender, e) =>
+            {
+                foreach (Form form in System.Windows.Forms.Application.OpenForms.Cast<Form>().ToList())
+                    if (form.Visible && form.Modal)
+                        form.DialogResult = answer(form);
+            };
+            System.Windows.Forms.Application.Idle += onIdle;
+            try { return action(); }
+            finally { System.Windows.Forms.Application.Idle -= onIdle; }
+        }
+
+        /// <summary>The ribbon button (the command in UI mode), its dialogs answered.</summary>
+        public Result PressButton(Func<Form, DialogResult> answer)
+        {
+            string message = "";
+            var data = new ExternalCommandData { Application = UIApp, View = UIDoc.ActiveView };
+            return AnswerDialogs(answer, () => ((IExternalCommand)new LightThresholds.LightAnalysisCommand()).Execute(data, ref message, new ElementSet()));
         }
 
         public void Dispose()
