@@ -1,3 +1,4 @@
+using Autodesk.LightingAnalysis.Utility;
 using User = LightThresholds.Properties.Settings;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
