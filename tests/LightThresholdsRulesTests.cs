@@ -175,7 +175,7 @@ namespace LightingAnalysis.Tests
                 Assert.Equal(3600, analysis.GetTotalRenderPointsForPricing(AnalysisQuality.High, levels));
                 Assert.Equal(900, analysis.GetTotalRenderPointsForPricing(AnalysisQuality.Low, levels));
 
-                SpendAllCredits();
+                TestHost.SpendAllCredits();
                 Assert.True(analysis.GetCost(levels, AnalysisQuality.High, out int cost, out int available, out int totalAvailable, out bool hasService));
                 Assert.Equal((8, 0, 0, false), (cost, available, totalAvailable, hasService));   // 3600 points at 2 credits a 1000
 
@@ -194,7 +194,7 @@ namespace LightingAnalysis.Tests
             }
             finally
             {
-                SpendAllCredits();
+                TestHost.SpendAllCredits();
             }
         }
 
@@ -209,17 +209,17 @@ namespace LightingAnalysis.Tests
             analysis.GetCost(Levels(host), AnalysisQuality.High, out int cost, out _, out _, out _);
             try
             {
-                SpendAllCredits();
+                TestHost.SpendAllCredits();
                 MeteringClient.GiveCredits(UserId, cost + 1);
 
                 Finish(host, run);
 
                 Assert.Equal(AnalysisRunStatus.READY_TO_PRESENT, LARDataAccess.GetRunStatus(host.Doc, run.GetAnalysisTimeStamp()));
-                Assert.Equal(1, Credits());   // the price quoted before the run is what is debited
+                Assert.Equal(1, TestHost.Credits());   // the price quoted before the run is what is debited
             }
             finally
             {
-                SpendAllCredits();
+                TestHost.SpendAllCredits();
             }
         }
 
@@ -232,7 +232,7 @@ namespace LightingAnalysis.Tests
             analysis.GetCost(Levels(host), AnalysisQuality.High, out int cost, out _, out _, out _);
             try
             {
-                SpendAllCredits();
+                TestHost.SpendAllCredits();
                 MeteringClient.GiveCredits(UserId, cost - 1);
 
                 Finish(host, run);
@@ -244,11 +244,11 @@ namespace LightingAnalysis.Tests
                 Assert.All(stored, f => Assert.False(string.IsNullOrEmpty(f.JobPathInfo)));   // finalized: its results are kept
                 Assert.Contains(ts, LARDataAccess.GetListOfStoredAnalysisRunTimeStamps(host.Doc));
                 Assert.Same(run, RunOf(host));
-                Assert.Equal(cost - 1, Credits());
+                Assert.Equal(cost - 1, TestHost.Credits());
             }
             finally
             {
-                SpendAllCredits();
+                TestHost.SpendAllCredits();
             }
         }
 
@@ -264,7 +264,7 @@ namespace LightingAnalysis.Tests
             MeteringClient.GetJobPriceAndAvailableCredits(UserId, AnalysisQuality.High, pointsDone, out _, out _, out int partialCost, out _);
             try
             {
-                SpendAllCredits();
+                TestHost.SpendAllCredits();
                 MeteringClient.GiveCredits(UserId, fullCost + 1);
                 LoseJobsAtTheService(host, run, 1);
                 RevitTaskDialog.QueueAnswer(RevitTaskDialogResult.Yes);   // "process the partial results?"
@@ -273,11 +273,11 @@ namespace LightingAnalysis.Tests
 
                 Assert.Equal(AnalysisRunStatus.READY_TO_PRESENT, LARDataAccess.GetRunStatus(host.Doc, run.GetAnalysisTimeStamp()));
                 Assert.True(partialCost < fullCost);
-                Assert.Equal(fullCost + 1 - partialCost, Credits());
+                Assert.Equal(fullCost + 1 - partialCost, TestHost.Credits());
             }
             finally
             {
-                SpendAllCredits();
+                TestHost.SpendAllCredits();
             }
         }
 
@@ -291,7 +291,7 @@ namespace LightingAnalysis.Tests
                 AnalysisRunInfoLive run = RunOf(host);
                 try
                 {
-                    SpendAllCredits();
+                    TestHost.SpendAllCredits();
                     MeteringClient.GiveCredits(UserId, 100);
                     LoseJobsAtTheService(host, run, allLost ? run.RDAJobMonitor.Jobs.Count : 1);
                     if (!allLost)
@@ -301,11 +301,11 @@ namespace LightingAnalysis.Tests
 
                     Assert.DoesNotContain(run.GetAnalysisTimeStamp(), LARDataAccess.GetListOfStoredAnalysisRunTimeStamps(host.Doc));
                     Assert.Empty(LightAnalysis.AnalysisMgr.GetAllAnalysisRunInfosForDoc(host.Doc.GetHashCode()));
-                    Assert.Equal(100, Credits());
+                    Assert.Equal(100, TestHost.Credits());
                 }
                 finally
                 {
-                    SpendAllCredits();
+                    TestHost.SpendAllCredits();
                 }
             }
         }
@@ -340,8 +340,15 @@ namespace LightingAnalysis.Tests
         static void Finish(TestHost host, AnalysisRunInfoLive run)
         {
             new LightAnalysis(new LightAnalysisSettings(run.AnalysisType, run.JobQuality), false);
-            for (int poll = 0; poll < 4 && !run.RDAJobMonitor.Jobs.All(j => j.IsFinished); poll++)
+            // the job monitor also polls on its own: check once more after the jobs are seen finished
+            bool finished;
+            int poll = 0;
+            do
+            {
+                finished = run.RDAJobMonitor.Jobs.All(j => j.IsFinished);
                 LightAnalysis.OnIdleCheckForResults(host.UIApp, true, true);
+            }
+            while (!finished && ++poll < 5);
             Assert.All(run.RDAJobMonitor.Jobs, j => Assert.True(j.IsFinished));
         }
 
@@ -356,20 +363,6 @@ namespace LightingAnalysis.Tests
         {
             return new FilteredElementCollector(host.Doc).OfClass(typeof(Level)).Cast<Level>()
                 .Select(l => new DisplayLevel(l.Name, l.Elevation, l.Id)).ToList();
-        }
-
-        static int Credits()
-        {
-            MeteringClient.GetJobPriceAndAvailableCredits(UserId, AnalysisQuality.Low, 0, out int available, out _, out _, out _);
-            return available;
-        }
-
-        /// <summary>Leaves the account with no credits (whatever earlier tests gave): 1 credit a 1000 points at Low.</summary>
-        static void SpendAllCredits()
-        {
-            int credits = Credits();
-            if (credits > 0)
-                MeteringClient.DebitAccount(UserId, AnalysisQuality.Low, credits * 1000, new string[0], out _, out _);
         }
 
         static ClimateData.ClimateServerUtil Climate(AnalysisRunInfoLive run)

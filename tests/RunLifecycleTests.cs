@@ -34,7 +34,7 @@ namespace LightingAnalysis.Tests
         public void IdlingMonitorsTheSubmittedRunUntilItIsPaidAndReady()
         {
             using var host = new TestHost();
-            SpendAllCredits();
+            TestHost.SpendAllCredits();
             GiveCredits(10);
             AnalysisRunInfoLive run = Submit(host);
             string ts = run.GetAnalysisTimeStamp();
@@ -53,8 +53,8 @@ namespace LightingAnalysis.Tests
             Assert.Equal(run.RDAJobMonitor.Jobs.Select(j => j.Id),
                 LARDataAccess.GetFloorJobsInfos(host.Doc, ts, run._Version_).Select(f => f.JobId));
             Assert.Equal(AnalysisRunStatus.READY_TO_PRESENT, LARDataAccess.GetRunStatus(host.Doc, ts));
-            Assert.InRange(AvailableCredits(), 0, 9);            // charged
-            SpendAllCredits();
+            Assert.InRange(TestHost.Credits(), 0, 9);            // charged
+            TestHost.SpendAllCredits();
         }
 
         // Job 4, the charge: without credits the run waits ("pay later") and is charged once credits come;
@@ -64,7 +64,7 @@ namespace LightingAnalysis.Tests
         {
             using (var host = new TestHost())
             {
-                SpendAllCredits();
+                TestHost.SpendAllCredits();
                 AnalysisRunInfoLive run = Submit(host);
                 string ts = run.GetAnalysisTimeStamp();
                 PollUntilJobsFinished(host, run);
@@ -76,8 +76,8 @@ namespace LightingAnalysis.Tests
                 GiveCredits(10);
                 LightAnalysis.OnIdleCheckForResults(host.UIApp, forceUpdate: true, noDelay: true);
                 Assert.Equal(AnalysisRunStatus.READY_TO_PRESENT, LARDataAccess.GetRunStatus(host.Doc, ts));
-                Assert.InRange(AvailableCredits(), 0, 9);
-                SpendAllCredits();
+                Assert.InRange(TestHost.Credits(), 0, 9);
+                TestHost.SpendAllCredits();
             }
             using (var host = new TestHost())
             {
@@ -87,8 +87,8 @@ namespace LightingAnalysis.Tests
                 PollUntilJobsFinished(host, run);
 
                 Assert.NotEqual(AnalysisRunStatus.READY_TO_PRESENT, LARDataAccess.GetRunStatus(host.Doc, run.GetAnalysisTimeStamp()));
-                Assert.Equal(10, AvailableCredits());
-                SpendAllCredits();
+                Assert.Equal(10, TestHost.Credits());
+                TestHost.SpendAllCredits();
             }
         }
 
@@ -97,12 +97,12 @@ namespace LightingAnalysis.Tests
         public void ResultsOfAPaidRunAreGeneratedIntoTheModel()
         {
             using var host = new TestHost();
-            SpendAllCredits();
+            TestHost.SpendAllCredits();
             GiveCredits(10);
             AnalysisRunInfoLive run = Submit(host);
             string ts = run.GetAnalysisTimeStamp();
             PollUntilJobsFinished(host, run);
-            SpendAllCredits();
+            TestHost.SpendAllCredits();
 
             Assert.Equal(LightAnalysisCalculationStatus.Success, RunForCaller(host)); // the most recent run: generate it
 
@@ -128,7 +128,7 @@ namespace LightingAnalysis.Tests
         public void AnUnpaidRunGetsNoResults()
         {
             using var host = new TestHost();
-            SpendAllCredits();
+            TestHost.SpendAllCredits();
             AnalysisRunInfoLive run = Submit(host);
             string ts = run.GetAnalysisTimeStamp();
             PollUntilJobsFinished(host, run);
@@ -164,11 +164,11 @@ namespace LightingAnalysis.Tests
             Assert.Equal(jobIds, run.RDAJobMonitor.Jobs.Select(j => j.Id));
             Assert.True(next.UIApp.HasIdlingHandlers);
 
-            SpendAllCredits();
+            TestHost.SpendAllCredits();
             GiveCredits(10);
             PollUntilJobsFinished(next, run);                    // and monitored to the end
             Assert.Equal(AnalysisRunStatus.READY_TO_PRESENT, LARDataAccess.GetRunStatus(next.Doc, ts));
-            SpendAllCredits();
+            TestHost.SpendAllCredits();
         }
 
         // Job 7: a run whose jobs failed is removed when the user picks it and answers Yes.
@@ -237,21 +237,7 @@ namespace LightingAnalysis.Tests
             Assert.All(run.RDAJobMonitor.Jobs, j => Assert.True(j.IsFinished));
         }
 
-        static int AvailableCredits()
-        {
-            MeteringClient.GetJobPriceAndAvailableCredits(UserId, AnalysisQuality.Low, 0, out int available, out _, out _, out _);
-            return available;
-        }
-
         static void GiveCredits(double credits) => MeteringClient.GiveCredits(UserId, credits);
-
-        /// <summary>Leaves the account with no whole credit (spends what earlier tests left).</summary>
-        static void SpendAllCredits()
-        {
-            int available = AvailableCredits();
-            if (available > 0)
-                MeteringClient.DebitAccount(UserId, AnalysisQuality.Low, available * 1000, new string[0], out _, out _);
-        }
 
         /// <summary>Submits a new analysis ("Run New Analysis", then Start with the default settings).</summary>
         static AnalysisRunInfoLive Submit(TestHost host)

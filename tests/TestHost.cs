@@ -51,6 +51,21 @@ namespace LightingAnalysis.Tests
             UIDoc = UIApp.OpenAndActivateDocument(ModelPath);
         }
 
+        /// <summary>The whole credits of the local user's account at the credit stand-in.</summary>
+        public static int Credits()
+        {
+            CCManager.MeteringClient.GetJobPriceAndAvailableCredits(Environment.UserName, CCManager.AnalysisQuality.Low, 0, out int available, out _, out _, out _);
+            return available;
+        }
+
+        /// <summary>Leaves the account with no whole credit (spends what earlier tests gave): 1 credit a 1000 points at Low.</summary>
+        public static void SpendAllCredits()
+        {
+            int credits = Credits();
+            if (credits > 0)
+                CCManager.MeteringClient.DebitAccount(Environment.UserName, CCManager.AnalysisQuality.Low, credits * 1000, new string[0], out _, out _);
+        }
+
         /// <summary>
         /// Runs an action that shows the add-in's Windows Forms dialogs, closing each dialog it shows with the
         /// answer given for it, as a user (or a replayed journal) would.

@@ -128,6 +128,11 @@ namespace Autodesk.Revit.DB
 
         internal readonly Dictionary<long, Element> ElementTable = new Dictionary<long, Element>();
 
+        // The add-in keys its runs by the document's hash code: each open document gets its own.
+        static int openedDocuments;
+        readonly int hashCode = System.Threading.Interlocked.Increment(ref openedDocuments);
+        public override int GetHashCode() => hashCode;
+
         public string PathName { get; internal set; } = "";
         public string Title => string.IsNullOrEmpty(PathName) ? "Project1" : Path.GetFileNameWithoutExtension(PathName);
 
