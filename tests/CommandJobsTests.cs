@@ -10,6 +10,7 @@ using LightThresholds;
 using LightThresholds.UI;
 using ThresholdResults;
 using Xunit;
+using User = LightThresholds.Properties.Settings;
 
 namespace LightingAnalysis.Tests
 {
@@ -62,6 +63,29 @@ namespace LightingAnalysis.Tests
             string table = new FilteredElementCollector(host.Doc).OfClass(typeof(ViewSchedule)).Cast<ViewSchedule>()
                 .Single(v => v.Name.Contains("Rooms")).GetTableText();
             Assert.Matches(@"(?i)both times: \d+%", table);   // the whole-building results
+        }
+
+        // A new user's settings: the run saves and reloads them first and keeps their dates and texts, so a
+        // Solar Access run on 21 December finds its hours of sun.
+        [Fact]
+        public void AnalyzeLightingOfASolarAccessRunOnANewUsersSettingsStoresTheRoomsSolarAccess()
+        {
+            using var host = new TestHost();
+            MeteringClient.GiveCredits(Environment.UserName, 100000);
+            string settingsFolder = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
+            foreach (string file in Directory.GetFiles(settingsFolder, "user.config", SearchOption.AllDirectories)
+                .Where(f => Path.GetFileName(Path.GetDirectoryName(f)).StartsWith(typeof(TestHost).Assembly.GetName().Name)))
+                File.Delete(file);   // the test runner's saved settings: none, as for a new user
+            User.Default.Reload();
+
+            var status = LightAnalysisCommand.AnalyzeLighting(host.UIApp,
+                new LightAnalysisSettings(AnalysisType.SolarAccess, AnalysisQuality.SolarAccess));
+
+            Assert.Equal((new DateTime(2010, 12, 21), new DateTime(2010, 9, 21, 9, 0, 0), "Perez", "lux"),
+                (User.Default.SolarAccessDate, User.Default.AnalysisTime1, User.Default.SkyModel, User.Default.ThresholdUnit));
+            Assert.Equal(LightAnalysisCalculationStatus.Success, status);
+            host.Reopen();
+            Assert.Contains(Rooms(host.Doc), r => r.LookupParameter(ResourcesNL.RoomHoursValAboveSolarAccess)?.AsInteger() > 0);
         }
 
         [Fact]

@@ -15,6 +15,17 @@ namespace LightThresholds.Properties
             }
         }
 
+        /// <summary>
+        /// Sets each value to itself before saving: Mono writes a value that was only read (a default) as an
+        /// empty text, which reads back as 1 January of year 1 or an empty string.
+        /// </summary>
+        public override void Save()
+        {
+            foreach (global::System.Configuration.SettingsProperty property in Properties)
+                this[property.Name] = this[property.Name];
+            base.Save();
+        }
+
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("32")]
         public int AnalysisPlaneHeight
