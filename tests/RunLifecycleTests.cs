@@ -199,16 +199,27 @@ namespace LightingAnalysis.Tests
         public void CancellingARunningAnalysisCancelsItsJobsAndRemovesTheRun()
         {
             using var host = new TestHost();
+            TestHost.SpendAllCredits();
+            GiveCredits(10);
             AnalysisRunInfoLive run = Submit(host);
-            LightAnalysis.OnIdleCheckForResults(host.UIApp, forceUpdate: true, noDelay: true); // running
+            LightAnalysis.OnIdleCheckForResults(host.UIApp, forceUpdate: false, noDelay: true); // the jobs stored, queued
             string ts = run.GetAnalysisTimeStamp();
 
             TaskDialog.QueueAnswer(TaskDialogResult.CommandLink2); // cancel the analysis
-            Assert.Equal(PendingAnalysisResponse.cancelAnalysis, LightAnalysis.DisplayAnalysisPendingTaskDialog(host.Doc, run));
+            Assert.Equal(Autodesk.Revit.UI.Result.Succeeded, host.PressButton(f =>
+            {
+                if (f is AnalysisListSelect)
+                    f.Controls.OfType<System.Windows.Forms.ListBox>().Single().SelectedIndex = 1; // the running run
+                return DialogResult.OK;
+            }));
 
             Assert.All(run.RDAJobMonitor.Jobs, j => Assert.Equal(JobBase.CompletionState.Canceled, j.CurrentCompletionState));
+            var service = new InsightRaaS.RaaSClient(host.UIApp);
+            Assert.All(run.RDAJobMonitor.Jobs, j => Assert.Equal(InsightRaaS.RaasJob.RemoteStatus.Canceled, service.ReconnectToJob(j.Id, null)));
+            Assert.Equal(10, TestHost.Credits());
             Assert.DoesNotContain(ts, LARDataAccess.GetListOfStoredAnalysisRunTimeStamps(host.Doc));
             Assert.DoesNotContain(run, LightAnalysis.AnalysisMgr.GetAllAnalysisRunInfosForDoc(host.Doc.GetHashCode()));
+            TestHost.SpendAllCredits();
         }
 
         // ---- helpers ----

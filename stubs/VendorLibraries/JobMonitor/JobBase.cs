@@ -10,7 +10,11 @@ namespace JobMonitor
     /// </summary>
     public abstract class JobBase
     {
-        /// <summary>Where a job stands. Unknown (the default) means its state could not be learnt.</summary>
+        /// <summary>
+        /// Where a job stands. Unknown (the default) means its state could not be learnt. A job still queued
+        /// is NotStarted, one running is Pending; callers of several generations read these as Queued or
+        /// Abandon, and Active or Undetermined.
+        /// </summary>
         public enum CompletionState
         {
             Unknown,
@@ -22,12 +26,12 @@ namespace JobMonitor
             Downloaded,
             Reconnected,
             Canceled,
-            Abandon,
             Error,
             Failed = Error,
-            Undetermined,
             Queued = NotStarted,
-            Active = Pending
+            Active = Pending,
+            Abandon = NotStarted,
+            Undetermined = Pending
         }
 
         /// <param name="id">The job's id; empty until the service has given one.</param>
@@ -52,7 +56,7 @@ namespace JobMonitor
         /// <summary>The monitor the job was made for (may be null).</summary>
         public JobMonitor Monitor { get; }
 
-        /// <summary>True when the job can move no further: Complete, Downloaded, Canceled, Abandon, Error or Failed.</summary>
+        /// <summary>True when the job can move no further: Complete, Downloaded, Canceled, Error or Failed.</summary>
         public bool IsFinished
         {
             get
@@ -62,7 +66,6 @@ namespace JobMonitor
                     case CompletionState.Complete:
                     case CompletionState.Downloaded:
                     case CompletionState.Canceled:
-                    case CompletionState.Abandon:
                     case CompletionState.Error:
                         return true;
                     default:
