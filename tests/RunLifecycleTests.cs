@@ -206,8 +206,10 @@ namespace LightingAnalysis.Tests
             string ts = run.GetAnalysisTimeStamp();
 
             TaskDialog.QueueAnswer(TaskDialogResult.CommandLink2); // cancel the analysis
+            var shown = new System.Collections.Generic.List<Form>();
             Assert.Equal(Autodesk.Revit.UI.Result.Succeeded, host.PressButton(f =>
             {
+                shown.Add(f);
                 if (f is AnalysisListSelect)
                     f.Controls.OfType<System.Windows.Forms.ListBox>().Single().SelectedIndex = 1; // the running run
                 return DialogResult.OK;
@@ -217,6 +219,7 @@ namespace LightingAnalysis.Tests
             var service = new InsightRaaS.RaaSClient(host.UIApp);
             Assert.All(run.RDAJobMonitor.Jobs, j => Assert.Equal(InsightRaaS.RaasJob.RemoteStatus.Canceled, service.ReconnectToJob(j.Id, null)));
             Assert.Equal(10, TestHost.Credits());
+            Assert.DoesNotContain(shown, f => f is SummaryForm);   // no results of the cancelled run
             Assert.DoesNotContain(ts, LARDataAccess.GetListOfStoredAnalysisRunTimeStamps(host.Doc));
             Assert.DoesNotContain(run, LightAnalysis.AnalysisMgr.GetAllAnalysisRunInfosForDoc(host.Doc.GetHashCode()));
             TestHost.SpendAllCredits();

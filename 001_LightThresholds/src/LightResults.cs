@@ -226,6 +226,7 @@ namespace LightThresholds
                                 {
                                     case PendingAnalysisResponse.quitPlugin:
                                     case PendingAnalysisResponse.waitForAnalysis:
+                                    case PendingAnalysisResponse.cancelAnalysis:
                                         {
                                             generateResults = false;
                                             break;
