@@ -4,6 +4,9 @@
 //   RevitHost.exe <model> button [idle-seconds] [presses]   the ribbon button (UI mode: dialogs need a display)
 //   RevitHost.exe <model> analyze <type> <quality> [wait-seconds]   a calling program's run (AnalyzeLighting)
 //   RevitHost.exe <model> journal <journal-file>           the ribbon button while replaying a journal
+//   RevitHost.exe <model> command <class> [<class> ...]    external commands of the add-in, by class name, in turn
+//
+// The user answers the task dialogs on standard input (a choice's name; an empty line takes the default).
 using System;
 using System.Diagnostics;
 using System.Threading;
@@ -22,10 +25,11 @@ namespace RevitHost
         {
             if (args.Length < 2)
             {
-                Console.WriteLine("usage: RevitHost <model> button [idle-seconds] [presses] | analyze <type> <quality> | journal <journal-file>");
+                Console.WriteLine("usage: RevitHost <model> button [idle-seconds] [presses] | analyze <type> <quality> | journal <journal-file> | command <class>...");
                 return 2;
             }
 
+            TaskDialog.AnswerFromInput = true;
             var uiApp = new UIApplication(new RevitApplication());
             uiApp.ActiveAddInId = new AddInId(new Guid("5B0D2F4E-7A41-4C55-9A1B-3E5C4D2A9F10"));
             var uiControlled = new UIControlledApplication(uiApp);
@@ -106,6 +110,16 @@ namespace RevitHost
                         Idle(uiApp, 120);
                     }
                     System.Windows.Forms.Application.Idle -= playBack;
+                    break;
+                case "command":
+                    // Revit makes each command from the class the add-in manifest names, as the user runs it
+                    for (int i = 2; i < args.Length; i++)
+                    {
+                        Type commandClass = typeof(LightAnalysisCommand).Assembly.GetType(args[i], true);
+                        Result result = PressButton((IExternalCommand)Activator.CreateInstance(commandClass), uiApp);
+                        exitCode = result == Result.Succeeded ? 0 : 1;
+                        Idle(uiApp, 120);
+                    }
                     break;
                 default:
                     Console.WriteLine("unknown mode " + args[1]);

@@ -1,6 +1,8 @@
 // Stand-in for Autodesk Revit's API: TaskDialog. Show() writes the dialog to the console and returns the next
-// answer queued with QueueAnswer; with none queued, its DefaultButton; else the first choice it offers, in this
-// order: the first command link, then Ok, Yes, Retry, Close, No, Cancel; a dialog with no buttons answers Close.
+// answer queued with QueueAnswer; with none queued and AnswerFromInput set (by the host), the answer the user
+// types on standard input (a choice's name, such as CommandLink2, Yes or No); else (an empty line, the end of
+// input) its DefaultButton; else the first choice it offers, in this order: the first command link, then Ok,
+// Yes, Retry, Close, No, Cancel; a dialog with no buttons answers Close.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -24,6 +26,9 @@ namespace Autodesk.Revit.UI
 
         /// <summary>Stand-in only: forgets answers not used yet.</summary>
         public static void ClearAnswers() => answers.Clear();
+
+        /// <summary>Stand-in only: the user answers each dialog on standard input (the host sets it).</summary>
+        public static bool AnswerFromInput { get; set; }
 
         public TaskDialog(string title) { Title = title ?? ""; }
 
@@ -59,10 +64,28 @@ namespace Autodesk.Revit.UI
             Write("  [ ] ", VerificationText);
             Write("  ", FooterText);
 
-            TaskDialogResult answer = answers.Count > 0 ? answers.Dequeue() : DefaultButton != TaskDialogResult.None ? DefaultButton : FirstChoice();
+            TaskDialogResult answer = answers.Count > 0 ? answers.Dequeue() : ReadAnswer() ?? (DefaultButton != TaskDialogResult.None ? DefaultButton : FirstChoice());
             Console.WriteLine("  -> " + answer);
             return answer;
         }
+
+        /// <summary>The choice the user types; null for an empty line or the end of input.</summary>
+        TaskDialogResult? ReadAnswer()
+        {
+            while (AnswerFromInput)
+            {
+                Console.Write("  Answer (empty: default): ");
+                string line = Console.In.ReadLine()?.Trim();
+                if (string.IsNullOrEmpty(line)) return null;
+                if (Enum.TryParse(line, true, out TaskDialogResult typed) && Offers(typed)) return typed;
+                Console.WriteLine("  Not a choice of this dialog: " + line);
+            }
+            return null;
+        }
+
+        bool Offers(TaskDialogResult choice) => links.ContainsKey((TaskDialogCommandLinkId)(int)choice)
+            || (Enum.TryParse(choice.ToString(), out TaskDialogCommonButtons button) && (CommonButtons & button) != 0)
+            || choice == FirstChoice();
 
         TaskDialogResult FirstChoice()
         {
