@@ -174,7 +174,7 @@ namespace LightingAnalysis.Tests
             Assert.Equal(serviceFiles, Directory.GetFiles(Path.Combine(recording.Folder, "raas"), "*", SearchOption.AllDirectories).Length);   // nothing sent to the service
 
             // The journal then opens the run's results.
-            Assert.Equal(Result.Succeeded, server.PressButton(SelectFirstRun));
+            Assert.Equal(Result.Succeeded, server.PressButton(TestHost.SelectFirstRun));
             Assert.Equal(run.GetAnalysisTimeStamp(), LARDataAccess.GetRunResultsInMemory(server.Doc));
             Assert.Contains(new FilteredElementCollector(server.Doc).OfClass(typeof(Autodesk.Revit.DB.Architecture.Room)).ToElements(),
                 room => room.LookupParameter(ResourcesNL.BothPercentWithin)?.AsDouble() > 0);
@@ -277,14 +277,6 @@ namespace LightingAnalysis.Tests
         {
             using var stream = File.OpenRead(Path.Combine(folder, "analysisInfo.json"));
             return (RecordedAnalysisInfo)new System.Runtime.Serialization.Json.DataContractJsonSerializer(typeof(RecordedAnalysisInfo)).ReadObject(stream);
-        }
-
-        /// <summary>The run list: the first run (after "Run New Analysis"), processed.</summary>
-        static DialogResult SelectFirstRun(Form form)
-        {
-            if (form is AnalysisListSelect)
-                form.Controls.OfType<ListBox>().First().SelectedIndex = 1;
-            return DialogResult.OK;
         }
 
         static Schema LegacySchema(Guid guid, string name, Action<SchemaBuilder> addFields)

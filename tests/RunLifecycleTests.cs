@@ -9,7 +9,6 @@ using Autodesk.Revit.UI;
 using CCManager;
 using JobMonitor;
 using LightThresholds;
-using LightThresholds.UI;
 using ThresholdResults;
 using Xunit;
 using Xunit.Abstractions;
@@ -183,12 +182,7 @@ namespace LightingAnalysis.Tests
 
             using var next = new TestHost(first.ModelPath);      // the service no longer knows the jobs: they failed
             LightAnalysis.raas = null;
-            Assert.Equal(Autodesk.Revit.UI.Result.Succeeded, next.PressButton(f =>
-            {
-                if (f is AnalysisListSelect)
-                    f.Controls.OfType<System.Windows.Forms.ListBox>().Single().SelectedIndex = 1; // the failed run
-                return DialogResult.OK;
-            }));
+            Assert.Equal(Autodesk.Revit.UI.Result.Succeeded, next.PressButton(TestHost.SelectFirstRun)); // the failed run
 
             Assert.DoesNotContain(ts, LARDataAccess.GetListOfStoredAnalysisRunTimeStamps(next.Doc));
             Assert.Empty(LightAnalysis.AnalysisMgr.GetAllAnalysisRunInfosForDoc(next.Doc.GetHashCode()));
@@ -210,9 +204,7 @@ namespace LightingAnalysis.Tests
             Assert.Equal(Autodesk.Revit.UI.Result.Succeeded, host.PressButton(f =>
             {
                 shown.Add(f);
-                if (f is AnalysisListSelect)
-                    f.Controls.OfType<System.Windows.Forms.ListBox>().Single().SelectedIndex = 1; // the running run
-                return DialogResult.OK;
+                return TestHost.SelectFirstRun(f);   // the running run
             }));
 
             Assert.All(run.RDAJobMonitor.Jobs, j => Assert.Equal(JobBase.CompletionState.Canceled, j.CurrentCompletionState));

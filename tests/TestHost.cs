@@ -91,6 +91,14 @@ namespace LightingAnalysis.Tests
             return AnswerDialogs(answer, () => ((IExternalCommand)new LightThresholds.LightAnalysisCommand()).Execute(data, ref message, new ElementSet()));
         }
 
+        /// <summary>The run list: the first run (after "Run New Analysis"), processed; any other dialog, OK.</summary>
+        public static DialogResult SelectFirstRun(Form form)
+        {
+            if (form is LightThresholds.UI.AnalysisListSelect)
+                form.Controls.OfType<ListBox>().First().SelectedIndex = 1;
+            return DialogResult.OK;
+        }
+
         public void Dispose()
         {
             Doc.Close(false);
