@@ -5,7 +5,8 @@
 //   jobs/<jobId>.json                                          a job: its rendering, state and result
 //   results/<jobId>.sdf | results/<jobId>.exr                  a job's result file (SDF/EXR writers)
 // A job moves on one step each time it is polled: Queued -> Running -> Complete; it can be cancelled while
-// queued or running. On completing, it computes its result:
+// queued or running. It answers one request on its jobs at a time (the job monitor's timer and the add-in
+// both poll). On completing, it computes its result:
 // - version 2 (EXR) when the header's ProductVersion major number is 4 or more, else 1 (SDF);
 // - the points of the rendering's sensor grid (one point at the centre of each of its cells);
 // - for each environment, in order, one plane: daylight enters from the facade, the edge of the floor slab
@@ -21,6 +22,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -100,6 +102,7 @@ namespace InsightRaaS
         }
 
         /// <summary>The job, or null when the service has no job of that id.</summary>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         internal static ServiceJob Find(string jobId)
         {
             if (string.IsNullOrEmpty(jobId) || jobId.IndexOfAny(Path.GetInvalidFileNameChars()) >= 0)
@@ -111,6 +114,7 @@ namespace InsightRaaS
         }
 
         /// <summary>Answers a status request: moves the job on one step; null for an unknown job.</summary>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         internal static ServiceJob Poll(string jobId)
         {
             ServiceJob job = Find(jobId);
@@ -141,6 +145,7 @@ namespace InsightRaaS
         }
 
         /// <summary>Cancels a queued or running job; null for an unknown job.</summary>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         internal static ServiceJob Cancel(string jobId)
         {
             ServiceJob job = Find(jobId);
