@@ -52,7 +52,7 @@ namespace RevitHost
             {
                 case "analyze":
                     var settings = new LightAnalysisSettings(
-                        (AnalysisType)Enum.Parse(typeof(AnalysisType), args.Length > 2 ? args[2] : "Daylighting", true),
+                        (AnalysisType)Enum.Parse(typeof(AnalysisType), args.Length > 2 ? args[2] : "Daylighting"),   // names differ by case: sDA, SDA
                         (AnalysisQuality)Enum.Parse(typeof(AnalysisQuality), args.Length > 3 ? args[3] : "Medium", true));
                     // A calling program waits for AnalyzeLighting; this one gives up after a time limit (a run
                     // that cannot be paid for waits for credits).
