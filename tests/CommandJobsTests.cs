@@ -144,9 +144,17 @@ namespace LightingAnalysis.Tests
             ToggleSectionBox(withResults);
             Assert.False(LARDataAccess.GetResultsInvalid(host.Doc, run));
 
+            // a second model of the session, whose updater is registered too, is closed: the updater serves this one on
+            string other = Path.Combine(host.Folder, "Other.rvt");
+            File.Copy(host.ModelPath, other);
+            Document otherDoc = host.UIApp.OpenAndActivateDocument(other).Document;
+            ModelDataUtil.RegisterDaylightingAnalysisStatusUpdater(otherDoc, host.UIApp.ActiveAddInId);
+            otherDoc.Close(false);
+
             addIn.Track3dSectionBox(host.Doc, withResults);    // the view with results is activated
             ToggleSectionBox(withResults);
             Assert.True(LARDataAccess.GetResultsInvalid(host.Doc, run));
+            Assert.False(LARDataAccess.GetScheduleOutdated(host.Doc, run));   // the section box, not the rooms, changed
         }
 
         static void ToggleSectionBox(View3D view)

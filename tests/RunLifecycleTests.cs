@@ -56,6 +56,29 @@ namespace LightingAnalysis.Tests
             TestHost.SpendAllCredits();
         }
 
+        // Job 4 with two models open: the autosave the user accepts for one model marks only that model's runs saved.
+        [Fact]
+        public void AutosaveOfOneModelLeavesTheRunsOfAnotherModelUnsaved()
+        {
+            using var host = new TestHost();
+            TestHost.SpendAllCredits();
+            AnalysisRunInfoLive first = Submit(host);
+            string otherPath = System.IO.Path.Combine(host.Folder, "Other.rvt");
+            System.IO.File.Copy(host.ModelPath, otherPath);
+            Document other = host.UIApp.OpenAndActivateDocument(otherPath).Document;
+            Assert.Equal(Autodesk.Revit.UI.Result.Succeeded, host.PressButton(f => DialogResult.OK));
+            AnalysisRunInfoLive second = LightAnalysis.AnalysisMgr.GetAllAnalysisRunInfosForDoc(other.GetHashCode()).First();
+
+            TaskDialog.QueueAnswer(TaskDialogResult.Close);   // the first model's runs are in the cloud: no autosave
+            TaskDialog.QueueAnswer(TaskDialogResult.Ok);      // ... save it yourself
+            TaskDialog.QueueAnswer(TaskDialogResult.Ok);      // the other model's: autosave
+            LightAnalysis.OnIdleCheckForResults(host.UIApp, forceUpdate: false, noDelay: true);
+
+            Assert.True(first.NeedSave);
+            Assert.False(second.NeedSave);
+            other.Close(false);
+        }
+
         // Job 4, the charge: without credits the run waits ("pay later") and is charged once credits come;
         // a declined run is not charged and not made ready.
         [Fact]

@@ -197,7 +197,7 @@ namespace LightThresholds
             if (str_value != null)
                 try
                 {
-                    value = Double.Parse(str_value); 
+                    value = Double.Parse(str_value, System.Globalization.CultureInfo.InvariantCulture);
                 }
                 catch
                 {

@@ -53,7 +53,7 @@ namespace LightThresholds
             {
                 if (TrackedView != null && id == TrackedView.Id)
                 {
-                    sectionBoxChanged = sectionBoxChanged || UpdateTrackedSectionBox();
+                    sectionBoxChanged = sectionBoxChanged || (!data.GetDeletedElementIds().Contains(id) && UpdateTrackedSectionBox());
                 }
                 else
                 {

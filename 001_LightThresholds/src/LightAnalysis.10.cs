@@ -338,6 +338,10 @@ namespace LightThresholds
                     if (pendingRunJobsInfo.RDAJobMonitor == null || pendingRunJobsInfo.RDAJobMonitor.Jobs.Count < 1)
                     {
                         // reconnect to the jobs now
+                        if (pendingRunJobsInfo.RDAJobMonitor == null)
+                        {
+                            pendingRunJobsInfo.RDAJobMonitor = new JobMonitor.JobMonitor(AnalysisRunInfoLive.MessageTarget, 15000.0);
+                        }
                         if (pendingRunJobsInfo.UserIdOnSubmit != UserId)
                         {
                             // this will prevent asking user if they want to abandon the run later on if they happen to delete the Floor

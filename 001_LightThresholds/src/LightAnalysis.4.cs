@@ -117,8 +117,8 @@ namespace LightThresholds
             }
          }
 
-         // Order the floorSurfaces by descending planes
-         var floorSurfacesOrdered = floorWithElevationList.OrderByDescending(flr => flr.elevation);
+         // Order the floorSurfaces by their planes, descending unless asked otherwise
+         var floorSurfacesOrdered = descending ? floorWithElevationList.OrderByDescending(flr => flr.elevation) : floorWithElevationList.OrderBy(flr => flr.elevation);
 
          return floorSurfacesOrdered;
       }
@@ -368,7 +368,7 @@ namespace LightThresholds
       {
          int raasVer = 0;
          var assemblyName = Assembly.GetExecutingAssembly().GetName();
-         string[] fullVersion = assemblyName.ToString().Split('.');
+         string[] fullVersion = assemblyName.Version.ToString().Split('.');
          if (int.TryParse(fullVersion[0], out int appVersion))
          {
             raasVer = appVersion < 4 ? 1 : 2;
@@ -605,7 +605,7 @@ namespace LightThresholds
                if (floors.Count > 0)
                {
                   DisplayLevel dl = new DisplayLevel(lvl.Name, lvl.Elevation, lvl.Id);
-                  string key = string.Format(lvl.Elevation.ToString("F2") + "_" + lvl.UniqueId);
+                  string key = string.Format((lvl.Elevation + 10000000.0).ToString("000000000.00") + "_" + lvl.UniqueId);
                   if (!levels.ContainsKey(key))
                   {
                      levels.Add(key, dl);

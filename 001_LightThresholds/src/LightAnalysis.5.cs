@@ -368,10 +368,11 @@ namespace LightThresholds
 
 						var bounds = floorBoundingBox;
 
-						foreach (var key in boundingBoxAtElevation.Keys) {
+						foreach (var key in boundingBoxAtElevation.Keys.ToList()) {
 							if (System.Math.Abs((elevation - key)) < floorElBuffer && elevation > key) {
-								elevation = (elevation - key) / 2;
+								elevation = (elevation + key) / 2;
 								boundingBoxAtElevation[elevation] = boundingBoxAtElevation[key];
+								outlineFloorMap[elevation] = outlineFloorMap[key];
 								outlineFloorMap[elevation].Add(floor.Id);
 								boundingBoxAtElevation.Remove(key);
 
@@ -391,7 +392,7 @@ namespace LightThresholds
 							}
 							outlineFloorMap[elevation].Add(floor.Id);
 						} else {
-							foreach (var outline in boundingBoxAtElevation[elevation]) {
+							foreach (var outline in boundingBoxAtElevation[elevation].ToList()) {
 								// Expand bounding box if it overlaps with existing boundary Z level
 								if (outline.Contains(new XYZ(bounds.Min.X, bounds.Min.Y, elevation), 1.0) || 
 									outline.Contains(new XYZ(bounds.Min.X, bounds.Max.Y, elevation), 1.0) || 
@@ -407,14 +408,14 @@ namespace LightThresholds
 								}
 							}
 						}
+					}
 
-						foreach (var key in boundingBoxAtElevation.Keys) {
-							for (int i = 0 ; i < boundingBoxAtElevation[key].Count() ; i++) {
-								var grids = CreateSensorGridsFromOutline(boundingBoxAtElevation[key][i], viewName, analysisRunJobsInfo.JobQuality);
-								foreach (var grid in grids) {
-									sensors.Add(grid);
-									analysisRunJobsInfo.AllFloors.Add(outlineFloorMap[key][i]);
-								}
+					foreach (var key in boundingBoxAtElevation.Keys) {
+						for (int i = 0 ; i < boundingBoxAtElevation[key].Count() ; i++) {
+							var grids = CreateSensorGridsFromOutline(boundingBoxAtElevation[key][i], viewName, analysisRunJobsInfo.JobQuality);
+							foreach (var grid in grids) {
+								sensors.Add(grid);
+								analysisRunJobsInfo.AllFloors.Add(outlineFloorMap[key][i]);
 							}
 						}
 					}

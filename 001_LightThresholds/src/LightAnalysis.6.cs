@@ -626,6 +626,16 @@ namespace LightThresholds
                     hasClearDate = false;
                 }
             }
+            else
+            {
+                RDALogger.LogMessage(RDALogger.MainLog, "**No Clear BestDay", 0, true);
+
+                UI.TaskDialogEx dlg = new UI.TaskDialogEx(LightThresholdsResources.Title, IsUIMode);
+                dlg.TitleAutoPrefix = false;
+                dlg.MainInstruction = LightThresholdsResources.NoClearDate;
+                dlg.Show();
+                hasClearDate = false;
+            }
 
             return hasClearDate;
         }
@@ -670,6 +680,16 @@ namespace LightThresholds
                     dlg.Show();
                     hasClearDate = false;
                 }
+            }
+            else
+            {
+                RDALogger.LogMessage(RDALogger.MainLog, "**No Clear BestDay", 0, true);
+
+                UI.TaskDialogEx dlg = new UI.TaskDialogEx(LightThresholdsResources.Title, IsUIMode);
+                dlg.TitleAutoPrefix = false;
+                dlg.MainInstruction = LightThresholdsResources.NoClearDate;
+                dlg.Show();
+                hasClearDate = false;
             }
 
             return hasClearDate;

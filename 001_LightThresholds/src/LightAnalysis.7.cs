@@ -76,6 +76,10 @@ namespace LightThresholds
                     retVal = false;
                 }
             }
+            else
+            {
+                retVal = false;
+            }
             if (climateData.GetBestDay(new DateTime(2010, 3, 21), 9, ref solarDataSept921_9))
             {
                 if (climateData.GetBestDay(new DateTime(2010, 3, 21), 15, ref solarDataSept921_3))
@@ -94,6 +98,10 @@ namespace LightThresholds
                 {
                     retVal = false;
                 }
+            }
+            else
+            {
+                retVal = false;
             }
             if (retVal)
             {
@@ -209,6 +217,10 @@ namespace LightThresholds
                     retVal = false;
                 }
             }
+            else
+            {
+                retVal = false;
+            }
             if (climateData.GetBestDay(new DateTime(2010, 3, 21), 9, ref solarDataSept921_9))
             {
                 if (climateData.GetBestDay(new DateTime(2010, 3, 21), 15, ref solarDataSept921_3))
@@ -227,6 +239,10 @@ namespace LightThresholds
                 {
                     retVal = false;
                 }
+            }
+            else
+            {
+                retVal = false;
             }
             if (retVal)
             {
@@ -610,7 +626,7 @@ namespace LightThresholds
 
             IList<ClimateData.WeatherDataHour> arrayOfHours = climateData.GetSpatialDaylightAutonomyQuadMedWxDaysHours(20, 5, 8, 18, (ClimateServerUtil.WxData)((int)(ClimateServerUtil.WxData.kDirectNmlIrradiance) + (int)(ClimateServerUtil.WxData.kDiffuseHrzIrradiance)), true, 300);
             List<DateTime> arrayOfDates = new List<DateTime>();
-            foreach (WeatherDataHour solarDataPoint in arrayOfHours)
+            foreach (WeatherDataHour solarDataPoint in arrayOfHours ?? new List<WeatherDataHour>())
             {
                 DateTime thisDateTime = new DateTime(User.Default.SolarAccessDate.Year, solarDataPoint.mo, solarDataPoint.dy, solarDataPoint.hd, 0, 0);
                 arrayOfDates.Add(thisDateTime);
@@ -665,7 +681,7 @@ namespace LightThresholds
              0, false);
             IList<ClimateData.WeatherDataHour> arrayOfHours = climateData.GetSpatialDaylightAutonomyQuadMedWxDaysHours(20, 5, 8, 18, (ClimateServerUtil.WxData)((int)(ClimateServerUtil.WxData.kDirectNmlIrradiance) + (int)(ClimateServerUtil.WxData.kDiffuseHrzIrradiance)), true, 300);
             List<DateTime> arrayOfDates = new List<DateTime>();
-            foreach (WeatherDataHour solarDataPoint in arrayOfHours)
+            foreach (WeatherDataHour solarDataPoint in arrayOfHours ?? new List<WeatherDataHour>())
             {
                 DateTime thisDateTime = new DateTime(User.Default.SolarAccessDate.Year, solarDataPoint.mo, solarDataPoint.dy, solarDataPoint.hd, 0, 0);
                 arrayOfDates.Add(thisDateTime);

@@ -29,12 +29,12 @@ namespace LightThresholds
 
 					if (UseSavedResultsForStudy || raas.IsLoggedIn())
 					{
-						var runJobsPendingInfos = new List<AnalysisRunInfoLive>();
 						var wgit = uiApp.Application.Documents.ForwardIterator();
 						wgit.Reset();
 						while (wgit.MoveNext())
 						{
 							var wdoc = wgit.Current as Document;
+							var runJobsPendingInfos = new List<AnalysisRunInfoLive>();
 							try
 							{
 								var runJobsMemoryPendingInfos =

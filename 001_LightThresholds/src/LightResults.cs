@@ -546,7 +546,7 @@ namespace LightThresholds
             }
             catch (System.Exception ex)
             {
-                if (!isUIMode)
+                if (isUIMode)
                 {
                     TaskDialog.Show(LightThresholdsResources.Title, ex.Message);
                 }

@@ -39,7 +39,8 @@ namespace LightThresholds
             if (daylightStatusUpdater != null)
             {
                 UpdaterRegistry.UnregisterUpdater(daylightStatusUpdater.GetUpdaterId(), args.Document);
-                daylightStatusUpdater = null;
+                if (!UpdaterRegistry.IsUpdaterRegistered(daylightStatusUpdater.GetUpdaterId()))
+                    daylightStatusUpdater = null;
             }
 
         }

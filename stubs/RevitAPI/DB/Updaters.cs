@@ -104,6 +104,8 @@ namespace Autodesk.Revit.DB
 
         public static bool IsUpdaterRegistered(UpdaterId id, Document document) => Find(id)?.AppliesTo(document) == true;
 
+        public static bool IsUpdaterRegistered(UpdaterId id) => Find(id) != null;
+
         public static void UnregisterUpdater(UpdaterId id, Document document)
         {
             Registration r = Require(id);
