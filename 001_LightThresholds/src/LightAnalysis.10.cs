@@ -340,7 +340,7 @@ namespace LightThresholds
                         // reconnect to the jobs now
                         if (pendingRunJobsInfo.RDAJobMonitor == null)
                         {
-                            pendingRunJobsInfo.RDAJobMonitor = new JobMonitor.JobMonitor(AnalysisRunInfoLive.MessageTarget, 15000.0);
+                            pendingRunJobsInfo.InitJobMonitor();
                         }
                         if (pendingRunJobsInfo.UserIdOnSubmit != UserId)
                         {

@@ -575,56 +575,44 @@ namespace LightThresholds
             WeatherDataHour bestHour9 = null;
             WeatherDataHour bestHour15 = null;
 
-            if (climateData.GetBestDay(new DateTime(2010, 9, 21), 9, ref bestHour9))
+            if (climateData.GetBestDay(new DateTime(2010, 9, 21), 9, ref bestHour9) &&
+                climateData.GetBestDay(new DateTime(2010, 9, 21), 15, ref bestHour15))
             {
-                if (climateData.GetBestDay(new DateTime(2010, 9, 21), 15, ref bestHour15))
-                {
-                    environment2 = new InsightRaaS.Environment();
-                    environment1 = new InsightRaaS.Environment();
+                environment2 = new InsightRaaS.Environment();
+                environment1 = new InsightRaaS.Environment();
 
-                    environment2.Location = GetLocation();
-                    environment1.Location = GetLocation();
+                environment2.Location = GetLocation();
+                environment1.Location = GetLocation();
 
-                    InsightRaaS.SkyModel sky_model_2 = new InsightRaaS.SkyModel();
-                    InsightRaaS.SkyModel sky_model_1 = new InsightRaaS.SkyModel();
+                InsightRaaS.SkyModel sky_model_2 = new InsightRaaS.SkyModel();
+                InsightRaaS.SkyModel sky_model_1 = new InsightRaaS.SkyModel();
 
-                    string sky_model = ResourcesNL.SkyModelPerez;
+                string sky_model = ResourcesNL.SkyModelPerez;
 
-                    sky_model_2.Type = sky_model;
-                    sky_model_2.DHI = bestHour15.dhi;
-                    sky_model_2.DNI = bestHour15.dni;
-                    sky_model_2.GHI = bestHour15.ghi;
-                    environment2.SkyModel = sky_model_2;
+                sky_model_2.Type = sky_model;
+                sky_model_2.DHI = bestHour15.dhi;
+                sky_model_2.DNI = bestHour15.dni;
+                sky_model_2.GHI = bestHour15.ghi;
+                environment2.SkyModel = sky_model_2;
 
-                    sky_model_1.Type = sky_model;
-                    sky_model_1.DHI = bestHour9.dhi;
-                    sky_model_1.DNI = bestHour9.dni;
-                    sky_model_1.GHI = bestHour9.ghi;
-                    environment1.SkyModel = sky_model_1;
+                sky_model_1.Type = sky_model;
+                sky_model_1.DHI = bestHour9.dhi;
+                sky_model_1.DNI = bestHour9.dni;
+                sky_model_1.GHI = bestHour9.ghi;
+                environment1.SkyModel = sky_model_1;
 
-                    environment2.Time = climateData.GetDateTimeString(bestHour15);
-                    environment2.TimeZoneOffset = (int)siteLoc.TimeZone;
+                environment2.Time = climateData.GetDateTimeString(bestHour15);
+                environment2.TimeZoneOffset = (int)siteLoc.TimeZone;
 
-                    environment1.Time = climateData.GetDateTimeString(bestHour9);
-                    environment1.TimeZoneOffset = (int)siteLoc.TimeZone;
+                environment1.Time = climateData.GetDateTimeString(bestHour9);
+                environment1.TimeZoneOffset = (int)siteLoc.TimeZone;
 
-                    environment2.Type = "Explicit";
-                    environment1.Type = "Explicit";
+                environment2.Type = "Explicit";
+                environment1.Type = "Explicit";
 
-                    environments = new List<InsightRaaS.Environment>();
-                    environments.Add(environment1);
-                    environments.Add(environment2);
-                }
-                else
-                {
-                    RDALogger.LogMessage(RDALogger.MainLog, "**No Clear BestDay", 0, true);
-
-                    UI.TaskDialogEx dlg = new UI.TaskDialogEx(LightThresholdsResources.Title, IsUIMode);
-                    dlg.TitleAutoPrefix = false;
-                    dlg.MainInstruction = LightThresholdsResources.NoClearDate;
-                    dlg.Show();
-                    hasClearDate = false;
-                }
+                environments = new List<InsightRaaS.Environment>();
+                environments.Add(environment1);
+                environments.Add(environment2);
             }
             else
             {
@@ -650,36 +638,24 @@ namespace LightThresholds
             WeatherDataHour bestHour9 = null;
             WeatherDataHour bestHour15 = null;
 
-            if (climateData.GetBestDay(new DateTime(2010, 9, 21), 9, ref bestHour9))
+            if (climateData.GetBestDay(new DateTime(2010, 9, 21), 9, ref bestHour9) &&
+                climateData.GetBestDay(new DateTime(2010, 9, 21), 15, ref bestHour15))
             {
-                if (climateData.GetBestDay(new DateTime(2010, 9, 21), 15, ref bestHour15))
-                {
-                    List<HourInfo> hours = new List<HourInfo>();
-                    HourInfo hour1 = new HourInfo(2010, bestHour9.mo, bestHour9.dy, bestHour9.hd);
-                    hour1.SolarValues.Add("DNI", bestHour9.dni);
-                    hour1.SolarValues.Add("DHI", bestHour9.dhi);
-                    hour1.SolarValues.Add("GHI", bestHour9.ghi);
+                List<HourInfo> hours = new List<HourInfo>();
+                HourInfo hour1 = new HourInfo(2010, bestHour9.mo, bestHour9.dy, bestHour9.hd);
+                hour1.SolarValues.Add("DNI", bestHour9.dni);
+                hour1.SolarValues.Add("DHI", bestHour9.dhi);
+                hour1.SolarValues.Add("GHI", bestHour9.ghi);
 
-                    HourInfo hour2 = new HourInfo(2010, bestHour15.mo, bestHour15.dy, bestHour15.hd);
-                    hour2.SolarValues.Add("DNI", bestHour15.dni);
-                    hour2.SolarValues.Add("DHI", bestHour15.dhi);
-                    hour2.SolarValues.Add("GHI", bestHour15.ghi);
+                HourInfo hour2 = new HourInfo(2010, bestHour15.mo, bestHour15.dy, bestHour15.hd);
+                hour2.SolarValues.Add("DNI", bestHour15.dni);
+                hour2.SolarValues.Add("DHI", bestHour15.dhi);
+                hour2.SolarValues.Add("GHI", bestHour15.ghi);
 
-                    hours.Add(hour1);
-                    hours.Add(hour2);
+                hours.Add(hour1);
+                hours.Add(hour2);
 
-                    hasClearDate = SetEnvironmentsFromEnvironmentsUtil(hours, ResourcesNL.SkyModelPerez);
-                }
-                else
-                {
-                    RDALogger.LogMessage(RDALogger.MainLog, "**No Clear BestDay", 0, true);
-
-                    UI.TaskDialogEx dlg = new UI.TaskDialogEx(LightThresholdsResources.Title, IsUIMode);
-                    dlg.TitleAutoPrefix = false;
-                    dlg.MainInstruction = LightThresholdsResources.NoClearDate;
-                    dlg.Show();
-                    hasClearDate = false;
-                }
+                hasClearDate = SetEnvironmentsFromEnvironmentsUtil(hours, ResourcesNL.SkyModelPerez);
             }
             else
             {

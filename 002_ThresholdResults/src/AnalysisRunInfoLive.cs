@@ -832,7 +832,7 @@ namespace ThresholdResults
 			}
 		}
 
-		private void InitJobMonitor()
+		public void InitJobMonitor()
 		{
 			this.jobMonitor = new JobMonitor.JobMonitor(messageTarget, 15000.0);
 		}
