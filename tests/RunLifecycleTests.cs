@@ -121,6 +121,14 @@ namespace LightingAnalysis.Tests
             using var host = new TestHost();
             TestHost.SpendAllCredits();
             GiveCredits(10);
+            host.PressButton(f => DialogResult.Cancel);   // the analysis view, given no phase filter by the user
+            View3D analysisView = Elements<View3D>(host.Doc).Single(v => v.Name == ThresholdResultsResources.LARViewName);
+            using (var t = new Transaction(host.Doc, "Phase Filter: None"))
+            {
+                t.Start();
+                analysisView.get_Parameter(BuiltInParameter.VIEW_PHASE_FILTER).Set(ElementId.InvalidElementId);
+                t.Commit();
+            }
             AnalysisRunInfoLive run = Submit(host);
             string ts = run.GetAnalysisTimeStamp();
             PollUntilJobsFinished(host, run);

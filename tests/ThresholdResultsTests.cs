@@ -90,8 +90,10 @@ namespace LightingAnalysis.Tests
             Assert.Equal(160.0, stored.GetLevelResultPoints(Level1).Cast<DaylightingResultPoint>().Max(pt => pt.Illuminance1), 4);
         }
 
-        [Fact]
-        public void SolarAccessResultsKeepEachPointsSunlitHoursThroughStorage()
+        [Theory]
+        [InlineData(2)]
+        [InlineData(1)]   // an SDF result file
+        public void SolarAccessResultsKeepEachPointsSunlitHoursThroughStorage(int version)
         {
             using var host = new TestHost();
             var parameters = new ParameterUtil(host.UIApp, host.Doc);
@@ -103,17 +105,21 @@ namespace LightingAnalysis.Tests
             for (int h = 0; h < 3; h++)
             {
                 int hour = h;
-                var plane = new Dictionary<string, float[,,]> { { "result", Channel(2, 3, (k, p) => { float v = k == 0 && p < 2 ? lux[p][hour] : 0; return new[] { v, v, v }; }) } };
+                var plane = new Dictionary<string, float[,,]> { { version == 1 ? "FOREGROUND_RGB_F" : "result", Channel(2, 3, (k, p) => { float v = k == 0 && p < 2 ? lux[p][hour] : 0; return new[] { v, v, v }; }) } };
                 if (h == 0)
-                    plane["position"] = Channel(2, 3, (k, p) => k == 0 && p < 2 ? new[] { 5f + 5 * p, 5f, 2.5f } : new[] { 100f, -50f, 2.5f });
+                    plane[version == 1 ? "POSITION_XYZ_F" : "position"] = Channel(2, 3, (k, p) => k == 0 && p < 2 ? new[] { 5f + 5 * p, 5f, 2.5f } : new[] { 100f, -50f, 2.5f });
                 planes.Add(plane);
             }
-            string file = Path.Combine(host.Folder, "sa.exr");
-            EXR.EXRFile.Write(file, planes);
+            string file = Path.Combine(host.Folder, version == 1 ? "sa.sdf" : "sa.exr");
+            if (version == 1)
+                SDF.SDFFile.Write(file, planes);
+            else
+                EXR.EXRFile.Write(file, planes);
             var run = NewRun(host.Doc, AnalysisType.SolarAccess, "01/02/2024 10:00:00");
             run.SolarAccessIllumThreshold = 4000;
-            run._Version_ = 2;
-            run.FloorJobsInfos = new List<FloorJobInfo> { new FloorJobInfo("sa", Floor1A, 2, "", "{\"JobId\":\"sa\",\"ResultFile\":" + Newtonsoft.Json.JsonConvert.ToString(file) + "}", false) };
+            run._Version_ = version;
+            string path = version == 1 ? file : "{\"JobId\":\"sa\",\"ResultFile\":" + Newtonsoft.Json.JsonConvert.ToString(file) + "}";
+            run.FloorJobsInfos = new List<FloorJobInfo> { new FloorJobInfo("sa", Floor1A, version, "", path, false) };
 
             Assert.True(new DaylightingResultsManager(host.Doc, run, new RecordedAnalysisInfo(), null).DownloadAndStorePointsResults());
             host.Reopen();
@@ -123,8 +129,18 @@ namespace LightingAnalysis.Tests
             reloaded.ResultsDataMgr.InitResults(reloaded, false, out _, AnalysisView(host.Doc), loadFromStorage: true);
             var points = reloaded.ResultsDataMgr.GetRoomResultPoints(OpenOffice).Cast<AggregateResultPoint>().OrderBy(pt => pt.Location.X);
             Assert.Equal(new[] { "101", "001" }, points.Select(pt => AggregateResultPoint.GetStringFromBitArray(pt.PassingHours)));   // sunlit: above 4000 lux
+            reloaded.ResultsDataMgr.CalcWholeBuildingResults(reloaded);   // no room has results yet: no whole-building percentages
+            Assert.Empty(reloaded.WholeBuildingResults);
             Assert.True(reloaded.ResultsDataMgr.CalcRoomResults(reloaded));
             Assert.Equal(2.0, reloaded.RoomResults[OpenOffice.Value]["RoomHoursValAboveSolarAccess"]);
+
+            // The schedule's header, on a run without the hours of its day (the legend row stays empty).
+            reloaded.PlaceNameOnSubmit = "Boston, MA";
+            reloaded.Environments = new List<InsightRaaS.Environment> { new InsightRaaS.Environment { Time = "2010-12-21 12:00:00", SkyModel = new InsightRaaS.SkyModel { Type = "Perez" } } };
+            reloaded.ResultsDataMgr.CalcWholeBuildingResults(reloaded);
+            Assert.True(new DaylightingResultsManager(host.Doc, reloaded, new RecordedAnalysisInfo(), AnalysisView(host.Doc)).DisplaySolarAccessSummary(false, false));
+            Assert.Contains(new FilteredElementCollector(host.Doc).OfClass(typeof(ViewSchedule)).Cast<ViewSchedule>(),
+                s => s.GetTableText().Contains("Solar Access - Location: Boston, MA" + Environment.NewLine + "Whole building: "));
         }
 
         [Fact]
@@ -247,6 +263,10 @@ namespace LightingAnalysis.Tests
             Assert.False(data.DoesRoomHaveResults(BreakRoom));                                   // not included in daylighting
             Assert.Equal(new[] { "700", "900" }, Illum1(data.GetRoomResultPoints(Lobby)));
             Assert.Equal(new[] { "100", "300", "500" }, Illum1(data.GetFloorResultPoints(Floor1A)));
+            Assert.True(data.CalcRoomResults(run));
+            data.CalcWholeBuildingResults(run);   // the level's averages weigh the rooms with results by their area
+            var withResults = new[] { OpenOffice, Lobby }.Select(id => (Autodesk.Revit.DB.Architecture.Room)host.Doc.GetElement(id)).ToList();
+            Assert.Equal(withResults.Sum(r => run.RoomResults[r.Id.Value]["AMAverage"] * r.Area) / withResults.Sum(r => r.Area), run.LevelResults[Level1.Value]["AMAverage"], 6);
 
             data.EdgeBuffer = 1.0;
             data.InitResults(run, false, out warnNoRoomPoints, AnalysisView(host.Doc), loadFromStorage: false);
@@ -285,6 +305,16 @@ namespace LightingAnalysis.Tests
                     "LevelId,LevelName,RoomId,RoomName,Average0,Average1",
                     "10,Level 1,24,Open Office,200.00,300.00",
                     "10,Level 1,27,Lobby,800.00,900.00"), Csv("RoomAvg", "01_02_2024 10_00_00"));
+
+                // The results as one CSV text, on a computer whose decimal separator is a comma.
+                run.Environments = new List<InsightRaaS.Environment>();
+                var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+                System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+                try
+                {
+                    Assert.Equal("Level 1,45,0.5,2.5,700,800", ExportUtil.FormatResultsForCsv(host.Doc, run).Split(new[] { Environment.NewLine }, StringSplitOptions.None)[4]);
+                }
+                finally { System.Threading.Thread.CurrentThread.CurrentCulture = culture; }
 
                 // A LEED run exports its points but no room averages.
                 var leed = RunWithRoomPoints(host, AnalysisType.LEEDv40, "01/02/2024 11:00:00", name);

@@ -73,8 +73,7 @@ namespace LightThresholds
             XYZ bottomLeft = XYZFromString(sensor.BottomLeft);
             XYZ bottomRight = XYZFromString(sensor.BottomRight);
 
-            if ((xMin < 0.001) && (xMax < 0.001)
-               && (yMin < 0.001) && (yMax < 0.001))
+            if (sensor == sensors[0])
             {
                xMin = bottomLeft.X;
                xMax = bottomRight.X;

@@ -186,6 +186,7 @@ namespace LightThresholds
 						isSA = false;
 						break;
 				}
+				returnVal = success;
 				if (success) {
 					paramUtil.SetLARRoomDefaultValues(isLEED, isSA, isASE, isSDA);
 				}

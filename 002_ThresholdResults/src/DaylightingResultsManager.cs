@@ -776,15 +776,15 @@ namespace ThresholdResults
 			{
 				if(updateDataForSchedules)
 				{
-					UpdateDaylightingRoomData();
+					result = UpdateDaylightingRoomData();
 					AnalysisType type = _runJobsInfo.AnalysisType;
 					if(type == AnalysisType.Custom
 						|| type == AnalysisType.LEED2009
 						|| type == AnalysisType.LEEDv40
 						|| type == AnalysisType.DaylightFactor)
 					{
-						UpdateDaylightingFloorData();
-						UpdateDaylightingLevelData();
+						result = UpdateDaylightingFloorData() && result;
+						result = UpdateDaylightingLevelData() && result;
 					}
 				}
 			}
@@ -1026,6 +1026,7 @@ namespace ThresholdResults
                     }
                 }
                 doWork.Commit();
+                bRet = true;
             }
             catch
             {
@@ -1080,6 +1081,7 @@ namespace ThresholdResults
 					}
 				}
 				doWork.Commit();
+				bRet = true;
 			}
 			catch
 			{
@@ -1536,8 +1538,8 @@ namespace ThresholdResults
 				SDFFile exrFile = SDF.Importer.Import(jobpathinfo);
                 sdfPosition = (SDF.SDFPlaneDataFloat3)SDFPlaneData.Make(exrFile, exrFile.Planes[(uint)(0)]["POSITION_XYZ_F"]);
                 numPointsPerAxis = exrFile.GetPlaneResolution(0u);
-				zResolution = numPointsPerAxis[0];
-				xResolution = numPointsPerAxis[1];
+				xResolution = numPointsPerAxis[0];
+				zResolution = numPointsPerAxis[1];
 				numAVs = exrFile.Planes.Count;
 
 				RDALogger.LogMessage(RDALogger.MainLog, "- " + numAVs.ToString() +  " planes in SDF file", 4);

@@ -1255,10 +1255,10 @@ namespace ThresholdResults
                 {
                     double lat, lon;
 
-                    if (double.TryParse(locationStr.Split(',')[0], out lat) &&
-                        double.TryParse(locationStr.Split(',')[1], out lon))
+                    if (double.TryParse(locationStr.Split(',')[0], NumberStyles.Float, CultureInfo.InvariantCulture, out lat) &&
+                        double.TryParse(locationStr.Split(',')[1], NumberStyles.Float, CultureInfo.InvariantCulture, out lon))
                     {
-                        locationStr = lat.ToString("F2") + ", " + lon.ToString("F2");
+                        locationStr = lat.ToString("F2", CultureInfo.InvariantCulture) + ", " + lon.ToString("F2", CultureInfo.InvariantCulture);
                     }
                 }
 

@@ -118,15 +118,16 @@ public class ErrorHandler
     /// </summary>
     public TaskDialog GetErrorDialog()
     {
-        TaskDialog errorDialog = new(ThresholdResultsResources.Title)
+        TaskDialog errorDialog = new(errorTitle)
         {
             TitleAutoPrefix = false,
             MainInstruction = ErrorMainInstruction
         };
 
-        if (!string.IsNullOrEmpty(ErrorMainContent))
-            ErrorMainContent += "\n";
-        errorDialog.MainContent = ErrorMainContent + ErrorContent();
+        string mainContent = ErrorMainContent;
+        if (!string.IsNullOrEmpty(mainContent))
+            mainContent += "\n";
+        errorDialog.MainContent = mainContent + ErrorContent();
         errorDialog.MainContent += string.IsNullOrEmpty(ErrorButtonInstructions)
             ? ""
             : "\n" + ErrorButtonInstructions;

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Architecture;
@@ -397,7 +398,7 @@ namespace ThresholdResults
                     {
                         foreach (DaylightingResultPoint csvPt in result)
                         {
-                            resultsrow.Add(String.Format("{0},{1},{2},{3},{4},{5}", lev.Name, csvPt.Location.X.ToString(), csvPt.Location.Y.ToString(), csvPt.Location.Z.ToString(), csvPt.Illuminance1, csvPt.Illuminance2));
+                            resultsrow.Add(String.Format(CultureInfo.InvariantCulture, "{0},{1},{2},{3},{4},{5}", lev.Name, csvPt.Location.X, csvPt.Location.Y, csvPt.Location.Z, csvPt.Illuminance1, csvPt.Illuminance2));
                         }
                     }
                 }
@@ -447,7 +448,7 @@ namespace ThresholdResults
                     {
                         foreach (DaylightingResultPoint csvPt in result)
                         {
-                            resultsrow.Add(String.Format("{0},{1},{2},{3},{4},{5}", lev.Name, csvPt.Location.X.ToString(), csvPt.Location.Y.ToString(), csvPt.Location.Z.ToString(), csvPt.Illuminance1, csvPt.Illuminance2));
+                            resultsrow.Add(String.Format(CultureInfo.InvariantCulture, "{0},{1},{2},{3},{4},{5}", lev.Name, csvPt.Location.X, csvPt.Location.Y, csvPt.Location.Z, csvPt.Illuminance1, csvPt.Illuminance2));
                         }
                     }
                 }
@@ -503,7 +504,7 @@ namespace ThresholdResults
                     {
                         foreach (DaylightingResultPoint csvPt in result)
                         {
-                            resultsrow.Add(String.Format("{0},{1},{2},{3},{4},{5}", lev.Name, csvPt.Location.X.ToString(), csvPt.Location.Y.ToString(), csvPt.Location.Z.ToString(), csvPt.Illuminance1, csvPt.Illuminance2));
+                            resultsrow.Add(String.Format(CultureInfo.InvariantCulture, "{0},{1},{2},{3},{4},{5}", lev.Name, csvPt.Location.X, csvPt.Location.Y, csvPt.Location.Z, csvPt.Illuminance1, csvPt.Illuminance2));
                         }
                     }
                 }

@@ -114,7 +114,7 @@ namespace ThresholdResults
             {
                FilteredElementCollector collector = new FilteredElementCollector(revitDoc);
                collector.WherePasses(new ExtensibleStorageFilter(schema.GUID));
-               foreach (Element e in collector)
+               foreach (Element e in collector.ToElements())
                {
                   Entity entity = e.GetEntity(schema);
                   if (entity.IsValid())

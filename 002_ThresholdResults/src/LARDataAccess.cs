@@ -320,7 +320,8 @@ namespace ThresholdResults
                     // Get the analysis info entities
                     Entity larDataEntity;
                     Entity analysisInfoEntity;
-                    if (GetLARAnalysisInfoEntity(revitDoc, timestamp, out larDataEntity, out analysisInfoEntity, false))
+                    success = GetLARAnalysisInfoEntity(revitDoc, timestamp, out larDataEntity, out analysisInfoEntity, false);
+                    if (success)
                     {
                         analysisInfoEntity.Set(AnalysisInfo.JobInfo, jobArray);
                         SaveAnalysisEntity(revitDoc, analysisInfoEntity, larDataEntity, timestamp);

@@ -191,7 +191,7 @@ namespace ThresholdResults
         {
             UIDocument uiDoc = uiApp.ActiveUIDocument;
             Autodesk.Revit.ApplicationServices.Application app = uiApp.Application;
-            Element theElement = null;
+            Element theElement = uiDoc.Document.GetElement(elId);
 
             List<BuiltInCategory> builtInCats = new List<BuiltInCategory> { BuiltInCategory.OST_Levels, BuiltInCategory.OST_ReferenceLines };
 
@@ -200,7 +200,7 @@ namespace ThresholdResults
 
             foreach (Document doc in app.Documents)
             {
-                if (doc.IsLinked)
+                if (theElement == null && doc.IsLinked)
                 {
                     theElement = doc.GetElement(elId);
 
@@ -251,7 +251,7 @@ namespace ThresholdResults
             }
 
 
-            return theElement;
+            return null;
         }
 
         public static Options GetGeomOptions(bool includeNonVis = false)
@@ -270,9 +270,10 @@ namespace ThresholdResults
             projctAngle = 0;
             surveyAngle = 0;
             var elCol = new Autodesk.Revit.DB.FilteredElementCollector(doc);
-            var elements = elCol.OfCategory(BuiltInCategory.OST_ProjectBasePoint).ToElements();
+            var elements = elCol.WherePasses(new ElementMulticategoryFilter(new List<BuiltInCategory> { BuiltInCategory.OST_ProjectBasePoint, BuiltInCategory.OST_SharedBasePoint })).ToElements();
             double projctWest, projctSouth, Elev;
             double surveyWest, surveyNorth;
+            bool surveyFound = false;
 
             foreach (Autodesk.Revit.DB.Element e in elements)
             {
@@ -288,6 +289,7 @@ namespace ThresholdResults
                         Elev = basePoint.get_Parameter(BuiltInParameter.BASEPOINT_ELEVATION_PARAM).AsDouble();
                         surveyAngle = basePoint.get_Parameter(BuiltInParameter.BASEPOINT_ANGLETONORTH_PARAM).AsDouble();
                         surveyPoint = new XYZ(surveyWest, surveyNorth, Elev);
+                        surveyFound = true;
 
                     }
                     else
@@ -298,7 +300,7 @@ namespace ThresholdResults
                         Elev = basePoint.get_Parameter(BuiltInParameter.BASEPOINT_ELEVATION_PARAM).AsDouble();
                         projctAngle = basePoint.get_Parameter(BuiltInParameter.BASEPOINT_ANGLETONORTH_PARAM).AsDouble();
                         projctPoint = new XYZ(projctWest, projctSouth, Elev);
-                        if (projctPoint != null && surveyPoint != null)
+                        if (surveyFound)
                         {
                             return;
                         }

@@ -166,7 +166,7 @@ namespace ThresholdResults
               Directory.CreateDirectory(dirString);
             }
             append = File.Exists(this.pathFile) ? append : false;
-            StreamWriter writer = new StreamWriter(this.pathFile, append);
+            using StreamWriter writer = new StreamWriter(this.pathFile, append);
             writer.WriteLine(this.logMessages.ToString());
             writer.Close();
             this.Clear();

@@ -1039,7 +1039,8 @@ public class ResultsDataUtil
 
 	public IEnumerable<RoomsWithElevation> OrderRoomsByElevation(bool top = false, bool descending = false)
 	{
-		IEnumerable<RoomsWithElevation> result = ((!top) ? ElevationRooms.OrderByDescending((RoomsWithElevation rm) => rm.zmin) : ElevationRooms.OrderByDescending((RoomsWithElevation rm) => rm.zmax));
+		Func<RoomsWithElevation, double> elevation = (RoomsWithElevation rm) => (!top) ? rm.zmin : rm.zmax;
+		IEnumerable<RoomsWithElevation> result = descending ? ElevationRooms.OrderByDescending(elevation) : ElevationRooms.OrderBy(elevation);
 		return result;
 	}
 
@@ -1628,8 +1629,8 @@ public class ResultsDataUtil
 			percentAboves = num9 / daylightingArea;
 			percentBelows = num7 / daylightingArea;
 			percentWithins = num8 / daylightingArea;
-			average1 = num10 / totalFloorArea;
-			average2 = num11 / totalFloorArea;
+			average1 = num10 / daylightingArea;
+			average2 = num11 / daylightingArea;
 		}
 		return result;
 	}
@@ -1784,8 +1785,11 @@ public class ResultsDataUtil
 				num3--;
 			}
 		}
-		runJobsInfo.WholeBuildingResults[AnalysisInfo.SolarAccessPercentPassing] = (double)num / (double)num3 * 100.0;
-		runJobsInfo.WholeBuildingResults[AnalysisInfo.SolarAccessPercentAtZero] = (double)num2 / (double)num3 * 100.0;
+		if (num3 > 0)
+		{
+			runJobsInfo.WholeBuildingResults[AnalysisInfo.SolarAccessPercentPassing] = (double)num / (double)num3 * 100.0;
+			runJobsInfo.WholeBuildingResults[AnalysisInfo.SolarAccessPercentAtZero] = (double)num2 / (double)num3 * 100.0;
+		}
 	}
 
 	public List<RefObject> GetFloorDataForXML(IList<ElementId> floorIds)

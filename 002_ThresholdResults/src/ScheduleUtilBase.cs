@@ -308,7 +308,7 @@ namespace ThresholdResults
             {
                 RDALogger.LogMessage(RDALogger.MainLog, "Creating new ViewSchedule.", 0, false);
 
-                Transaction trans = new Transaction(this.revitDocument);
+                using Transaction trans = new Transaction(this.revitDocument);
                 trans.Start(ThresholdResultsResources.CreateLEED2009FloorSchedule);
             
             try
@@ -345,7 +345,7 @@ namespace ThresholdResults
             {
                 RDALogger.LogMessage(RDALogger.MainLog, "Creating new ViewSchedule.", 0, false);
 
-                Transaction trans = new Transaction(this.revitDocument);
+                using Transaction trans = new Transaction(this.revitDocument);
                 trans.Start(ThresholdResultsResources.CreateLARSchedule);
             
             try

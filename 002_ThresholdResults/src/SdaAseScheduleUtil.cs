@@ -228,7 +228,7 @@ namespace ThresholdResults
                 {
                     // Have existing schedule and "clearSchedule" is 'false'
                     RDALogger.LogMessage(RDALogger.MainLog, "Existing schedule null or we're not clearing the " +
-                            "schedule: " + roomSchedule.Name, 0);
+                            "schedule: " + roomSchedule?.Name, 0);
                 }
             }
             catch (Exception ex)

@@ -40,7 +40,7 @@ namespace ThresholdResults
 
         public static bool SetSDARoomResults(Room room, int percentSDApass, int percentASEfail, int percentBothpass, int sDATwoPoints, int sDAThreePoints, int aSENo)
         {
-            bool result = false;
+            bool result = true;
             Parameter param;
 
             param = room.LookupParameter(ResourcesNL.RoomPercentValBothPass);
@@ -90,7 +90,7 @@ namespace ThresholdResults
                 else
                 {
                     paramASE.Set(ThresholdResultsResources.Yes);
-                    if (paramBothPass != null)
+                    if (paramBothPass != null && paramSDA != null)
                         paramBothPass.Set(paramSDA.AsString());
                 }
             }
@@ -100,7 +100,7 @@ namespace ThresholdResults
 
         public static bool SetSolarAccessRoomResults(Room room, int numHoursPassed)
         {
-            bool result = false;
+            bool result = true;
 
             Parameter param = room.LookupParameter(ResourcesNL.RoomHoursAboveSolarAccess);
             if (param != null)
@@ -251,7 +251,7 @@ namespace ThresholdResults
             if (param != null)
             {
                 string temp = param.AsString();
-                if (temp.Length > 0)
+                if (!string.IsNullOrEmpty(temp))
                 {
                     passedSda = temp;
                     results++;
@@ -262,7 +262,7 @@ namespace ThresholdResults
             if (param != null)
             {
                 string temp = param.AsString();
-                if (temp.Length > 0)
+                if (!string.IsNullOrEmpty(temp))
                 {
                     results++;
                     if (temp == ThresholdResultsResources.No)
@@ -278,7 +278,7 @@ namespace ThresholdResults
             if (param != null)
             {
                 string temp = param.AsString();
-                if (temp.Length > 0)
+                if (!string.IsNullOrEmpty(temp))
                 {
                     passedBoth = temp;
                     results++;
@@ -497,7 +497,7 @@ namespace ThresholdResults
             if (param != null)
             {
                 string temp = param.AsString();
-                if (temp.Length < 1)
+                if (string.IsNullOrEmpty(temp))
                     result = false;
                 else
                 {

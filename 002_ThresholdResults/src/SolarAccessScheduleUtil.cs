@@ -417,10 +417,10 @@ namespace ThresholdResults
           string placename = runJobsInfo.PlaceNameOnSubmit;
           if (placename.Split(',').Count() == 2)
           {
-            if (Double.TryParse(placename.Split(',')[0], out double lat)
-            && Double.TryParse(placename.Split(',')[1], out double lon))
+            if (Double.TryParse(placename.Split(',')[0], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double lat)
+            && Double.TryParse(placename.Split(',')[1], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double lon))
             {
-              placename = lat.ToString("F2") + ", " + lon.ToString("F2");
+              placename = lat.ToString("F2", System.Globalization.CultureInfo.InvariantCulture) + ", " + lon.ToString("F2", System.Globalization.CultureInfo.InvariantCulture);
             }
           }
 
@@ -437,12 +437,12 @@ namespace ThresholdResults
 
           var envs = runJobsInfo.Environments;
 
+          if (tableSectionData.NumberOfRows <= 3)
+          {
+            tableSectionData.InsertRow(iRow + 2);
+          }
           if (envs.Count >= 2)
           {
-            if (tableSectionData.NumberOfRows <= 3)
-            {
-              tableSectionData.InsertRow(iRow + 2);
-            }
             var startEnv = envs[0];
             string startTimeStr = ResultsDataUtil.GetHourStringFormatted(startEnv.Time);
             string analysisDate = ResultsDataUtil.GetDateStringFormatted(startEnv.Time, true);

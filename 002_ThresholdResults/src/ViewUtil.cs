@@ -297,7 +297,7 @@ namespace ThresholdResults
         public static void SetPhaseFilterForView(Autodesk.Revit.DB.View view, Autodesk.Revit.DB.View viewMatch)
         {
             Autodesk.Revit.DB.PhaseFilter phaseFilter = GetPhaseFilterForView(viewMatch);
-            SetPhaseFilterForView(view, phaseFilter.Id);
+            SetPhaseFilterForView(view, phaseFilter?.Id ?? Autodesk.Revit.DB.ElementId.InvalidElementId);
         }
 
         public static void SetPhaseFilterForView(Autodesk.Revit.DB.View view, Autodesk.Revit.DB.ElementId phaseFilterId = null)
@@ -1046,7 +1046,7 @@ namespace ThresholdResults
         public static Face GetGeometryFace(GeometryElement ge, out double z, bool top = true)
         {
             Face retFace = null;
-            z = 10000;
+            z = top ? -10000 : 10000;
             
             foreach (GeometryObject geomObj in ge)
             {
@@ -1061,7 +1061,7 @@ namespace ThresholdResults
                             if (Math.Abs(planarFace.FaceNormal.Z - 1) < 0.01
                                 || Math.Abs(planarFace.FaceNormal.Z + 1) < 0.01)
                             {
-                                if (planarFace.Origin.Z < z)
+                                if (top ? planarFace.Origin.Z > z : planarFace.Origin.Z < z)
                                 {
                                     z = planarFace.Origin.Z;
                                     retFace = planarFace;
@@ -1166,7 +1166,7 @@ namespace ThresholdResults
                   select type;
             ElementId viewTypeId = viewTypes.First<ViewFamilyType>().Id;
 
-            Autodesk.Revit.DB.Transaction newTrans
+            using Autodesk.Revit.DB.Transaction newTrans
                 = new Autodesk.Revit.DB.Transaction(revitDocument, ThresholdResultsResources.CreatePlanViewsRDA);
             newTrans.Start();
 
@@ -1294,6 +1294,7 @@ namespace ThresholdResults
                                         {
                                             // New Plan View doesn't exist, so rename the old ones
                                             fireView.Name = newPlanViewName;
+                                            newViewList.Add(fireView);
                                         }
                                     }
                                 }

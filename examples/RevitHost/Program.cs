@@ -117,7 +117,7 @@ namespace RevitHost
                     {
                         Type commandClass = typeof(LightAnalysisCommand).Assembly.GetType(args[i], true);
                         Result result = PressButton((IExternalCommand)Activator.CreateInstance(commandClass), uiApp);
-                        exitCode = result == Result.Succeeded ? 0 : 1;
+                        if (result != Result.Succeeded) exitCode = 1;
                         Idle(uiApp, 120);
                     }
                     break;
