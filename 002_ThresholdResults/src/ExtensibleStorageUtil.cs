@@ -990,23 +990,23 @@ namespace ThresholdResults
 
          if (value.Length > 0)
          {
-            if (value.CompareTo("low") == 0)
+            if (string.Equals(value, "low", StringComparison.OrdinalIgnoreCase))
             {
                quality = AnalysisQuality.Low;
             }
-            else if (value.CompareTo("high") == 0)
+            else if (string.Equals(value, "high", StringComparison.OrdinalIgnoreCase))
             {
                quality = AnalysisQuality.LEEDOption1;
             }
-            else if (value.CompareTo("SolarAccess") == 0)
+            else if (string.Equals(value, "SolarAccess", StringComparison.OrdinalIgnoreCase))
             {
                quality = AnalysisQuality.SolarAccess;
             }
-            else if (value.CompareTo("sDA") == 0)
+            else if (string.Equals(value, "sDA", StringComparison.OrdinalIgnoreCase))
             {
                quality = AnalysisQuality.sDA;
             }
-            else if (value.CompareTo("sDAinsight") == 0)
+            else if (string.Equals(value, "sDAinsight", StringComparison.OrdinalIgnoreCase))
             {
                quality = AnalysisQuality.sDAinsight;
             }

@@ -1871,16 +1871,16 @@ namespace ThresholdResults
 
             if (value.Length > 0)
             {
-                if (value.CompareTo("low") == 0)
+                if (string.Equals(value, "low", StringComparison.OrdinalIgnoreCase))
                     retVal = AnalysisQuality.Low;
 
-                else if (value.CompareTo("high") == 0)
+                else if (string.Equals(value, "high", StringComparison.OrdinalIgnoreCase))
                     retVal = AnalysisQuality.High;
-                else if (value.CompareTo("SolarAccess") == 0)
+                else if (string.Equals(value, "SolarAccess", StringComparison.OrdinalIgnoreCase))
                     retVal = AnalysisQuality.SolarAccess;
-                else if (value.CompareTo("sDA") == 0)
+                else if (string.Equals(value, "sDA", StringComparison.OrdinalIgnoreCase))
                     retVal = AnalysisQuality.sDA;
-                else if (value.CompareTo("sDAinsight") == 0)
+                else if (string.Equals(value, "sDAinsight", StringComparison.OrdinalIgnoreCase))
                     retVal = AnalysisQuality.sDAinsight;
             }
 
