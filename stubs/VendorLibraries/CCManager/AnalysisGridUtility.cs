@@ -8,7 +8,7 @@ namespace CCManager
     {
         /// <summary>
         /// Distance between two sensor points, in inches (the add-in lays out 12 / value points per foot,
-        /// LightAnalysis.4.cs/5.cs, and divides by 12 for feet, DaylightingResultsManager.cs).
+        /// LightAnalysis.Setup.cs and LightAnalysis.SensorGrids.cs, and divides by 12 for feet, DaylightingResultsManager.cs).
         /// </summary>
         public static Dictionary<AnalysisQuality, double> AnalysisGridDensityMap { get; } = new Dictionary<AnalysisQuality, double>
         {
@@ -28,7 +28,7 @@ namespace CCManager
 
         /// <summary>
         /// Side of the square, in feet, that counts as one charged point: a floor of area A (sq ft) is
-        /// charged A / side² points (LightAnalysis.6.cs GetChargePointsForFloor). Equal to the grid spacing.
+        /// charged A / side² points (LightAnalysis.Environments.cs GetChargePointsForFloor). Equal to the grid spacing.
         /// </summary>
         public static Dictionary<AnalysisQuality, double> AnalysisChargeGridDensityMap { get; } = MakeFeetMap(1.0);
 

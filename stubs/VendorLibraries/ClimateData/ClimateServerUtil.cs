@@ -123,7 +123,7 @@ namespace ClimateData
         /// illuminanceThreshold lux, in date order.
         /// </summary>
         /// <param name="fromStream">Read the daily data from the stream: the stand-in has one data source.</param>
-        /// <param name="useSpecialValues">The caller applies its special sky values itself (LightAnalysis.7.cs).</param>
+        /// <param name="useSpecialValues">The caller applies its special sky values itself (LightAnalysis.ClimateEnvironmentsAndIdling.cs).</param>
         public IList<WeatherDataHour> GetSpatialDaylightAutonomyMedianWxDaysHours(int numDays, int startHour, int endHour,
             WxData wxData, int sampleDays, bool fromStream, int illuminanceThreshold, bool useSpecialValues)
         {

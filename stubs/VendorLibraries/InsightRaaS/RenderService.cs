@@ -179,7 +179,7 @@ namespace InsightRaaS
             SpdModel spd = JsonConvert.DeserializeObject<SpdModel>(File.ReadAllText(Path.Combine(Folder("uploads"), job.UploadId + ".spd")));
             List<SpdElement> floors = spd?.Floors ?? new List<SpdElement>();
 
-            // A rendering carries one sensor grid (LightAnalysis.4.cs MakeRenderingFromBoundingBox).
+            // A rendering carries one sensor grid (LightAnalysis.Setup.cs MakeRenderingFromBoundingBox).
             Sensor sensor = energy.Sensors[0];
             double[] bottomLeft = ParsePoint(sensor.BottomLeft);
             double[] bottomRight = ParsePoint(sensor.BottomRight);

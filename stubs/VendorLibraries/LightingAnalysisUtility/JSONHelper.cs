@@ -1,5 +1,5 @@
 // Working replacement for the vendor's Autodesk.LightingAnalysis.Utility library (JSONHelper): the add-in
-// parses the environment JSON that ClimateData.EnvironmentsUtil makes with it (LightAnalysis.6.cs).
+// parses the environment JSON that ClimateData.EnvironmentsUtil makes with it (LightAnalysis.Environments.cs).
 // Same JSON as InsightRaaS.JSONHelper.
 namespace Autodesk.LightingAnalysis.Utility
 {
