@@ -40,9 +40,9 @@ namespace LightThresholds
 
          int _gridWidth = (int)System.Math.Ceiling(max.X - min.X);
          int _gridHeight = (int)System.Math.Ceiling(max.Y - min.Y);
-         double _pointDistance = 12.0 / AnalysisGridUtility.AnalysisGridDensityMap[quality];
-         _gridWidth = (int)(_gridWidth * _pointDistance);
-         _gridHeight = (int)(_gridHeight * _pointDistance);
+         double _gridDensity = 12.0 / AnalysisGridUtility.AnalysisGridDensityMap[quality];
+         _gridWidth = (int)(_gridWidth * _gridDensity);
+         _gridHeight = (int)(_gridHeight * _gridDensity);
 
          Sensor sensor = new Sensor();
          sensor.BottomLeft = XYZToString(_minCorner);
@@ -280,8 +280,8 @@ namespace LightThresholds
                   try
                   {
                      // Get instance document from its name
-                     var revitRevitLinkType = (RevitLinkInstance)elementResult;
-                     Document ydoc = revitRevitLinkType.GetLinkDocument();
+                     var linkInstance = (RevitLinkInstance)elementResult;
+                     Document ydoc = linkInstance.GetLinkDocument();
 
                      // Check to see if this link document is a loaded link
                      if (ydoc != null)
@@ -340,8 +340,8 @@ namespace LightThresholds
                   // Get instance document from its name
                   try
                   {
-                     var revitRevitLinkType = (RevitLinkInstance)elementResult;
-                     Document ydoc = revitRevitLinkType.GetLinkDocument();
+                     var linkInstance = (RevitLinkInstance)elementResult;
+                     Document ydoc = linkInstance.GetLinkDocument();
 
                      // Check to see if this link document is a loaded link
                      if (ydoc != null)
@@ -555,8 +555,8 @@ namespace LightThresholds
             case AnalysisType.SUMMER_SOLSTICE:
             case AnalysisType.SIMULATION:
                {
-                  string errorMessage;
-                  if (CreateEnvironments(analysisType, out errorMessage))
+                  string weatherStationId;
+                  if (CreateEnvironments(analysisType, out weatherStationId))
                   {
                      // Apply settings to analysis dialog
                      if (environments[0] != null && environments[1] != null)
