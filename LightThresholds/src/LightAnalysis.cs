@@ -68,10 +68,10 @@ namespace LightThresholds
 
         private Assembly ResolveAssemblies(object sender, ResolveEventArgs args)
         {
-            int dllextension = args.Name.IndexOf(",");
-            if (dllextension > -1)
+            int commaIndex = args.Name.IndexOf(",");
+            if (commaIndex > -1)
             {
-                string dllname = args.Name.Substring(0, dllextension);
+                string dllname = args.Name.Substring(0, commaIndex);
                 //As an add-in, look in this assembly's own directory, since
                 //AppDomain.CurrentDomain.BaseDirectory returns the host application's directory
                 string directory = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);

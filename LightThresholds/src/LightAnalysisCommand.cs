@@ -364,7 +364,7 @@ namespace LightThresholds
                         closeDialog.MainContent += "\n\r" + LightThresholdsResources.WarnOnClosingDetail;
 
                         TaskDialogResult tResult = closeDialog.Show();
-                        if ((int)(TaskDialogResult.CommandLink1) == (int)tResult)
+                        if (TaskDialogResult.CommandLink1 == tResult)
                         {
                             args.Cancel();
                             RDALogger.LogMessage(RDALogger.MainLog, "- User cancelled close doc", 0, false);
@@ -433,9 +433,9 @@ namespace LightThresholds
                 RDALogger.LogMessage(RDALogger.ProcLog, "- No pending jobs on Doc Close", 0, false);
             }
 
-            List<AnalysisRunInfoLive> lislRuns;
-            lislRuns = LightAnalysis.AnalysisMgr.GetAllAnalysisRunInfosForDoc(key);
-            foreach (AnalysisRunInfoLive ri in lislRuns)
+            List<AnalysisRunInfoLive> docRuns;
+            docRuns = LightAnalysis.AnalysisMgr.GetAllAnalysisRunInfosForDoc(key);
+            foreach (AnalysisRunInfoLive ri in docRuns)
             {
                 LightAnalysis.AnalysisMgr.RemoveAnalysisRunInfo(ri);
             }
