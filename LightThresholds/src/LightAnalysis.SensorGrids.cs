@@ -311,14 +311,14 @@ namespace LightThresholds
 		private Sensor CreateSensorGridFromBoundingBox(string viewName, BoundingBoxXYZ boundingBox, AnalysisQuality quality)
 		{
 			Sensor result = null;
-			XYZ boundingBoxMax = boundingBox.Min;
-			XYZ boundingBoxMin = boundingBox.Max;
+			XYZ boxMin = boundingBox.Min;
+			XYZ boxMax = boundingBox.Max;
 			var planeHeight = (User.Default.AnalysisPlaneHeight / 12.0);
-			XYZ bottomLeft = new XYZ(boundingBoxMax.X, boundingBoxMax.Y, (boundingBoxMin.Z + planeHeight));
-			XYZ bottomRight = new XYZ(boundingBoxMin.X, boundingBoxMax.Y, (boundingBoxMin.Z + planeHeight));
-			XYZ topLeft = new XYZ(boundingBoxMax.X, boundingBoxMin.Y, (boundingBoxMin.Z + planeHeight));
-			int width = (int)System.Math.Ceiling((boundingBoxMin.X - boundingBoxMax.X));
-			int length = (int)System.Math.Ceiling((boundingBoxMin.Y - boundingBoxMax.Y));
+			XYZ bottomLeft = new XYZ(boxMin.X, boxMin.Y, (boxMax.Z + planeHeight));
+			XYZ bottomRight = new XYZ(boxMax.X, boxMin.Y, (boxMax.Z + planeHeight));
+			XYZ topLeft = new XYZ(boxMin.X, boxMax.Y, (boxMax.Z + planeHeight));
+			int width = (int)System.Math.Ceiling((boxMax.X - boxMin.X));
+			int length = (int)System.Math.Ceiling((boxMax.Y - boxMin.Y));
 
 			// Higher density can trigger error: "Density greater than desensed grid" if the area is not accounted for
 			double gridDensity = (12.0 / AnalysisGridUtility.AnalysisGridDensityMap[quality]);
