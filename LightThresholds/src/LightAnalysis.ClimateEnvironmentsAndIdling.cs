@@ -298,9 +298,9 @@ namespace LightThresholds
         {
             bool retVal = true;
 
-            int lt = 8;
-            int gt = 18;
-            int num = 20;
+            int startHour = 8;
+            int endHour = 18;
+            int numDays = 20;
             bool getDailyDataFromStream = true;
             bool useSpecialValues = false;
             int AnalysisIlluminanceThreshold = User.Default.SDAIllumThresh;
@@ -316,18 +316,18 @@ namespace LightThresholds
             if (special)
             {
                 // special
-                num = 4;
+                numDays = 4;
                 getDailyDataFromStream = true;
                 useSpecialValues = true;
-                arrayOfHours = climateData.GetSpatialDaylightAutonomyMedianWxDaysHours(num, lt, gt, (ClimateServerUtil.WxData)((int)(ClimateServerUtil.WxData.kDirectNmlIrradiance) + (int)(ClimateServerUtil.WxData.kDiffuseHrzIrradiance)), 33, getDailyDataFromStream, AnalysisIlluminanceThreshold, useSpecialValues);
+                arrayOfHours = climateData.GetSpatialDaylightAutonomyMedianWxDaysHours(numDays, startHour, endHour, (ClimateServerUtil.WxData)((int)(ClimateServerUtil.WxData.kDirectNmlIrradiance) + (int)(ClimateServerUtil.WxData.kDiffuseHrzIrradiance)), 33, getDailyDataFromStream, AnalysisIlluminanceThreshold, useSpecialValues);
             }
             else
             {
                 // not special
-                num = 20;
+                numDays = 20;
                 getDailyDataFromStream = true;
                 useSpecialValues = false;
-                arrayOfHours = climateData.GetSpatialDaylightAutonomyQuadMedWxDaysHours(num, 5, lt, gt, (ClimateServerUtil.WxData)((int)(ClimateServerUtil.WxData.kDirectNmlIrradiance) + (int)(ClimateServerUtil.WxData.kDiffuseHrzIrradiance)), getDailyDataFromStream, AnalysisIlluminanceThreshold);
+                arrayOfHours = climateData.GetSpatialDaylightAutonomyQuadMedWxDaysHours(numDays, 5, startHour, endHour, (ClimateServerUtil.WxData)((int)(ClimateServerUtil.WxData.kDirectNmlIrradiance) + (int)(ClimateServerUtil.WxData.kDiffuseHrzIrradiance)), getDailyDataFromStream, AnalysisIlluminanceThreshold);
             }
 
             try
@@ -405,9 +405,9 @@ namespace LightThresholds
         {
             bool retVal = true;
 
-            int lt = 8;
-            int gt = 18;
-            int num = 20;
+            int startHour = 8;
+            int endHour = 18;
+            int numDays = 20;
             bool getDailyDataFromStream = true;
             bool useSpecialValues = false;
             int AnalysisIlluminanceThreshold = User.Default.SDAIllumThresh;
@@ -419,18 +419,18 @@ namespace LightThresholds
             if (special)
             {
                 // special
-                num = 4;
+                numDays = 4;
                 getDailyDataFromStream = true;
                 useSpecialValues = true;
-                arrayOfHours = climateData.GetSpatialDaylightAutonomyMedianWxDaysHours(num, lt, gt, (ClimateServerUtil.WxData)((int)(ClimateServerUtil.WxData.kDirectNmlIrradiance) + (int)(ClimateServerUtil.WxData.kDiffuseHrzIrradiance)), 33, getDailyDataFromStream, AnalysisIlluminanceThreshold, useSpecialValues);
+                arrayOfHours = climateData.GetSpatialDaylightAutonomyMedianWxDaysHours(numDays, startHour, endHour, (ClimateServerUtil.WxData)((int)(ClimateServerUtil.WxData.kDirectNmlIrradiance) + (int)(ClimateServerUtil.WxData.kDiffuseHrzIrradiance)), 33, getDailyDataFromStream, AnalysisIlluminanceThreshold, useSpecialValues);
             }
             else
             {
                 // not special
-                num = 20;
+                numDays = 20;
                 getDailyDataFromStream = true;
                 useSpecialValues = false;
-                arrayOfHours = climateData.GetSpatialDaylightAutonomyQuadMedWxDaysHours(num, 5, lt, gt, (ClimateServerUtil.WxData)((int)(ClimateServerUtil.WxData.kDirectNmlIrradiance) + (int)(ClimateServerUtil.WxData.kDiffuseHrzIrradiance)), getDailyDataFromStream, AnalysisIlluminanceThreshold);
+                arrayOfHours = climateData.GetSpatialDaylightAutonomyQuadMedWxDaysHours(numDays, 5, startHour, endHour, (ClimateServerUtil.WxData)((int)(ClimateServerUtil.WxData.kDirectNmlIrradiance) + (int)(ClimateServerUtil.WxData.kDiffuseHrzIrradiance)), getDailyDataFromStream, AnalysisIlluminanceThreshold);
             }
 
             try
@@ -441,32 +441,32 @@ namespace LightThresholds
                     int index = 0;
                     foreach (WeatherDataHour hour in arrayOfHours)
                     {
-                        double dohValue = 1;
-                        double dodValue = 1;
-                        double dosxValue = 1;
+                        double dniValue = 1;
+                        double dhiValue = 1;
+                        double ghiValue = 1;
 
                         if (analysisForm.useSpecialSdaValues)
                         {
                             if (index > 0)
                             {
-                                dodValue = 1;
+                                dhiValue = 1;
 
-                                dodValue = 1;
-                                dosxValue = 1;
+                                dhiValue = 1;
+                                ghiValue = 1;
                             }
                         }
                         else
                         {
                             index++;
-                            dodValue = hour.dhi > 0 ? hour.dhi : 1;
-                            dohValue = hour.dni > 0 ? hour.dni : 1;
-                            dosxValue = hour.ghi;
+                            dhiValue = hour.dhi > 0 ? hour.dhi : 1;
+                            dniValue = hour.dni > 0 ? hour.dni : 1;
+                            ghiValue = hour.ghi;
                         }
 
                         HourInfo thisEnv = new HourInfo(2010, hour.mo, hour.dy, hour.hd);
-                        thisEnv.SolarValues.Add("DNI", dohValue);
-                        thisEnv.SolarValues.Add("DHI", dodValue);
-                        thisEnv.SolarValues.Add("GHI", dosxValue);
+                        thisEnv.SolarValues.Add("DNI", dniValue);
+                        thisEnv.SolarValues.Add("DHI", dhiValue);
+                        thisEnv.SolarValues.Add("GHI", ghiValue);
                         arrayOfHourInfo.Add(thisEnv);
                     }
                     retVal = SetEnvironmentsFromEnvironmentsUtil(arrayOfHourInfo, ThresholdResults.ResourcesNL.SkyModelPerez, .5);
