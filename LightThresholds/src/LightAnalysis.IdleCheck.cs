@@ -29,16 +29,16 @@ namespace LightThresholds
 
 					if (UseSavedResultsForStudy || raas.IsLoggedIn())
 					{
-						var wgit = uiApp.Application.Documents.ForwardIterator();
-						wgit.Reset();
-						while (wgit.MoveNext())
+						var docIterator = uiApp.Application.Documents.ForwardIterator();
+						docIterator.Reset();
+						while (docIterator.MoveNext())
 						{
-							var wdoc = wgit.Current as Document;
+							var doc = docIterator.Current as Document;
 							var runJobsPendingInfos = new List<AnalysisRunInfoLive>();
 							try
 							{
 								var runJobsMemoryPendingInfos =
-									analysisManager.GetAnalysisRunInfos(wdoc!.GetHashCode(), false, true, false, false, false, false);
+									analysisManager.GetAnalysisRunInfos(doc!.GetHashCode(), false, true, false, false, false, false);
 								
 								RDALogger.LogMessage(RDALogger.ProcLog,
 									System.Reflection.MethodInfo.GetCurrentMethod().Name
@@ -59,7 +59,7 @@ namespace LightThresholds
 										bool allJobsRunIdsUpdated = true;
 										bool allJobsRunsIdsSaved = false;
 										int numJobs = runJobsPending.RDAJobMonitor.Jobs.Count;
-										int rid = runJobsPending._Version_;
+										int runVersion = runJobsPending._Version_;
 
 										RDALogger.LogMessage(RDALogger.ProcLog,
 											"- " + numJobs + " jobs in JobMonitor", 1);
@@ -72,7 +72,7 @@ namespace LightThresholds
 										}
 
 										RDALogger.LogMessage(RDALogger.ProcLog,
-											"- Run Version is v" + rid, 1);
+											"- Run Version is v" + runVersion, 1);
 
 										int numjobsUpdateStatus = 0;
 										int numjobsReconnected = 0;
@@ -123,7 +123,7 @@ namespace LightThresholds
 											    runJobsPending._Version_ != job.Version)
 											{
 												RDALogger.LogMessage(RDALogger.ProcLog,
-													"- *Updating Run Version from complete Job to v" + rid, 1);
+													"- *Updating Run Version from complete Job to v" + runVersion, 1);
 												runJobsPending._Version_ = job.Version;
 											}
 
@@ -212,11 +212,11 @@ namespace LightThresholds
 											RDALogger.LogMessage(RDALogger.ProcLog, "Saving new JobIds", 1);
 											try
 											{
-												using (Transaction t = new Transaction(wdoc,
+												using (Transaction t = new Transaction(doc,
 														LightThresholdsResources.SaveJobId))
 												{
 													t.Start();
-													LARDataAccess.SetFloorJobInfo(wdoc, runJobsPending.FloorJobsInfos,
+													LARDataAccess.SetFloorJobInfo(doc, runJobsPending.FloorJobsInfos,
 														runJobsPending.GetAnalysisTimeStamp(), runJobsPending._Version_);
 													t.Commit();
 												}
@@ -241,7 +241,7 @@ namespace LightThresholds
 										{
 											RDALogger.LogMessage(RDALogger.ProcLog,
 												"- All Jobs Complete and Not CompleteFailed", 1);
-											DoJobsComplete(wdoc, runJobsPending);
+											DoJobsComplete(doc, runJobsPending);
 											runJobsPendingInfos.Add(runJobsPending);
 										}
 									}
@@ -322,7 +322,7 @@ namespace LightThresholds
 											"- Autosave selected", 1);
 										autoSave = true;
 
-										SaveProject(wdoc, runJobsPendingInfos);
+										SaveProject(doc, runJobsPendingInfos);
 									}
 									else
 									{
@@ -343,7 +343,7 @@ namespace LightThresholds
 									RDALogger.SaveLogFile(RDALogger.ProcLog);
 								}
 
-								AnalysisMgr.SetCheckComplete(wdoc!.GetHashCode());
+								AnalysisMgr.SetCheckComplete(doc!.GetHashCode());
 							}
 							catch (Exception ex)
 							{
@@ -423,8 +423,8 @@ namespace LightThresholds
 		public static bool SaveProject(Document doc, List<AnalysisRunInfoLive> runInfos = null)
 		{
 			RDALogger.LogMessage(RDALogger.MainLog, System.Reflection.MethodInfo.GetCurrentMethod().Name, 1);
-			var nt = runInfos != null ? ": for " + runInfos.Count + " Runs" : "";
-			RDALogger.LogMessage(RDALogger.ProcLog, System.Reflection.MethodInfo.GetCurrentMethod().Name + nt, 1);
+			var runCountText = runInfos != null ? ": for " + runInfos.Count + " Runs" : "";
+			RDALogger.LogMessage(RDALogger.ProcLog, System.Reflection.MethodInfo.GetCurrentMethod().Name + runCountText, 1);
 			try
 			{
 				doc.Save();

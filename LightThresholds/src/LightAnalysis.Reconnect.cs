@@ -146,8 +146,8 @@ namespace LightThresholds
         }
         private static bool RefreshJobMonitor(AnalysisRunInfoLive pendingRunJobsInfo, bool updateStatus = false)
         {
-            string txx = string.IsNullOrEmpty(pendingRunJobsInfo.UserRunName) ? AnalysisUtil.AnalysisTypeDisplayNameMap[pendingRunJobsInfo.AnalysisType] : pendingRunJobsInfo.UserRunName;
-            RDALogger.LogMessage(RDALogger.MainLog, MethodBase.GetCurrentMethod().Name + " for " + txx, 1);
+            string runName = string.IsNullOrEmpty(pendingRunJobsInfo.UserRunName) ? AnalysisUtil.AnalysisTypeDisplayNameMap[pendingRunJobsInfo.AnalysisType] : pendingRunJobsInfo.UserRunName;
+            RDALogger.LogMessage(RDALogger.MainLog, MethodBase.GetCurrentMethod().Name + " for " + runName, 1);
 
             bool ok2Continue = true;
             bool didAddJob = false;
@@ -190,11 +190,11 @@ namespace LightThresholds
 
             return ok2Continue;
         }
-        private static bool ReconnectPendingJobs(UIApplication uiApp, Document document, InsightRaaS.RenderHeader headr)
+        private static bool ReconnectPendingJobs(UIApplication uiApp, Document document, InsightRaaS.RenderHeader header)
         {
             RDALogger.LogMessage(RDALogger.MainLog, MethodBase.GetCurrentMethod().Name, 0);
 
-            string UserId = headr.UserInfo.UserId;
+            string UserId = header.UserInfo.UserId;
 
             string titleMsg = "";
             string termMsg = "";
@@ -391,8 +391,8 @@ namespace LightThresholds
                         t.Start();
                         foreach (AnalysisRunInfoLive deleteInfo in deleteInfos2)
                         {
-                            string txx2 = string.IsNullOrEmpty(deleteInfo.UserRunName) ? AnalysisUtil.AnalysisTypeDisplayNameMap[deleteInfo.AnalysisType] : deleteInfo.UserRunName;
-                            ansMsg += "   " + String.Format(LightThresholdsResources.WarnRemovingRunAnalysis, txx2, deleteInfo.GetAnalysisTimeStamp()) + "\n\r";
+                            string runName = string.IsNullOrEmpty(deleteInfo.UserRunName) ? AnalysisUtil.AnalysisTypeDisplayNameMap[deleteInfo.AnalysisType] : deleteInfo.UserRunName;
+                            ansMsg += "   " + String.Format(LightThresholdsResources.WarnRemovingRunAnalysis, runName, deleteInfo.GetAnalysisTimeStamp()) + "\n\r";
 
                             // If this is not the case, then we're trying to delete a run that contains run information except for 
                             // FloorJobsInfo. This happens due to a race condition between Subscribe to Idling and AddLightingData.
@@ -441,10 +441,10 @@ namespace LightThresholds
             {
                 RDALogger.LogMessage(RDALogger.MainLog, "Checking " + jobsdata.Count.ToString() + " FloorJobsData", 1);
 
-                int iii = 0;
+                int floorJobNumber = 0;
                 foreach (FloorJobInfo res in jobsdata)
                 {
-                    iii += 1;
+                    floorJobNumber += 1;
                     if (runJobsInfo.RunStatus == AnalysisRunStatus.Deleted ||
                         runJobsInfo.RunStatus == AnalysisRunStatus.Abandoned)
                     {
@@ -460,11 +460,11 @@ namespace LightThresholds
                     {
                         if (updateStatus)
                         {
-                            string txx1 = ThresholdResults.AnalysisUtil.AnalysisTypeDisplayNameMap[runJobsInfo.AnalysisType];
+                            string runName = ThresholdResults.AnalysisUtil.AnalysisTypeDisplayNameMap[runJobsInfo.AnalysisType];
                             if (!string.IsNullOrEmpty(runJobsInfo.UserRunName))
-                            { txx1 = runJobsInfo.UserRunName; }
+                            { runName = runJobsInfo.UserRunName; }
 
-                            RDALogger.LogMessage(RDALogger.MainLog, "ReconnectToJob() " + iii.ToString() + " for [" + txx1 + ']', 2);
+                            RDALogger.LogMessage(RDALogger.MainLog, "ReconnectToJob() " + floorJobNumber.ToString() + " for [" + runName + ']', 2);
 
                             try
                             {
@@ -510,9 +510,9 @@ namespace LightThresholds
 
                 if (asyncJobErrors > 0 || (asyncJobCancels > 0 && runJobsInfo.RunStatus != ThresholdResults.AnalysisRunStatus.Canceled))
                 {
-                    string txx1 = string.IsNullOrEmpty(runJobsInfo.UserRunName) ? AnalysisUtil.AnalysisTypeDisplayNameMap[runJobsInfo.AnalysisType] : runJobsInfo.UserRunName;
+                    string runName = string.IsNullOrEmpty(runJobsInfo.UserRunName) ? AnalysisUtil.AnalysisTypeDisplayNameMap[runJobsInfo.AnalysisType] : runJobsInfo.UserRunName;
                     RDALogger.LogMessage(RDALogger.MainLog, "**Errors in " + MethodBase.GetCurrentMethod().Name, 1, true);
-                    RDALogger.LogMessage(RDALogger.MainLog, "- RunName is " + txx1, 2);
+                    RDALogger.LogMessage(RDALogger.MainLog, "- RunName is " + runName, 2);
                     RDALogger.LogMessage(RDALogger.MainLog, "- RunStatus is " + runJobsInfo.RunStatus.ToString(), 2);
                     RDALogger.LogMessage(RDALogger.MainLog, "- " + asyncJobErrors.ToString() + " Jobs have Errors, " + asyncJobCancels.ToString() + " Jobs are Cancelled.", 2);
 
@@ -523,14 +523,14 @@ namespace LightThresholds
                         viewIrseFailingDlg.MainInstruction = String.Format(LightThresholdsResources.WarnJobsFailing, (asyncJobErrors + asyncJobCancels), jobsdata.Count());
                         if ((asyncJobErrors + asyncJobCancels) >= jobsdata.Count())
                         { // complete failure
-                            viewIrseFailingDlg.MainContent = String.Format(LightThresholdsResources.WarnJobsFailedMsg, txx1);
+                            viewIrseFailingDlg.MainContent = String.Format(LightThresholdsResources.WarnJobsFailedMsg, runName);
                             viewIrseFailingDlg.CommonButtons = TaskDialogCommonButtons.Ok;
                             TaskDialogResult viewIrseFailingRslt = viewIrseFailingDlg.Show();
                             runJobsInfo.RunStatus = AnalysisRunStatus.Abandoned;
                         }
                         else
                         {
-                            viewIrseFailingDlg.MainContent = String.Format(LightThresholdsResources.WarnJobsFailingMsg, txx1);
+                            viewIrseFailingDlg.MainContent = String.Format(LightThresholdsResources.WarnJobsFailingMsg, runName);
                             viewIrseFailingDlg.CommonButtons = TaskDialogCommonButtons.No | TaskDialogCommonButtons.Yes;
                             TaskDialogResult viewIrseFailingRslt = viewIrseFailingDlg.Show();
                             if (viewIrseFailingRslt == TaskDialogResult.No)
