@@ -63,7 +63,7 @@ namespace LightThresholds
         {
             string str_Latitude_Longitude;
             SiteLocation siteLoc = _revitDocument.ActiveProjectLocation.GetSiteLocation();
-            SiteLocation siteLoc1 = _revitDocument.SiteLocation;
+            SiteLocation surveySiteLocation = _revitDocument.SiteLocation;
 
             double conv_Latitude = UnitUtils.ConvertFromInternalUnits(siteLoc.Latitude, UnitTypeId.Degrees);
             double conv_Longitude = UnitUtils.ConvertFromInternalUnits(siteLoc.Longitude, UnitTypeId.Degrees);
@@ -82,7 +82,7 @@ namespace LightThresholds
             try
             {
                 SiteLocation siteLoc = _revitDocument.ActiveProjectLocation.GetSiteLocation();
-                SiteLocation siteLoc1 = _revitDocument.SiteLocation;
+                SiteLocation surveySiteLocation = _revitDocument.SiteLocation;
 
                 weatherStationId = siteLoc.WeatherStationName;
 
@@ -256,7 +256,7 @@ namespace LightThresholds
                 }
 
                 SiteLocation siteLoc = _revitDocument.ActiveProjectLocation.GetSiteLocation();
-                SiteLocation siteLoc1 = _revitDocument.SiteLocation;
+                SiteLocation surveySiteLocation = _revitDocument.SiteLocation;
 
                 bool stationIdIsValid = GetWeatherStationId(_revitDocument, out weatherStationId);
 
@@ -382,7 +382,7 @@ namespace LightThresholds
             bool hasClearDate = true;
 
             SiteLocation siteLoc = _revitDocument.ActiveProjectLocation.GetSiteLocation();
-            SiteLocation siteLoc1 = _revitDocument.SiteLocation;
+            SiteLocation surveySiteLocation = _revitDocument.SiteLocation;
             string weatherStationId;
 
             bool ok = GetWeatherStationId(_revitDocument, out weatherStationId);
@@ -439,7 +439,7 @@ namespace LightThresholds
             string tm2 = User.Default.AnalysisTime2.ToString("yyyy-MM-dd H:mm:ss");
 
             SiteLocation siteLoc = _revitDocument.ActiveProjectLocation.GetSiteLocation();
-            SiteLocation siteLoc1 = _revitDocument.SiteLocation;
+            SiteLocation surveySiteLocation = _revitDocument.SiteLocation;
 
             if (tm1 != null && tm2 != null)
             {
@@ -570,7 +570,7 @@ namespace LightThresholds
 
             RDALogger.LogMessage(RDALogger.MainLog, "- GetBestDay", 0);
             SiteLocation siteLoc = _revitDocument.ActiveProjectLocation.GetSiteLocation();
-            SiteLocation siteLoc1 = _revitDocument.SiteLocation;
+            SiteLocation surveySiteLocation = _revitDocument.SiteLocation;
 
             WeatherDataHour bestHour9 = null;
             WeatherDataHour bestHour15 = null;
