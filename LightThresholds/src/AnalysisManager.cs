@@ -1,4 +1,4 @@
-// The add-in's own run registry (missing from the source): the analysis runs of each open document,
+// The add-in's run registry: the analysis runs of each open document,
 // keyed by the document's hash code as the callers key them, with the current user, the run whose
 // results are in the model, and the per-document check flags.
 using System.Collections.Generic;

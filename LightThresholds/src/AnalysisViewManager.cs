@@ -1,4 +1,4 @@
-// The add-in's own manager of the analysis 3D view (missing from the source): finds the 3D view named
+// The add-in's manager of the analysis 3D view: finds the 3D view named
 // ThresholdResultsResources.LARViewName or creates it as an isometric view, cleans it for an analysis
 // (no view template, no section box, as the settings ask) and puts the cleaned properties back.
 using System;

@@ -1,4 +1,4 @@
-// The add-in's own dynamic model updater (missing from the source), registered through
+// The add-in's dynamic model updater, registered through
 // ModelDataUtil.RegisterDaylightingAnalysisStatusUpdater: when rooms or floors are added, deleted or
 // change shape, the results and the schedule of the run whose results are in the model are marked
 // outdated in the model's analysis storage; when the section box of the tracked 3D view (the view

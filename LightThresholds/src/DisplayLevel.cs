@@ -1,4 +1,4 @@
-// The add-in's own level entry of the analysis dialog's level list (missing from the source):
+// A level entry of the analysis dialog's level list:
 // the level's name, elevation and id; the list shows the name.
 using Autodesk.Revit.DB;
 

@@ -1,4 +1,4 @@
-// The add-in's own result code of an analysis (missing from the source): what
+// The add-in's result code of an analysis: what
 // LightAnalysis.RunAnalysis, WaitForAndProcessAutomatedStudyResults and
 // LightAnalysisCommand.AnalyzeLighting return to their caller.
 namespace LightThresholds

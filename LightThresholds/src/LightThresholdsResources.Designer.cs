@@ -1,4 +1,4 @@
-// Stand-in for the add-in's missing resource designer: strongly typed access to the strings of
+// The add-in's resource class: strongly typed access to the strings of
 // LightThresholdsResources.resx and to the blank placeholder ribbon icon (LightAnalysisIcon.ico).
 namespace LightThresholds {
     using System;

@@ -1,4 +1,4 @@
-// The add-in's own shared-parameter setup (missing from the source): writes the add-in's shared
+// The add-in's shared-parameter setup: writes the add-in's shared
 // parameter file (in the Lighting Analysis folder), creates its groups and definitions with the names
 // (ResourcesNL) and GUIDs (the schedule utilities) that ThresholdResults reads, binds them as instance
 // parameters to rooms, floors and levels, and gives rooms their default values.

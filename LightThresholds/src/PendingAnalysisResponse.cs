@@ -1,4 +1,4 @@
-// The add-in's own answer of the "analysis still running" dialog (missing from the source):
+// The answer of the "analysis still running" dialog:
 // DisplayAnalysisPendingTaskDialog returns it.
 namespace LightThresholds
 {

@@ -1,6 +1,6 @@
-// The add-in's user settings (the designer class of Settings.settings, which is missing from the
-// source): one user-scoped setting per value the add-in reads or writes, with its default. Reached as
-// Settings.Default (the files alias it as User); Save() and Reload() come from ApplicationSettingsBase.
+// The add-in's user settings: one user-scoped setting per value the add-in reads or writes, with its
+// default. Reached as Settings.Default (the files alias it as User); Save() and Reload() come from
+// ApplicationSettingsBase.
 namespace LightThresholds.Properties
 {
     public sealed class Settings : global::System.Configuration.ApplicationSettingsBase

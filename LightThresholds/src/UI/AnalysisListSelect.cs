@@ -1,4 +1,4 @@
-// Own code (LightThresholds.UI): the list of the document's analysis runs, with "Run New Analysis"
+// The list of the document's analysis runs, with "Run New Analysis"
 // on top, built in code as a Windows Forms dialog. OK processes the selected run (or starts a new
 // analysis), Yes views the results of the selected run.
 using System;

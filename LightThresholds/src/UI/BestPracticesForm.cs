@@ -1,4 +1,4 @@
-// Own code (LightThresholds.UI): the best-practices notes shown before an analysis, built in code
+// The best-practices notes shown before an analysis, built in code
 // as a Windows Forms dialog. OK continues, Cancel stops; the check box says whether to show it again.
 using System.Drawing;
 using System.Windows.Forms;

@@ -1,4 +1,4 @@
-// Own code (LightThresholds.UI): the settings dialog of a new analysis (analysis type, quality,
+// The settings dialog of a new analysis (analysis type, quality,
 // levels, location, sky conditions and cloud credits), built in code as a Windows Forms dialog.
 using System;
 using System.Collections.Generic;

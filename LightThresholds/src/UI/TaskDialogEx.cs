@@ -1,4 +1,4 @@
-// Own code (LightThresholds.UI): the add-in's task dialog. In UI mode it is Revit's TaskDialog;
+// The add-in's task dialog. In UI mode it is Revit's TaskDialog;
 // when the add-in runs for a calling program (not in UI mode) it shows nothing, writes the dialog
 // to the console and answers with its default button (or else its first button).
 using System;
