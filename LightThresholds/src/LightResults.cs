@@ -372,7 +372,7 @@ namespace LightThresholds
                             }// pick a new Spd PhaseFilter for the run
                             RDALogger.LogMessage(RDALogger.MainLog, "- Setting Run PhaseFilter to current _ILMV PhaseFilter", 1, false);
 
-                            runJobsInfo.SpdPhaseFilterId = ModelUtil.GetParameterAsId(viewSpd, (BuiltInParameter)(-1012103));
+                            runJobsInfo.SpdPhaseFilterId = ModelUtil.GetParameterAsId(viewSpd, BuiltInParameter.VIEW_PHASE_FILTER);
                             spdPhaseNeedsSave = true;
                         }
                         ViewUtil.SetPhaseFilterForView(viewSpd, runJobsInfo.SpdPhaseFilterId);
