@@ -936,18 +936,18 @@ namespace ThresholdResults
 			if (!string.IsNullOrEmpty(this.AnalysisJobInfoStringOverride))
 				return AnalysisJobInfoStringOverride;
 
-			string str1 = string.Empty;
+			string displayText = string.Empty;
 			if (this.documentGuid == ThresholdResultsResources.RunNewAnalysis || this.documentGuid == ThresholdResultsResources.EmptyAnalysis)
 			{
-				str1 = this.documentGuid;
+				displayText = this.documentGuid;
 			}
 			else
 			{
-				string str2 = string.Empty;
+				string statusText = string.Empty;
                 string status; 
 				if (this.runStatus == AnalysisRunStatus.NotStarted)
 				{
-					str2 = "Queued";
+					statusText = "Queued";
 				}
 				else
 				{
@@ -957,19 +957,18 @@ namespace ThresholdResults
 					int numJobsError;
 					int numUnknownJobs;
 					this.GetJobStatusAll(out numJobs, out numProcessingJobs, out numJobsComplete, out numJobsError, out numUnknownJobs);
-					bool flag = numUnknownJobs > 0 || numJobs == 0 || numJobs != numProcessingJobs + numJobsComplete + numJobsError;
+					bool needsUpdate = numUnknownJobs > 0 || numJobs == 0 || numJobs != numProcessingJobs + numJobsComplete + numJobsError;
 					switch (this.runStatus)
 					{
 						case AnalysisRunStatus.NonOwner:
 							status = string.Format(ThresholdResultsResources.StatusCompleteNonUser, analysisStartTime.ToString("MM\\/dd\\/yy HH:mm"));
 							break;
 						case AnalysisRunStatus.Processing:
-							status = flag ? ThresholdResultsResources.StatusJobsNeedsUpdate : numProcessingJobs == 0 && numJobsComplete + numJobsError == numJobs ? string.Format( ThresholdResultsResources.StatusJobsComplete, numJobsComplete, numJobs) : string.Format( ThresholdResultsResources.StatusJobsProcessing, numJobsComplete + numJobsError, numJobs);
+							status = needsUpdate ? ThresholdResultsResources.StatusJobsNeedsUpdate : numProcessingJobs == 0 && numJobsComplete + numJobsError == numJobs ? string.Format( ThresholdResultsResources.StatusJobsComplete, numJobsComplete, numJobs) : string.Format( ThresholdResultsResources.StatusJobsProcessing, numJobsComplete + numJobsError, numJobs);
 							break;
 						case AnalysisRunStatus.Complete:
 						case AnalysisRunStatus.CompleteWithErrors:
-							string complete = flag ? ThresholdResultsResources.StatusJobsNeedsUpdate : string.Format(ThresholdResultsResources.StatusJobsComplete, numJobsComplete, numJobs);
-							status = complete;
+							status = needsUpdate ? ThresholdResultsResources.StatusJobsNeedsUpdate : string.Format(ThresholdResultsResources.StatusJobsComplete, numJobsComplete, numJobs);
 							break;
 						case AnalysisRunStatus.Paid:
 							if (numJobsError > 0)
@@ -986,23 +985,23 @@ namespace ThresholdResults
                             status = "";
 							break;
 					}
-					str2 = status;
+					statusText = status;
 				}
 
-				string str3 = "";
+				string qualitySuffix = "";
 				if (this.analysisType == AnalysisType.LEED2009 || this.analysisType == AnalysisType.None || this.analysisType == AnalysisType.LEEDv40 || this.analysisType == AnalysisType.DaylightFactor)
 				{
 					if (this.userRunName == string.Empty)
                     {
-                        str3 = " (" + ConvertJobQualityToResourceString(jobQuality) + ")";
+                        qualitySuffix = " (" + ConvertJobQualityToResourceString(jobQuality) + ")";
                     }
 				}
-				string str4 = "";
-				string str9 = "";
+				string inMemoryMark = "";
+				string padding = "";
 
 				if (this.inMemory)
 				{
-					str4 = "*";
+					inMemoryMark = "*";
 				}
 
 				string name = AnalysisUtil.AnalysisTypeDisplayNameMap[this.analysisType];
@@ -1014,30 +1013,30 @@ namespace ThresholdResults
 				TextFormatFlags flags = TextFormatFlags.NoPadding;
 				Size proposedSize = new Size(int.MaxValue, int.MaxValue);
 
-				char removedId = (char) 0x200A;  // hair space used for padding
+				char hairSpace = (char) 0x200A;  // hair space used for padding
 
-				string sampleText = "*" + AnalysisUtil.AnalysisTypeDisplayNameMap[AnalysisType.sDAinsight] + removedId + "       ";
-				string runDescription = str4 + name + str3 + removedId + "       ";
+				string sampleText = "*" + AnalysisUtil.AnalysisTypeDisplayNameMap[AnalysisType.sDAinsight] + hairSpace + "       ";
+				string runDescription = inMemoryMark + name + qualitySuffix + hairSpace + "       ";
 
 				// measured with an end mark: Mono's TextRenderer leaves trailing white space (the padding) out
-				Size sz1 = TextRenderer.MeasureText(sampleText + "|", listFont, proposedSize, flags);
-				Size sz2 = TextRenderer.MeasureText(runDescription + "|", listFont, proposedSize, flags);
+				Size sampleSize = TextRenderer.MeasureText(sampleText + "|", listFont, proposedSize, flags);
+				Size descriptionSize = TextRenderer.MeasureText(runDescription + "|", listFont, proposedSize, flags);
 
-				str9 = removedId.ToString();
-				while (sz2.Width < sz1.Width)
+				padding = hairSpace.ToString();
+				while (descriptionSize.Width < sampleSize.Width)
 				{
-					str9 += removedId;
-					runDescription = str4 + name + str3 + str9 + "       ";
-					sz2 = TextRenderer.MeasureText(runDescription + "|", listFont, proposedSize, flags);
+					padding += hairSpace;
+					runDescription = inMemoryMark + name + qualitySuffix + padding + "       ";
+					descriptionSize = TextRenderer.MeasureText(runDescription + "|", listFont, proposedSize, flags);
 				}
 
-				str1 = runDescription + str2;
+				displayText = runDescription + statusText;
 
 			}
 
 
 
-            return str1;
+            return displayText;
 		}
 
 		public bool SaveJobId(int index)
