@@ -142,7 +142,7 @@ namespace ThresholdResults
 
 		public void SetAnalysisTimeStamp(string timeStamp)
 		{
-			DateTime.TryParseExact(timeStamp, "MM\\/dd\\/yyyy HH:mm:ss", (IFormatProvider)CultureInfo.InvariantCulture, DateTimeStyles.None, out this.analysisStartTime);
+			DateTime.TryParseExact(timeStamp, "MM\\/dd\\/yyyy HH:mm:ss", CultureInfo.InvariantCulture, DateTimeStyles.None, out this.analysisStartTime);
 		}
 
 		public Font ListFont
@@ -844,10 +844,10 @@ namespace ThresholdResults
 
 		private bool SaveRaaSJobsDataForRun()
 		{
-			bool flag = true;
+			bool success = true;
 			try
 			{
-				foreach (RaasJob job in (IEnumerable)this.RDAJobMonitor.Jobs)
+				foreach (RaasJob job in this.RDAJobMonitor.Jobs)
 				{
 					RaasJobInfo raasJobInfo = new RaasJobInfo();
 					raasJobInfo.JobId = job.Id;
@@ -859,7 +859,7 @@ namespace ThresholdResults
 							foreach (InsightRaaS.Environment environment in rendering.ImageInfo.Energy.Environments)
 							{
 								RaasEnviroInfo raasEnviroInfo = new RaasEnviroInfo();
-								DateTime dateTime = DateTime.ParseExact(environment.Time, "yyyy-MM-dd H:mm:ss", (IFormatProvider)CultureInfo.InvariantCulture);
+								DateTime dateTime = DateTime.ParseExact(environment.Time, "yyyy-MM-dd H:mm:ss", CultureInfo.InvariantCulture);
 								raasEnviroInfo.Year = dateTime.Year;
 								raasEnviroInfo.Month = dateTime.Month;
 								raasEnviroInfo.Day = dateTime.Day;
@@ -879,15 +879,15 @@ namespace ThresholdResults
 			}
 			catch
 			{
-				flag = false;
+				success = false;
 			}
-			return flag;
+			return success;
 		}
 
 		public void InitAnalysis()
 		{
-			this.allFloors = (IList<ElementId>)new List<ElementId>();
-			this.floorJobsInfos = (IList<FloorJobInfo>)new List<FloorJobInfo>();
+			this.allFloors = new List<ElementId>();
+			this.floorJobsInfos = new List<FloorJobInfo>();
 			this.InitJobMonitor();
 		}
 
@@ -1041,28 +1041,28 @@ namespace ThresholdResults
 
 		public bool SaveJobId(int index)
 		{
-			bool flag = false;
+			bool jobIdSaved = false;
 			ElementId floor = this.allFloors[index];
 			RaasJob job = this.RDAJobMonitor.Jobs[index] as RaasJob;
 			if (this.floorJobsInfos == null)
-				this.floorJobsInfos = (IList<FloorJobInfo>)new List<FloorJobInfo>();
-			if (!this.floorJobsInfos.Where<FloorJobInfo>((Func<FloorJobInfo, bool>)(f => f.JobId == job.Id)).Any<FloorJobInfo>())
+				this.floorJobsInfos = new List<FloorJobInfo>();
+			if (!this.floorJobsInfos.Where(f => f.JobId == job.Id).Any())
 			{
 				this.floorJobsInfos.Add(new FloorJobInfo(job.Id, floor));
-				flag = true;
+				jobIdSaved = true;
 				RDALogger.LogMessage(RDALogger.ProcLog, "- Saving new JobId", 1, false);
 			}
-			return flag;
+			return jobIdSaved;
 		}
 
 		public bool SaveRemoteImagePaths()
 		{
 			RDALogger.LogMessage(RDALogger.MainLog, MethodBase.GetCurrentMethod().Name, 1, false);
 			RDALogger.LogMessage(RDALogger.ProcLog, MethodBase.GetCurrentMethod().Name, 1, false);
-			bool flag = true;
+			bool success = true;
 			try
 			{
-				foreach (RaasJob job in (IEnumerable)this.RDAJobMonitor.Jobs)
+				foreach (RaasJob job in this.RDAJobMonitor.Jobs)
 				{
 					if (job.CurrentCompletionState == JobBase.CompletionState.Complete)
 					{
@@ -1085,12 +1085,12 @@ namespace ThresholdResults
 			{
 				RDALogger.LogMessage(RDALogger.MainLog, "**Exception in " + MethodBase.GetCurrentMethod().Name, 1, false);
 				RDALogger.LogMessage(RDALogger.ProcLog, "**Exception in " + MethodBase.GetCurrentMethod().Name, 1, false);
-				RDALogger.LogMessage(RDALogger.MainLog, string.Format(ThresholdResultsResources.ExceptionLogMessage, (object)ex.Message), 0, true);
-				flag = false;
+				RDALogger.LogMessage(RDALogger.MainLog, string.Format(ThresholdResultsResources.ExceptionLogMessage, ex.Message), 0, true);
+				success = false;
 			}
 			RDALogger.LogMessage(RDALogger.MainLog, "- OK", 1, false);
 			RDALogger.LogMessage(RDALogger.ProcLog, "- OK", 1, false);
-			return flag;
+			return success;
 		}
 
 		public int SetResultsVersion()
@@ -1120,56 +1120,56 @@ namespace ThresholdResults
 
 		public bool DidAllJobsForFloorSucceed(ElementId FloorId)
 		{
-			bool flag1 = true;
+			bool allSucceeded = true;
 			using (IEnumerator<FloorJobInfo> enumerator = this.FloorJobsInfos.GetEnumerator())
 			{
-				while (((IEnumerator)enumerator).MoveNext())
+				while (enumerator.MoveNext())
 				{
 					FloorJobInfo current = enumerator.Current;
 					if (current.FloorId == FloorId)
 					{
-						bool flag2 = (((IEnumerable)this.RDAJobMonitor.Jobs).Cast<RaasJob>().Where<RaasJob>((Func<RaasJob, bool>)(j => j.Id == current.JobId)).First<RaasJob>()).CurrentCompletionState == JobBase.CompletionState.Complete;
-						if (!flag2)
+						bool jobComplete = (this.RDAJobMonitor.Jobs.Cast<RaasJob>().Where(j => j.Id == current.JobId).First()).CurrentCompletionState == JobBase.CompletionState.Complete;
+						if (!jobComplete)
 						{
-							flag1 = false;
+							allSucceeded = false;
 							break;
 						}
 					}
 				}
 			}
-			RDALogger.LogMessage(RDALogger.MainLog, MethodBase.GetCurrentMethod().Name + ": " + flag1.ToString(),1, false);
-			RDALogger.LogMessage(RDALogger.ProcLog, MethodBase.GetCurrentMethod().Name + ": " + flag1.ToString(), 1, false);
-			return flag1;
+			RDALogger.LogMessage(RDALogger.MainLog, MethodBase.GetCurrentMethod().Name + ": " + allSucceeded.ToString(),1, false);
+			RDALogger.LogMessage(RDALogger.ProcLog, MethodBase.GetCurrentMethod().Name + ": " + allSucceeded.ToString(), 1, false);
+			return allSucceeded;
 		}
 
 		public int MarkAllJobsForFloorError(ElementId FloorId)
 		{
 			RDALogger.LogMessage(RDALogger.MainLog, MethodBase.GetCurrentMethod().Name, 1, false);
 			RDALogger.LogMessage(RDALogger.ProcLog, MethodBase.GetCurrentMethod().Name, 1, false);
-			int num = 0;
-			int count1 = this.RDAJobMonitor.Jobs.Count;
+			int failedCount = 0;
+			int jobCount = this.RDAJobMonitor.Jobs.Count;
 			IEnumerator<FloorJobInfo> enumerator = this.FloorJobsInfos.GetEnumerator();
 			try
 			{
-				while (((IEnumerator)enumerator).MoveNext())
+				while (enumerator.MoveNext())
 				{
 					FloorJobInfo current = enumerator.Current;
 					if (current.FloorId == FloorId)
 					{
-						RaasJob raasJob = ((IEnumerable)this.RDAJobMonitor.Jobs).Cast<RaasJob>().Where<RaasJob>((Func<RaasJob, bool>)(j => j.Id == current.JobId)).First<RaasJob>();
+						RaasJob raasJob = this.RDAJobMonitor.Jobs.Cast<RaasJob>().Where(j => j.Id == current.JobId).First();
 						if (raasJob.CurrentCompletionState != JobBase.CompletionState.Complete)
 						{
 							raasJob.CurrentCompletionState = JobBase.CompletionState.Failed;
-							++num;
+							++failedCount;
 						}
 					}
 				}
 			}
 			finally
 			{
-				((IDisposable)enumerator)?.Dispose();
+				enumerator?.Dispose();
 			}
-			return num;
+			return failedCount;
 		}
 
 		public void GetJobStatusAll(out int numJobs, out int numProcessingJobs, out int numJobsComplete, out int numJobsError, out int numUnknownJobs)
@@ -1182,7 +1182,7 @@ namespace ThresholdResults
 			if (this.RDAJobMonitor != null)
 			{
 				numJobs = this.RDAJobMonitor.Jobs.Count;
-				foreach (JobBase job in (IEnumerable)this.RDAJobMonitor.Jobs)
+				foreach (JobBase job in this.RDAJobMonitor.Jobs)
 				{
 					switch (job.CurrentCompletionState)
 					{
@@ -1217,21 +1217,21 @@ namespace ThresholdResults
 
 		public int CancelJobs()
 		{
-			int num1 = 0;
-			int num2 = 0;
+			int canceledCount = 0;
+			int failedCount = 0;
 			try
 			{
 				if (this.RDAJobMonitor != null)
 				{
-					foreach (RaasJob job in (IEnumerable)this.RDAJobMonitor.Jobs)
+					foreach (RaasJob job in this.RDAJobMonitor.Jobs)
 					{
 						if (job.CurrentCompletionState != JobBase.CompletionState.Complete && job.CurrentCompletionState != JobBase.CompletionState.Failed && job.CurrentCompletionState != JobBase.CompletionState.Unknown)
 						{
 							job.TryCancel();
 							if (job.CurrentCompletionState == JobBase.CompletionState.Canceled)
-								++num1;
+								++canceledCount;
 							else if (job.CurrentCompletionState == JobBase.CompletionState.Failed)
-								++num2;
+								++failedCount;
 						}
 					}
 				}
@@ -1239,7 +1239,7 @@ namespace ThresholdResults
 			catch
 			{
 			}
-			return num1;
+			return canceledCount;
 		}
 
 		public void SaveResultsToAnalysisRunData()
