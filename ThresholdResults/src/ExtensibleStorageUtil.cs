@@ -189,9 +189,9 @@ namespace ThresholdResults
                               // Create a list with the data retrieved from the project parameters.
                               // This will be the jobs to go into the data storage.
                               // If this data is never converted, the jobs to come back from a retrieval call will be empty.
-                              FloorJobInfo job0 = new FloorJobInfo(jobId, floorId, 1, "",
+                              FloorJobInfo job = new FloorJobInfo(jobId, floorId, 1, "",
                                                                     sdfPath, pathProcessed);
-                              jobs.Add(job0);
+                              jobs.Add(job);
 
                            }
                         }
@@ -865,9 +865,9 @@ namespace ThresholdResults
                      string associatedLevelId = "";
 
                      // No conversion for 2014 has been done or a 2016 R1 project has been opened (where data storage was used)
-                     FloorJobInfo job0 = new FloorJobInfo(jobId, floorId, analysisId,
+                     FloorJobInfo job = new FloorJobInfo(jobId, floorId, analysisId,
                                                                  associatedLevelId, sdfPath, pathProcessed);
-                     jobs.Add(job0);
+                     jobs.Add(job);
                   }
                }
             }
@@ -1056,10 +1056,10 @@ namespace ThresholdResults
                                  false);
          string analysis = "None";
 
-         string flag = GetRDAExtStorageValue(revitDoc, RDAExtensibleStorage.AnalysisType);
-         if (flag.Length > 0)
+         string storedType = GetRDAExtStorageValue(revitDoc, RDAExtensibleStorage.AnalysisType);
+         if (storedType.Length > 0)
          {
-            analysis = flag;
+            analysis = storedType;
          }
 
          return analysis;
@@ -1081,30 +1081,30 @@ namespace ThresholdResults
                                  false);
          AnalysisType analysis = AnalysisType.None;
 
-         string flag = GetRDAExtStorageValue(revitDoc, RDAExtensibleStorage.AnalysisTypePending);
-         if (flag.Length > 0)
+         string storedType = GetRDAExtStorageValue(revitDoc, RDAExtensibleStorage.AnalysisTypePending);
+         if (storedType.Length > 0)
          {
-            if (flag.CompareTo(AnalysisType.Custom.ToString()) == 0)
+            if (storedType.CompareTo(AnalysisType.Custom.ToString()) == 0)
             {
                analysis = AnalysisType.Custom;
             }
-            else if (flag.CompareTo(AnalysisType.LEEDv40.ToString()) == 0)
+            else if (storedType.CompareTo(AnalysisType.LEEDv40.ToString()) == 0)
             {
                analysis = AnalysisType.LEEDv40;
             }
-            else if (flag.CompareTo(AnalysisType.DaylightFactor.ToString()) == 0)
+            else if (storedType.CompareTo(AnalysisType.DaylightFactor.ToString()) == 0)
             {
                analysis = AnalysisType.DaylightFactor;
             }
-            else if (flag.CompareTo(AnalysisType.sDA.ToString()) == 0)
+            else if (storedType.CompareTo(AnalysisType.sDA.ToString()) == 0)
             {
                analysis = AnalysisType.sDA;
             }
-            else if (flag.CompareTo(AnalysisType.sDAinsight.ToString()) == 0)
+            else if (storedType.CompareTo(AnalysisType.sDAinsight.ToString()) == 0)
             {
                analysis = AnalysisType.sDAinsight;
             }
-            else if (flag.CompareTo(AnalysisType.SolarAccess.ToString()) == 0)
+            else if (storedType.CompareTo(AnalysisType.SolarAccess.ToString()) == 0)
             {
                analysis = AnalysisType.SolarAccess;
             }
@@ -2130,10 +2130,10 @@ namespace ThresholdResults
          // i.e. 32 inches between work plane and plan height
          if (rdaDataValue.ContainsKey(key))
          {
-            string solar = rdaDataValue[key];
+            string storedHeight = rdaDataValue[key];
             try
             {
-               planeHeightVal = Double.Parse(solar);
+               planeHeightVal = Double.Parse(storedHeight);
                success = true;
             }
             catch
@@ -2149,10 +2149,10 @@ namespace ThresholdResults
          time = "";
          if (rdaDataValue.ContainsKey(key))
          {
-            string solar = rdaDataValue[key];
+            string storedTime = rdaDataValue[key];
             try
             {
-               time = solar;
+               time = storedTime;
                success = true;
             }
             catch
@@ -2168,10 +2168,10 @@ namespace ThresholdResults
          userDefined = false;
          if (rdaDataValue.ContainsKey(key))
          {
-            string solar = rdaDataValue[key];
+            string storedUserDefined = rdaDataValue[key];
             try
             {
-               userDefined = bool.Parse(solar);
+               userDefined = bool.Parse(storedUserDefined);
                success = true;
             }
             catch
