@@ -493,7 +493,7 @@ namespace ThresholdResults
 				double percentBldgAreaPassingBoth;
 				double percentBldgAreaPassingSda;
 				double percentBldgAreaFailingAse = 100;
-				double percentBldgAreaPassingSda_Asepass;
+				double percentBldgAreaFailingAsePassingSda;
 				percentBldgAreaPassingSda = 0;
 
 				_runJobsInfo.WholeBuildingResults.TryGetValue(AnalysisInfo.DAPercentAreaRoomsSDA2, out percentAreaRoomsSdaTwo);
@@ -504,14 +504,14 @@ namespace ThresholdResults
 				_runJobsInfo.WholeBuildingResults.TryGetValue(AnalysisInfo.DAPercentBuildingAreaPassingSDA, out percentBldgAreaPassingSda);
 				_runJobsInfo.WholeBuildingResults.TryGetValue(AnalysisInfo.DAPercentBuildingAreaFailingASE, out percentBldgAreaFailingAse);
 				
-				_runJobsInfo.WholeBuildingResults.TryGetValue(AnalysisInfo.DAPercentBldgAreaFailingAsePassingSda, out percentBldgAreaPassingSda_Asepass);
+				_runJobsInfo.WholeBuildingResults.TryGetValue(AnalysisInfo.DAPercentBldgAreaFailingAsePassingSda, out percentBldgAreaFailingAsePassingSda);
 
 				bool altPointsUse = false;
                 if (isUIMode)
                 {
                     DisplaySdaAseSummaryResults(Convert.ToInt32(percentAreaRoomsSdaTwo), Convert.ToInt32(percentAreaRoomsSdaThree),
                         Convert.ToInt32(percentBldgAreaFailingAse), Convert.ToInt32(percentBldgAreaPassingBoth),
-                        Convert.ToInt32(percentAreaRoomsFailingAse), Convert.ToInt32(percentBldgAreaPassingSda), Convert.ToInt32(percentBldgAreaPassingSda_Asepass), warnNoRooms, out altPointsUse);
+                        Convert.ToInt32(percentAreaRoomsFailingAse), Convert.ToInt32(percentBldgAreaPassingSda), Convert.ToInt32(percentBldgAreaFailingAsePassingSda), warnNoRooms, out altPointsUse);
                 }
                 _runJobsInfo.AltPointsUse = altPointsUse;
 				//update for sda_ase "building percent pass" use rules
@@ -632,18 +632,18 @@ namespace ThresholdResults
 			if(environments.Count >= 2)
 			{
 				InsightRaaS.Environment envbegin = environments[indBegin];
-				timeEnd = envbegin.Time;
+				timeBegin = envbegin.Time;
 				GHIbegin = envbegin.SkyModel.GHI;
 				DNIbegin = envbegin.SkyModel.DNI;
 				DHIbegin = envbegin.SkyModel.DHI;
 				
 				InsightRaaS.Environment envend = environments[indEnd];
-				timeBegin = envend.Time;
+				timeEnd = envend.Time;
 				GHIend = envend.SkyModel.GHI;
 				DNIend = envend.SkyModel.DNI;
 				DHIend = envend.SkyModel.DHI;
 			}
-			summaryForm.SetAnalysisTimes(timeEnd, timeBegin);
+			summaryForm.SetAnalysisTimes(timeBegin, timeEnd);
 			summaryForm.SetResults(percentBelow1, percentWithin1, percentAbove1, percentBelow2, percentWithin2, percentAbove2, percentBelows, percentWithins, percentAboves, _runJobsInfo.UserDefinedTimes);
 			summaryForm.SetSolarValues(GHIbegin, DNIbegin, DHIbegin, GHIend, DNIend, DHIend);
 			
@@ -678,18 +678,18 @@ namespace ThresholdResults
 			if(environments.Count >= 2)
 			{
 				InsightRaaS.Environment envbegin = environments[indBegin];
-				timeEnd = envbegin.Time;
+				timeBegin = envbegin.Time;
 				GHIbegin = envbegin.SkyModel.GHI;
 				DNIbegin = envbegin.SkyModel.DNI;
 				DHIbegin = envbegin.SkyModel.DHI;
 				
 				InsightRaaS.Environment envend = environments[indEnd];
-				timeBegin = envend.Time;
+				timeEnd = envend.Time;
 				GHIend = envend.SkyModel.GHI;
 				DNIend = envend.SkyModel.DNI;
 				DHIend = envend.SkyModel.DHI;
 			}
-			summaryForm.SetAnalysisTimes(timeEnd, timeBegin);
+			summaryForm.SetAnalysisTimes(timeBegin, timeEnd);
 			summaryForm.SetResults(percentBelow1, percentWithin1, percentAbove1, percentBelow2, percentWithin2, percentAbove2, percentBelows, percentWithins, percentAboves, _runJobsInfo.UserDefinedTimes);
 			summaryForm.SetSolarValues(GHIbegin, DNIbegin, DHIbegin, GHIend, DNIend, DHIend);
 			string summaryTimeNote = ThresholdResultsResources.SDFSummaryTime;
@@ -1416,7 +1416,7 @@ namespace ThresholdResults
                         double resultILLFg2 = GetIlluminanceValue(planeDataList[1], k, p);
 
                         DaylightingResultPoint drp = new DaylightingResultPoint(pt, resultILLFg1, resultILLFg2);
-                        int index = pointResultList.IndexOf((ResultPointBase)drp);
+                        int index = pointResultList.IndexOf(drp);
                         if (index >= 0)
                         {
                             pointResultList.RemoveAt(index);
@@ -1426,8 +1426,8 @@ namespace ThresholdResults
 				}
 			}
             sw.Stop();
-            double strTimeProcess = sw.ElapsedMilliseconds;
-            RDALogger.LogMessage(RDALogger.MainLog, "-  Process Pts duration: " + (strTimeProcess / 1000.0).ToString("F2") + "s", 3);
+            double timeProcess2 = sw.ElapsedMilliseconds;
+            RDALogger.LogMessage(RDALogger.MainLog, "-  Process Pts duration: " + (timeProcess2 / 1000.0).ToString("F2") + "s", 3);
             sw.Reset();
 
             _runJobsInfo.ResultsDataMgr.SetLevelResults(pointResultList, level);//Save points on a per level basis
@@ -1492,7 +1492,7 @@ namespace ThresholdResults
 				if ( _runJobsInfo.ResultsDataMgr.IsPointInFloorBounds( loc, floor, false ) )
 				{
 					AggregateSDAResultPoint drp = new AggregateSDAResultPoint(loc);
-					int index = pointResultList.IndexOf((ResultPointBase)drp);
+					int index = pointResultList.IndexOf(drp);
 					if ( index >= 0 )
 					{
 						drp = pointResultList[index] as AggregateSDAResultPoint;
@@ -1509,8 +1509,8 @@ namespace ThresholdResults
 				}
 			}
 			sw.Stop();
-			double strTimeProcess2 = sw.ElapsedMilliseconds;
-			RDALogger.LogMessage(RDALogger.MainLog, "-  Process Pts duration: " + (strTimeProcess2 / 1000.0).ToString("F2") + "s", 3);
+			double timeProcess2 = sw.ElapsedMilliseconds;
+			RDALogger.LogMessage(RDALogger.MainLog, "-  Process Pts duration: " + (timeProcess2 / 1000.0).ToString("F2") + "s", 3);
 			sw.Reset();
 			_runJobsInfo.ResultsDataMgr.SetLevelResults(pointResultList, level); //Save points on a per level basis
 		}
@@ -1535,18 +1535,18 @@ namespace ThresholdResults
 			{
 				RDALogger.LogMessage(RDALogger.MainLog, "- Importing V1 results from Cloud",3);
 
-				SDFFile exrFile = SDF.Importer.Import(jobpathinfo);
-                sdfPosition = (SDF.SDFPlaneDataFloat3)SDFPlaneData.Make(exrFile, exrFile.Planes[(uint)(0)]["POSITION_XYZ_F"]);
-                numPointsPerAxis = exrFile.GetPlaneResolution(0u);
+				SDFFile sdfFile = SDF.Importer.Import(jobpathinfo);
+                sdfPosition = (SDF.SDFPlaneDataFloat3)SDFPlaneData.Make(sdfFile, sdfFile.Planes[(uint)(0)]["POSITION_XYZ_F"]);
+                numPointsPerAxis = sdfFile.GetPlaneResolution(0u);
 				xResolution = numPointsPerAxis[0];
 				zResolution = numPointsPerAxis[1];
-				numAVs = exrFile.Planes.Count;
+				numAVs = sdfFile.Planes.Count;
 
 				RDALogger.LogMessage(RDALogger.MainLog, "- " + numAVs.ToString() +  " planes in SDF file", 4);
 
 				planeDataList = new List<SDFPlaneDataFloat3>();
                 for (uint i = 0; i < numAVs; ++i)
-                    planeDataList.Add((SDF.SDFPlaneDataFloat3)SDFPlaneData.Make(exrFile, exrFile.Planes[i]["FOREGROUND_RGB_F"]));
+                    planeDataList.Add((SDF.SDFPlaneDataFloat3)SDFPlaneData.Make(sdfFile, sdfFile.Planes[i]["FOREGROUND_RGB_F"]));
 			}
 			else 
 			{
@@ -1614,7 +1614,7 @@ namespace ThresholdResults
                     if ( _runJobsInfo.ResultsDataMgr.IsPointInFloorBounds( pt, floor, false ) )
                     {
                         AggregateResultPoint drp = new AggregateResultPoint(pt);
-                        int index = pointResultList.IndexOf((ResultPointBase)drp);
+                        int index = pointResultList.IndexOf(drp);
                         if (index >= 0)
                         {
                             drp = pointResultList[index] as AggregateResultPoint;
@@ -1864,8 +1864,8 @@ namespace ThresholdResults
 			double spacing = CCManager.AnalysisGridUtility.AnalysisGridDensityMap[AnalysisQuality.Low] / 12.0;
 			try
 			{
-				XYZ pt1 = new XYZ((double)positionData.Data[0, 0, 0], (double)positionData.Data[0, 0, 1], (double)positionData.Data[0, 0, 2]);
-				XYZ pt2 = new XYZ((double)positionData.Data[0, 1, 0], (double)positionData.Data[0, 1, 1], (double)positionData.Data[0, 1, 2]);
+				XYZ pt1 = new XYZ(positionData.Data[0, 0, 0], positionData.Data[0, 0, 1], positionData.Data[0, 0, 2]);
+				XYZ pt2 = new XYZ(positionData.Data[0, 1, 0], positionData.Data[0, 1, 1], positionData.Data[0, 1, 2]);
 				spacing = pt1.DistanceTo(pt2); //dist between two pts in a area
 			}
 			catch {}
