@@ -1735,26 +1735,26 @@ namespace ThresholdResults
 
                                 if (nameValuePairs.ContainsKey(ResultPoint.sDAHours))
                                 {
-                                    int num = 0;
+                                    int hours = 0;
                                     string hourStr = nameValuePairs[ResultPoint.sDAHours];
-                                    if (int.TryParse(hourStr, out num))
-                                        resultPoint.HoursAboveSDAThreshold = num;
+                                    if (int.TryParse(hourStr, out hours))
+                                        resultPoint.HoursAboveSDAThreshold = hours;
                                 }
 
                                 if (nameValuePairs.ContainsKey(ResultPoint.ASEHours))
                                 {
-                                    int num = 0;
+                                    int hours = 0;
                                     string hourStr = nameValuePairs[ResultPoint.ASEHours];
-                                    if (int.TryParse(hourStr, out num))
-                                        resultPoint.HoursAboveASEThreshold = num;
+                                    if (int.TryParse(hourStr, out hours))
+                                        resultPoint.HoursAboveASEThreshold = hours;
                                 }
 
                                 if (nameValuePairs.ContainsKey(ResultPoint.TotalHours))
                                 {
-                                    int num = 0;
+                                    int hours = 0;
                                     string hourStr = nameValuePairs[ResultPoint.TotalHours];
-                                    if (int.TryParse(hourStr, out num))
-                                        resultPoint.HoursSimulated = num;
+                                    if (int.TryParse(hourStr, out hours))
+                                        resultPoint.HoursSimulated = hours;
                                 }
 
                                 jobResultSet.Add(resultPoint);
