@@ -450,68 +450,68 @@ public class ResultsDataUtil
 
 	public static string GetDateTimeStringFormatted(string time1, bool clearSky, string skyType = "Perez", bool includeLux = true)
 	{
-		string empty = "";
+		string formatted = "";
 		try
 		{
 			DateTime dateTime = DateTime.ParseExact(time1, "yyyy-MM-dd H:mm:ss", CultureInfo.InvariantCulture);
-			string text = dateTime.ToString("htt").ToLower();
-			string text2 = dateTime.ToString("M/d");
+			string hour = dateTime.ToString("htt").ToLower();
+			string date = dateTime.ToString("M/d");
 			if (includeLux)
 			{
 				if (clearSky)
 				{
-					empty = string.Format(ThresholdResultsResources.IlluminanceDate, text2, text);
+					formatted = string.Format(ThresholdResultsResources.IlluminanceDate, date, hour);
 				}
 				else if (string.Compare(skyType, "Perez") != 0)
 				{
-					empty = string.Format(ThresholdResultsResources.IlluminanceDateUserDef, text2, text) + skyType;
+					formatted = string.Format(ThresholdResultsResources.IlluminanceDateUserDef, date, hour) + skyType;
 				}
 				else
 				{
-					empty = string.Format(ThresholdResultsResources.IlluminanceDateUserDef, text2, text);
+					formatted = string.Format(ThresholdResultsResources.IlluminanceDateUserDef, date, hour);
 				}
 			}
 			else
 			{
-				empty = $"{text2} {text}";
+				formatted = $"{date} {hour}";
 			}
-			return empty;
+			return formatted;
 		}
 		catch
 		{
-			return empty;
+			return formatted;
 		}
 	}
 
 	public static string GetTimeStringFormatted(string time1, bool clearSky, bool includeLux = true)
 	{
-		string empty = "";
-		string empty2 = "";
+		string caption = "";
+		string hour = "";
 		try
 		{
 			DateTime dateTime = DateTime.ParseExact(time1, "yyyy-MM-dd H:mm:ss", CultureInfo.InvariantCulture);
-			empty2 = dateTime.ToString("htt").ToLower();
-			string text = dateTime.ToString("M/d");
+			hour = dateTime.ToString("htt").ToLower();
+			string date = dateTime.ToString("M/d");
 			if (includeLux)
 			{
 				if (clearSky)
 				{
-					empty = string.Format(ThresholdResultsResources.IlluminanceDate, text, empty2);
+					caption = string.Format(ThresholdResultsResources.IlluminanceDate, date, hour);
 				}
 				else
 				{
-					empty = string.Format(ThresholdResultsResources.IlluminanceDateUserDef, text, empty2);
+					caption = string.Format(ThresholdResultsResources.IlluminanceDateUserDef, date, hour);
 				}
 			}
 			else
 			{
-				empty = $"{text} {empty2}";
+				caption = $"{date} {hour}";
 			}
-			return empty2;
+			return hour;
 		}
 		catch
 		{
-			return empty2;
+			return hour;
 		}
 	}
 
@@ -549,33 +549,33 @@ public class ResultsDataUtil
 	public ICollection<ElementId> GetLevelIdsWithoutResults(bool orRooms = true)
 	{
 		FilteredElementCollector filteredElementCollector = new FilteredElementCollector(_revitDocument);
-		ICollection<ElementId> collection = filteredElementCollector.OfClass(typeof(Level)).ToElementIds();
-		ICollection<ElementId> collection2 = new List<ElementId>(collection);
+		ICollection<ElementId> levelIds = filteredElementCollector.OfClass(typeof(Level)).ToElementIds();
+		ICollection<ElementId> levelIdsWithoutResults = new List<ElementId>(levelIds);
 		FilteredElementCollector filteredElementCollector2 = new FilteredElementCollector(_revitDocument);
 		RoomFilter filter = new RoomFilter();
-		ICollection<Element> collection3 = filteredElementCollector2.WherePasses(filter).ToElements();
+		ICollection<Element> rooms = filteredElementCollector2.WherePasses(filter).ToElements();
 		if (levelResultsMap != null)
 		{
-			foreach (ElementId levelId in collection)
+			foreach (ElementId levelId in levelIds)
 			{
 				if (levelResultsMap.ContainsKey(levelId))
 				{
-					if (collection2.Contains(levelId))
+					if (levelIdsWithoutResults.Contains(levelId))
 					{
-						collection2.Remove(levelId);
+						levelIdsWithoutResults.Remove(levelId);
 					}
 				}
 				else if (orRooms)
 				{
-					List<Element> source = collection3.Where((Element r) => r.LevelId == levelId).ToList();
-					if (source.Count() == 0)
+					List<Element> levelRooms = rooms.Where((Element r) => r.LevelId == levelId).ToList();
+					if (levelRooms.Count() == 0)
 					{
-						collection2.Remove(levelId);
+						levelIdsWithoutResults.Remove(levelId);
 					}
 				}
 			}
 		}
-		return collection2;
+		return levelIdsWithoutResults;
 	}
 
 	public ICollection<ElementId> GetLevelIdsWithResults(bool excludeLevelsWithoutRooms = false)
@@ -591,7 +591,7 @@ public class ResultsDataUtil
 				{
 					continue;
 				}
-				bool flag = true;
+				bool includeLevel = true;
 				if (excludeLevelsWithoutRooms)
 				{
 					IEnumerable<ElementId> source = from e in ElevationRooms
@@ -599,10 +599,10 @@ public class ResultsDataUtil
 						select e.room.Id;
 					if (source.Count() == 0)
 					{
-						flag = false;
+						includeLevel = false;
 					}
 				}
-				if (flag)
+				if (includeLevel)
 				{
 					collection.Add(levelId);
 				}
@@ -654,7 +654,7 @@ public class ResultsDataUtil
 		FilteredElementCollector filteredElementCollector = new FilteredElementCollector(_revitDocument);
 		IList<Element> collection = filteredElementCollector.OfClass(typeof(Floor)).ToElements();
 		IList<Element> list = collection.Where((Element f) => f.LevelId == levelId).ToList();
-		int num = 0;
+		int visibleFloorCount = 0;
 		if (view == null)
 		{
 			return list.Count;
@@ -663,10 +663,10 @@ public class ResultsDataUtil
 		{
 			if (ViewUtil.IsFloorVisibleInView(item2, view, useLinked))
 			{
-				num++;
+				visibleFloorCount++;
 			}
 		}
-		return num;
+		return visibleFloorCount;
 	}
 
 	public static void CheckAnyFloorsActiveSecondaryDesignOption(Document doc)
@@ -721,12 +721,12 @@ public class ResultsDataUtil
 				IntersectionResult intersectionResult = face.Project(pt);
 				if (intersectionResult != null && intersectionResult.UVPoint != null)
 				{
-					bool flag = false;
+					bool nearEdge = false;
 					if (buffer && EdgeBuffer > 0.0)
 					{
-						flag = IsPointWithinDistOfFaceEdges(face, pt);
+						nearEdge = IsPointWithinDistOfFaceEdges(face, pt);
 					}
-					result = !flag;
+					result = !nearEdge;
 				}
 			}
 		}
@@ -798,23 +798,23 @@ public class ResultsDataUtil
 	private ICollection<RoomsWithElevation> GetRoomsIncludedInDaylighting(View view = null)
 	{
 		ICollection<RoomsWithElevation> collection = new List<RoomsWithElevation>();
-		bool flag = false;
-		ElementId elementId = ((view != null) ? ViewUtil.GetPhaseIdForView(view) : ElementId.InvalidElementId);
+		bool filterByViewPhase = false;
+		ElementId viewPhaseId = ((view != null) ? ViewUtil.GetPhaseIdForView(view) : ElementId.InvalidElementId);
 		Dictionary<ElementId, int> phaseRoomCount = GetPhaseRoomCount();
-		if (Enumerable.Any(phaseRoomCount) && elementId != ElementId.InvalidElementId && phaseRoomCount.ContainsKey(elementId))
+		if (Enumerable.Any(phaseRoomCount) && viewPhaseId != ElementId.InvalidElementId && phaseRoomCount.ContainsKey(viewPhaseId))
 		{
-			flag = true;
+			filterByViewPhase = true;
 		}
 		foreach (RoomsWithElevation elevationRoom in ElevationRooms)
 		{
 			Room room = elevationRoom.room;
 			if (SharedParamUtil.IsRoomIncludedInDaylighting(room))
 			{
-				if (!flag)
+				if (!filterByViewPhase)
 				{
 					collection.Add(elevationRoom);
 				}
-				else if (ViewUtil.IsRoomValidInPhase(elementId, room))
+				else if (ViewUtil.IsRoomValidInPhase(viewPhaseId, room))
 				{
 					collection.Add(elevationRoom);
 				}
@@ -885,7 +885,7 @@ public class ResultsDataUtil
 	public static ICollection<Element> GetPlacedValidRooms(Document document, View view = null, List<ElementId> levelIds = null, bool report = false)
 	{
 		ICollection<Element> collection = new List<Element>();
-		int num = 0;
+		int corruptRoomCount = 0;
 		ICollection<Element> allRooms = GetAllRooms(document);
 		foreach (Room item in allRooms)
 		{
@@ -909,14 +909,14 @@ public class ResultsDataUtil
 			else if (report)
 			{
 				RDALogger.LogMessage(RDALogger.MainLog, "- " + item.Name + ", Id " + item.Id.ToString() + " geometry is corrupt", 3);
-				num++;
+				corruptRoomCount++;
 			}
 		}
 		RDALogger.LogMessage(RDALogger.MainLog, MethodInfo.GetCurrentMethod().Name, 0);
 		RDALogger.LogMessage(RDALogger.MainLog, "- View Phase check is " + (view != null), 1);
 		RDALogger.LogMessage(RDALogger.MainLog, "- " + allRooms.Count + " Rooms in doc", 1);
 		RDALogger.LogMessage(RDALogger.MainLog, "  (" + collection.Count + " Valid Placed Rooms)", 1);
-		RDALogger.LogMessage(RDALogger.MainLog, "  (" + num + " Corrupt Rooms)", 1);
+		RDALogger.LogMessage(RDALogger.MainLog, "  (" + corruptRoomCount + " Corrupt Rooms)", 1);
 		return collection;
 	}
 
@@ -934,15 +934,15 @@ public class ResultsDataUtil
 			return list;
 		}
 		ElementId phaseIdForView = ViewUtil.GetPhaseIdForView(view);
-		List<Room> list2 = new List<Room>();
+		List<Room> roomsInViewPhase = new List<Room>();
 		foreach (Room item in list)
 		{
 			if (ViewUtil.IsRoomValidInPhase(phaseIdForView, item))
 			{
-				list2.Add(item);
+				roomsInViewPhase.Add(item);
 			}
 		}
-		return list2;
+		return roomsInViewPhase;
 	}
 
 	public ICollection<ElementId> GetRoomIdsAtLevelElevation(ElementId levelId, View view = null)
@@ -986,9 +986,9 @@ public class ResultsDataUtil
 		List<RoomsWithElevation> list = new List<RoomsWithElevation>();
 		foreach (Element placedValidRoom in PlacedValidRooms)
 		{
-			bool flag = false;
-			double num = double.MaxValue;
-			double num2 = double.MinValue;
+			bool foundHorizontalFace = false;
+			double zMin = double.MaxValue;
+			double zMax = double.MinValue;
 			if (placedValidRoom is Room room)
 			{
 				GeometryElement geometryElement = room.ClosedShell;
@@ -1012,23 +1012,23 @@ public class ResultsDataUtil
 							{
 								continue;
 							}
-							if (planarFace.Origin.Z < num)
+							if (planarFace.Origin.Z < zMin)
 							{
-								num = planarFace.Origin.Z;
+								zMin = planarFace.Origin.Z;
 							}
-							if (planarFace.Origin.Z > num2)
+							if (planarFace.Origin.Z > zMax)
 							{
-								num2 = planarFace.Origin.Z;
+								zMax = planarFace.Origin.Z;
 							}
-							flag = true;
+							foundHorizontalFace = true;
 						}
 					}
 				}
 			}
 			ElementId parameterAsId = ModelUtil.GetParameterAsId(placedValidRoom as Room, BuiltInParameter.ROOM_PHASE);
-			if (flag)
+			if (foundHorizontalFace)
 			{
-				list.Add(new RoomsWithElevation(placedValidRoom as Room, num, num2, parameterAsId));
+				list.Add(new RoomsWithElevation(placedValidRoom as Room, zMin, zMax, parameterAsId));
 				continue;
 			}
 			list.Add(new RoomsWithElevation(placedValidRoom as Room, double.MinValue, double.MaxValue, parameterAsId));
@@ -1398,7 +1398,7 @@ public class ResultsDataUtil
 			IList<Element> collection = filteredElementCollector.OfClass(typeof(Floor)).ToElements();
 			foreach (Floor item in collection)
 			{
-				double num = ((runJobsInfo.AnalysisType == AnalysisType.DaylightFactor) ? 100 : (-1));
+				double upperClip = ((runJobsInfo.AnalysisType == AnalysisType.DaylightFactor) ? 100 : (-1));
 				IList<ResultPointBase> floorResultPoints = runJobsInfo.ResultsDataMgr.GetFloorResultPoints(item.Id);
 				if (floorResultPoints == null || floorResultPoints.Count <= 0)
 				{
@@ -1415,7 +1415,7 @@ public class ResultsDataUtil
 				double percentAboves;
 				double average;
 				double average2;
-				ResultCalcs.GetThresholdResults(floorResultPoints, automatedShades: false, runJobsInfo.MinThreshold, runJobsInfo.MaxThreshold, out percentBelow, out percentWithin, out percentAbove, out percentBelow2, out percentWithin2, out percentAbove2, out percentBelows, out percentWithins, out percentAboves, out average, out average2, num);
+				ResultCalcs.GetThresholdResults(floorResultPoints, automatedShades: false, runJobsInfo.MinThreshold, runJobsInfo.MaxThreshold, out percentBelow, out percentWithin, out percentAbove, out percentBelow2, out percentWithin2, out percentAbove2, out percentBelows, out percentWithins, out percentAboves, out average, out average2, upperClip);
 				Dictionary<string, double> dictionary = new Dictionary<string, double>();
 				dictionary["AMPercentBelow"] = percentBelow;
 				dictionary["AMPercentWithin"] = percentWithin;
