@@ -347,7 +347,7 @@ public class ResultsDataUtil
 		IList<Element> list = new FilteredElementCollector(_revitDocument).OfClass(typeof(Level)).ToElements();
 		foreach (Element item in list)
 		{
-			if ((int)analysisType > -1)
+			if (analysisType > AnalysisType.None)
 			{
 				IList<ResultPointBase> levelPointsFromStorage = GetLevelPointsFromStorage(analysisType, item as Level);
 				if (levelPointsFromStorage.Count > 0)
@@ -424,10 +424,10 @@ public class ResultsDataUtil
 					GetResultPointFieldsV2(schema2, out var location, out var illuminanceAM, out var illuminancePM);
 					if (location != null && illuminanceAM != null && illuminancePM != null)
 					{
-						IList<Entity> list2 = entity.Get<IList<Entity>>("LevelResults");
-						for (int i = 0; i < list2.Count; i++)
+						IList<Entity> pointEntities = entity.Get<IList<Entity>>("LevelResults");
+						for (int i = 0; i < pointEntities.Count; i++)
 						{
-							Entity entity2 = list2[i];
+							Entity entity2 = pointEntities[i];
 							XYZ location2 = entity2.Get<XYZ>(location, UnitTypeId.Feet);
 							double illuminance = entity2.Get<double>(illuminanceAM, UnitTypeId.Lux);
 							double illuminance2 = entity2.Get<double>(illuminancePM, UnitTypeId.Lux);
@@ -1054,69 +1054,69 @@ public class ResultsDataUtil
 		Stopwatch stopwatch4 = new Stopwatch();
 		roomResultsMap = new Dictionary<ElementId, IList<ResultPointBase>>();
 		floorResultsMap = new Dictionary<ElementId, IList<ResultPointBase>>();
-		Dictionary<ElementId, IList<ResultPointBase>> dictionary = new Dictionary<ElementId, IList<ResultPointBase>>();
-		Dictionary<ElementId, IList<ResultPointBase>> dictionary2 = new Dictionary<ElementId, IList<ResultPointBase>>();
+		Dictionary<ElementId, IList<ResultPointBase>> roomPoints = new Dictionary<ElementId, IList<ResultPointBase>>();
+		Dictionary<ElementId, IList<ResultPointBase>> floorPoints = new Dictionary<ElementId, IList<ResultPointBase>>();
 		FilteredElementCollector filteredElementCollector = new FilteredElementCollector(_revitDocument);
 		IList<Element> list = filteredElementCollector.OfClass(typeof(Level)).ToElements();
 		warnNoRoomPoints = true;
-		bool flag = false;
+		bool pointInAnyRoom = false;
 		stopwatch.Reset();
 		stopwatch.Start();
 		ICollection<RoomsWithElevation> roomsIncludedInDaylighting = GetRoomsIncludedInDaylighting(_viewSpd);
 		foreach (RoomsWithElevation item in roomsIncludedInDaylighting)
 		{
-			dictionary[item.room.Id] = new List<ResultPointBase>();
+			roomPoints[item.room.Id] = new List<ResultPointBase>();
 		}
 		RDALogger.LogMessage(RDALogger.MainLog, "MapResultPointsToRoomsAndFloors for " + list.Count + " Levels", 1);
 		RDALogger.LogMessage(RDALogger.MainLog, "- Export is " + export, 1);
 		stopwatch3.Reset();
 		stopwatch4.Reset();
-		foreach (Level item2 in list.Cast<Level>())
+		foreach (Level level in list.Cast<Level>())
 		{
-			levelResultsMap.TryGetValue(item2.Id, out var value);
+			levelResultsMap.TryGetValue(level.Id, out var value);
 			if (value == null || value.Count <= 0)
 			{
-				RDALogger.LogMessage(RDALogger.MainLog, "No results for Level [" + item2.Name + "]", 2);
+				RDALogger.LogMessage(RDALogger.MainLog, "No results for Level [" + level.Name + "]", 2);
 				continue;
 			}
 			stopwatch2.Reset();
 			stopwatch2.Start();
 			double resPtsElMin = value.Select((ResultPointBase x) => x.Location.Z).Min();
 			double resPtsElMax = value.Select((ResultPointBase x) => x.Location.Z).Max();
-			RDALogger.LogMessage(RDALogger.MainLog, "Working on Level [" + item2.Name + "]", 2);
+			RDALogger.LogMessage(RDALogger.MainLog, "Working on Level [" + level.Name + "]", 2);
 			RDALogger.LogMessage(RDALogger.MainLog, "- " + value.Count + " Points", 2);
 			RDALogger.LogMessage(RDALogger.MainLog, "- Point Z-range " + resPtsElMin.ToString("F2") + " to " + resPtsElMax.ToString("F2"), 2);
 			RDALogger.LogMessage(RDALogger.MainLog, "- " + roomsIncludedInDaylighting.Count + " Total Daylighting Rooms", 2);
-			List<RoomsWithElevation> list2 = roomsIncludedInDaylighting.Where((RoomsWithElevation x) => x.zmin <= resPtsElMax && x.zmax >= resPtsElMin).ToList();
-			List<RoomsWithElevation> list3 = new List<RoomsWithElevation>();
-			list3.AddRange(list2.Where((RoomsWithElevation r) => r.room.LevelId == item2.Id));
-			int num = list3.Count;
-			RDALogger.LogMessage(RDALogger.MainLog, "  (" + list3.Count + " Daylighting Rooms spanning Point Z-range on Level)", 2);
-			list3.AddRange(list2.Where((RoomsWithElevation r) => r.room.LevelId != item2.Id));
-			RDALogger.LogMessage(RDALogger.MainLog, "  (" + (list3.Count - num) + " Daylighting Rooms spanning Point Z-range not on Level)", 2);
-			IList<Floor> floorsAtLevel = GetFloorsAtLevel(item2.Id, _viewSpd);
+			List<RoomsWithElevation> roomsInZRange = roomsIncludedInDaylighting.Where((RoomsWithElevation x) => x.zmin <= resPtsElMax && x.zmax >= resPtsElMin).ToList();
+			List<RoomsWithElevation> candidateRooms = new List<RoomsWithElevation>();
+			candidateRooms.AddRange(roomsInZRange.Where((RoomsWithElevation r) => r.room.LevelId == level.Id));
+			int roomsOnLevelCount = candidateRooms.Count;
+			RDALogger.LogMessage(RDALogger.MainLog, "  (" + candidateRooms.Count + " Daylighting Rooms spanning Point Z-range on Level)", 2);
+			candidateRooms.AddRange(roomsInZRange.Where((RoomsWithElevation r) => r.room.LevelId != level.Id));
+			RDALogger.LogMessage(RDALogger.MainLog, "  (" + (candidateRooms.Count - roomsOnLevelCount) + " Daylighting Rooms spanning Point Z-range not on Level)", 2);
+			IList<Floor> floorsAtLevel = GetFloorsAtLevel(level.Id, _viewSpd);
 			foreach (Floor item3 in floorsAtLevel)
 			{
-				dictionary2[item3.Id] = new List<ResultPointBase>();
+				floorPoints[item3.Id] = new List<ResultPointBase>();
 			}
 			RDALogger.LogMessage(RDALogger.MainLog, "- " + floorsAtLevel.Count + " Floors", 2);
 			foreach (ResultPointBase item4 in value)
 			{
-				foreach (RoomsWithElevation item5 in list3)
+				foreach (RoomsWithElevation item5 in candidateRooms)
 				{
 					if (item5.room.IsPointInRoom(item4.Location))
 					{
 						try
 						{
-							flag = true;
-							bool flag2 = false;
+							pointInAnyRoom = true;
+							bool nearEdge = false;
 							if (EdgeBuffer > 0.0)
 							{
-								flag2 = IsPointWithinDistOfFaceEdges(ViewUtil.GetBottomFaceOfRoom(item5.room), item4.Location);
+								nearEdge = IsPointWithinDistOfFaceEdges(ViewUtil.GetBottomFaceOfRoom(item5.room), item4.Location);
 							}
-							if (!flag2)
+							if (!nearEdge)
 							{
-								dictionary[item5.room.Id].Add(item4);
+								roomPoints[item5.room.Id].Add(item4);
 								break;
 							}
 						}
@@ -1131,7 +1131,7 @@ public class ResultsDataUtil
 					{
 						if (IsPointInFloorBounds(item4.Location, item6))
 						{
-							dictionary2[item6.Id].Add(item4);
+							floorPoints[item6.Id].Add(item4);
 							break;
 						}
 					}
@@ -1141,25 +1141,25 @@ public class ResultsDataUtil
 				}
 			}
 			stopwatch2.Stop();
-			string text = ((double)stopwatch2.ElapsedMilliseconds / 1000.0).ToString("F2");
-			RDALogger.LogMessage(RDALogger.MainLog, "- " + text + "s for Level", 2);
+			string levelSeconds = ((double)stopwatch2.ElapsedMilliseconds / 1000.0).ToString("F2");
+			RDALogger.LogMessage(RDALogger.MainLog, "- " + levelSeconds + "s for Level", 2);
 			stopwatch2.Reset();
 		}
-		(from x in dictionary
+		(from x in roomPoints
 			where x.Value.Count > 0
 			select x).ToList().ForEach(delegate(KeyValuePair<ElementId, IList<ResultPointBase>> x)
 		{
 			roomResultsMap.Add(x.Key, x.Value);
 		});
-		(from x in dictionary2
+		(from x in floorPoints
 			where x.Value.Count > 0
 			select x).ToList().ForEach(delegate(KeyValuePair<ElementId, IList<ResultPointBase>> x)
 		{
 			floorResultsMap.Add(x.Key, x.Value);
 		});
 		stopwatch.Stop();
-		string text2 = ((double)stopwatch.ElapsedMilliseconds / 1000.0).ToString("F2");
-		RDALogger.LogMessage(RDALogger.MainLog, "- " + text2 + "s for all Levels", 1);
+		string allLevelsSeconds = ((double)stopwatch.ElapsedMilliseconds / 1000.0).ToString("F2");
+		RDALogger.LogMessage(RDALogger.MainLog, "- " + allLevelsSeconds + "s for all Levels", 1);
 		stopwatch.Reset();
 		if (export)
 		{
@@ -1171,18 +1171,18 @@ public class ResultsDataUtil
 			foreach (Level item7 in list.Cast<Level>())
 			{
 				IList<Floor> floorsAtLevel2 = GetFloorsAtLevel(item7.Id, _viewSpd);
-				IEnumerable<Element> floors = roomsIncludedInDaylighting.Select((RoomsWithElevation d) => d.room);
-				ExportUtil.AddResultsToLists(item7, floorsAtLevel2, floors, roomResultsMap, floorResultsMap, (int)runJobsInfo.AnalysisType == 0 || runJobsInfo.AnalysisType == AnalysisType.DaylightFactor, ref allResults, ref allRoomResults, ref allFloorResults);
+				IEnumerable<Element> rooms = roomsIncludedInDaylighting.Select((RoomsWithElevation d) => d.room);
+				ExportUtil.AddResultsToLists(item7, floorsAtLevel2, rooms, roomResultsMap, floorResultsMap, runJobsInfo.AnalysisType == AnalysisType.Custom || runJobsInfo.AnalysisType == AnalysisType.DaylightFactor, ref allResults, ref allRoomResults, ref allFloorResults);
 			}
 			string exportFileName = (string.IsNullOrEmpty(runJobsInfo.UserRunName) ? AnalysisUtil.AnalysisTypeDisplayNameMap[runJobsInfo.AnalysisType] : runJobsInfo.UserRunName);
 			string timestamp = runJobsInfo.GetAnalysisTimeStamp().Replace(":", "_").Replace("/", "_");
-			ExportUtil.WriteListsToCsv(exportFileName, timestamp, (int)runJobsInfo.AnalysisType == 0 || runJobsInfo.AnalysisType == AnalysisType.DaylightFactor, allResults, allRoomResults, allFloorResults);
+			ExportUtil.WriteListsToCsv(exportFileName, timestamp, runJobsInfo.AnalysisType == AnalysisType.Custom || runJobsInfo.AnalysisType == AnalysisType.DaylightFactor, allResults, allRoomResults, allFloorResults);
 			stopwatch.Stop();
-			string text3 = ((double)stopwatch.ElapsedMilliseconds / 1000.0).ToString("F2");
-			RDALogger.LogMessage(RDALogger.MainLog, "- " + text3 + "s to write export csv data", 1);
+			string exportSeconds = ((double)stopwatch.ElapsedMilliseconds / 1000.0).ToString("F2");
+			RDALogger.LogMessage(RDALogger.MainLog, "- " + exportSeconds + "s to write export csv data", 1);
 			stopwatch.Reset();
 		}
-		warnNoRoomPoints = roomResultsMap.Count == 0 && !flag;
+		warnNoRoomPoints = roomResultsMap.Count == 0 && !pointInAnyRoom;
 		return roomsIncludedInDaylighting;
 	}
 
@@ -1805,35 +1805,35 @@ public class ResultsDataUtil
 			refObject.LevelId = floor.LevelId.ToString();
 			Level level = _revitDocument.GetElement(floor.LevelId) as Level;
 			refObject.LevelName = level.Name;
-			List<RefSurface> list2 = new List<RefSurface>();
+			List<RefSurface> refSurfaces = new List<RefSurface>();
 			IList<Reference> topFaces = HostObjectUtils.GetTopFaces(floor);
 			foreach (Reference item in topFaces)
 			{
 				if (_revitDocument.GetElement(item).GetGeometryObjectFromReference(item) is Face face)
 				{
-					List<PolyLoop> list3 = new List<PolyLoop>();
+					List<PolyLoop> polyLoops = new List<PolyLoop>();
 					EdgeArrayArray edgeLoops = face.EdgeLoops;
 					foreach (EdgeArray item2 in edgeLoops)
 					{
-						List<CartesianPoint> list4 = new List<CartesianPoint>();
+						List<CartesianPoint> loopPoints = new List<CartesianPoint>();
 						for (int i = 0; i < item2.Size; i++)
 						{
 							Edge edge = item2[i];
 							Curve curve = edge.AsCurveFollowingFace(face);
-							CartesianPoint item3 = new CartesianPoint(curve.GetEndPoint(0).X, curve.GetEndPoint(0).Y, curve.GetEndPoint(0).Z);
-							list4.Add(item3);
+							CartesianPoint point = new CartesianPoint(curve.GetEndPoint(0).X, curve.GetEndPoint(0).Y, curve.GetEndPoint(0).Z);
+							loopPoints.Add(point);
 							if (i == item2.Size - 1)
 							{
-								item3 = new CartesianPoint(curve.GetEndPoint(1).X, curve.GetEndPoint(1).Y, curve.GetEndPoint(1).Z);
-								list4.Add(item3);
+								point = new CartesianPoint(curve.GetEndPoint(1).X, curve.GetEndPoint(1).Y, curve.GetEndPoint(1).Z);
+								loopPoints.Add(point);
 							}
 						}
-						list3.Add(new PolyLoop(list4));
+						polyLoops.Add(new PolyLoop(loopPoints));
 					}
-					list2.Add(new RefSurface(list3));
+					refSurfaces.Add(new RefSurface(polyLoops));
 				}
 			}
-			refObject.RefSurfaces = list2;
+			refObject.RefSurfaces = refSurfaces;
 			list.Add(refObject);
 		}
 		return list;
