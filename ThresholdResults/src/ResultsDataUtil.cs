@@ -1703,17 +1703,17 @@ public class ResultsDataUtil
 
 	public void CalcSdaAseWholeBuildingResults(AnalysisRunInfoLive runJobsInfo)
 	{
-		int aSEArPctThresh = runJobsInfo.ASEArPctThresh;
-		int sDA2PtThresh = runJobsInfo.SDA2PtThresh;
-		int sDA3PtThresh = runJobsInfo.SDA3PtThresh;
-		double num = 0.0;
-		double num2 = 0.0;
-		double num3 = 0.0;
-		double num4 = 0.0;
-		double num5 = 0.0;
-		double num6 = 0.0;
-		double num7 = 0.0;
-		double num8 = 0.0;
+		int aseAreaPercentThresh = runJobsInfo.ASEArPctThresh;
+		int sda2PointThresh = runJobsInfo.SDA2PtThresh;
+		int sda3PointThresh = runJobsInfo.SDA3PtThresh;
+		double passingBothArea = 0.0;
+		double sdaPassingArea = 0.0;
+		double aseFailingArea = 0.0;
+		double totalArea = 0.0;
+		double sda2PointRoomArea = 0.0;
+		double sda3PointRoomArea = 0.0;
+		double aseFailingRoomArea = 0.0;
+		double sdaPassingAreaFailingAse = 0.0;
 		IEnumerable<RoomsWithElevation> roomsIncludedInDaylighting = GetRoomsIncludedInDaylighting(_viewSpd);
 		foreach (RoomsWithElevation item in roomsIncludedInDaylighting)
 		{
@@ -1722,36 +1722,36 @@ public class ResultsDataUtil
 			{
 				continue;
 			}
-			num4 += room.Area;
-			double num10 = TryGetDictDouble(value, "RoomPercentValSDAPass");
-			double num11 = TryGetDictDouble(value, "RoomPercentValASEFail");
-			num2 += num10 / 100.0 * room.Area;
-			num3 += num11 / 100.0 * room.Area;
-			if (num10 >= (double)sDA2PtThresh)
+			totalArea += room.Area;
+			double sdaPassPercent = TryGetDictDouble(value, "RoomPercentValSDAPass");
+			double aseFailPercent = TryGetDictDouble(value, "RoomPercentValASEFail");
+			sdaPassingArea += sdaPassPercent / 100.0 * room.Area;
+			aseFailingArea += aseFailPercent / 100.0 * room.Area;
+			if (sdaPassPercent >= sda2PointThresh)
 			{
-				num5 += room.Area;
-				if (num10 >= (double)sDA3PtThresh)
+				sda2PointRoomArea += room.Area;
+				if (sdaPassPercent >= sda3PointThresh)
 				{
-					num6 += room.Area;
+					sda3PointRoomArea += room.Area;
 				}
 			}
-			if (num11 <= (double)aSEArPctThresh)
+			if (aseFailPercent <= aseAreaPercentThresh)
 			{
-				num += num10 / 100.0 * room.Area;
+				passingBothArea += sdaPassPercent / 100.0 * room.Area;
 				continue;
 			}
-			num8 += num10 / 100.0 * room.Area;
-			num7 += room.Area;
+			sdaPassingAreaFailingAse += sdaPassPercent / 100.0 * room.Area;
+			aseFailingRoomArea += room.Area;
 		}
-		if (num4 > 0.0)
+		if (totalArea > 0.0)
 		{
-			runJobsInfo.WholeBuildingResults[AnalysisInfo.DAPercentAreaRoomsSDA2] = num5 / num4 * 100.0;
-			runJobsInfo.WholeBuildingResults[AnalysisInfo.DAPercentAreaRoomsSDA3] = num6 / num4 * 100.0;
-			runJobsInfo.WholeBuildingResults[AnalysisInfo.DAPercentAreaRoomsFailingASE] = num7 / num4 * 100.0;
-			runJobsInfo.WholeBuildingResults[AnalysisInfo.DAPercentBuildingAreaPassingBoth] = num / num4 * 100.0;
-			runJobsInfo.WholeBuildingResults[AnalysisInfo.DAPercentBuildingAreaPassingSDA] = num2 / num4 * 100.0;
-			runJobsInfo.WholeBuildingResults[AnalysisInfo.DAPercentBuildingAreaFailingASE] = num3 / num4 * 100.0;
-			runJobsInfo.WholeBuildingResults[AnalysisInfo.DAPercentBldgAreaFailingAsePassingSda] = num8 / num4 * 100.0;
+			runJobsInfo.WholeBuildingResults[AnalysisInfo.DAPercentAreaRoomsSDA2] = sda2PointRoomArea / totalArea * 100.0;
+			runJobsInfo.WholeBuildingResults[AnalysisInfo.DAPercentAreaRoomsSDA3] = sda3PointRoomArea / totalArea * 100.0;
+			runJobsInfo.WholeBuildingResults[AnalysisInfo.DAPercentAreaRoomsFailingASE] = aseFailingRoomArea / totalArea * 100.0;
+			runJobsInfo.WholeBuildingResults[AnalysisInfo.DAPercentBuildingAreaPassingBoth] = passingBothArea / totalArea * 100.0;
+			runJobsInfo.WholeBuildingResults[AnalysisInfo.DAPercentBuildingAreaPassingSDA] = sdaPassingArea / totalArea * 100.0;
+			runJobsInfo.WholeBuildingResults[AnalysisInfo.DAPercentBuildingAreaFailingASE] = aseFailingArea / totalArea * 100.0;
+			runJobsInfo.WholeBuildingResults[AnalysisInfo.DAPercentBldgAreaFailingAsePassingSda] = sdaPassingAreaFailingAse / totalArea * 100.0;
 		}
 		else
 		{
@@ -1761,34 +1761,34 @@ public class ResultsDataUtil
 
 	public void CalcSolarAccessWholeBuildingResults(AnalysisRunInfoLive runJobsInfo)
 	{
-		int num = 0;
-		int num2 = 0;
+		int passingRoomCount = 0;
+		int zeroHourRoomCount = 0;
 		IEnumerable<RoomsWithElevation> roomsIncludedInDaylighting = GetRoomsIncludedInDaylighting(_viewSpd);
-		int num3 = roomsIncludedInDaylighting.Count();
+		int roomsWithResultsCount = roomsIncludedInDaylighting.Count();
 		foreach (RoomsWithElevation item in roomsIncludedInDaylighting)
 		{
 			Room room = item.room;
 			if (runJobsInfo.RoomResults.TryGetValue(room.Id.Value, out var value))
 			{
-				int num4 = Convert.ToInt32(TryGetDictDouble(value, "RoomHoursValAboveSolarAccess"));
-				if (num4 >= runJobsInfo.SolarAccessMinimumNmHours)
+				int roomHours = Convert.ToInt32(TryGetDictDouble(value, "RoomHoursValAboveSolarAccess"));
+				if (roomHours >= runJobsInfo.SolarAccessMinimumNmHours)
 				{
-					num++;
+					passingRoomCount++;
 				}
-				if (num4 == 0)
+				if (roomHours == 0)
 				{
-					num2++;
+					zeroHourRoomCount++;
 				}
 			}
 			else
 			{
-				num3--;
+				roomsWithResultsCount--;
 			}
 		}
-		if (num3 > 0)
+		if (roomsWithResultsCount > 0)
 		{
-			runJobsInfo.WholeBuildingResults[AnalysisInfo.SolarAccessPercentPassing] = (double)num / (double)num3 * 100.0;
-			runJobsInfo.WholeBuildingResults[AnalysisInfo.SolarAccessPercentAtZero] = (double)num2 / (double)num3 * 100.0;
+			runJobsInfo.WholeBuildingResults[AnalysisInfo.SolarAccessPercentPassing] = (double)passingRoomCount / (double)roomsWithResultsCount * 100.0;
+			runJobsInfo.WholeBuildingResults[AnalysisInfo.SolarAccessPercentAtZero] = (double)zeroHourRoomCount / (double)roomsWithResultsCount * 100.0;
 		}
 	}
 
