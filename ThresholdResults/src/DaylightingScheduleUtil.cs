@@ -489,11 +489,11 @@ namespace ThresholdResults
 
             FilteredElementCollector collector = new FilteredElementCollector(revitDocument);
             RoomFilter roomFilter = new RoomFilter();
-            ICollection<Element> floors = collector.WherePasses(roomFilter).ToElements();
+            ICollection<Element> rooms = collector.WherePasses(roomFilter).ToElements();
 
-            if (floors.Count > 0)
+            if (rooms.Count > 0)
             {
-                Room room = floors.First() as Room;
+                Room room = rooms.First() as Room;
 
                 Parameter parameter;
 
@@ -706,7 +706,7 @@ namespace ThresholdResults
 
                                 FormatOptions areaFormatOptions = revitDocument.GetUnits().GetFormatOptions(SpecTypeId.Area);
 
-                                ScheduleFieldId totalFloorAreaFieldId = new ScheduleFieldId(0);
+                                ScheduleFieldId floorAreaIncludedFieldId = new ScheduleFieldId(0);
 
                                 for (int cc = 0; cc < numFloorScheduleFields; ++cc)
                                 {
@@ -786,7 +786,7 @@ namespace ThresholdResults
 
                                             if (field.GetName().CompareTo(ResourcesNL.FloorAreaIncluded) == 0)
                                             {
-                                                totalFloorAreaFieldId = field.FieldId;
+                                                floorAreaIncludedFieldId = field.FieldId;
                                             }
                                         }
 
@@ -820,7 +820,7 @@ namespace ThresholdResults
                                 }
 
                                 //get the level we are filtering to just show our project AND that we only want daylighting visible
-                                ScheduleFilter scheduleFilter = new ScheduleFilter(totalFloorAreaFieldId,
+                                ScheduleFilter scheduleFilter = new ScheduleFilter(floorAreaIncludedFieldId,
                                                                                    ScheduleFilterType.GreaterThan,
                                                                                    0.0);
 
