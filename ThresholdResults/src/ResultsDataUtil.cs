@@ -1658,7 +1658,7 @@ public class ResultsDataUtil
 		double num9 = 0.0;
 		double num10 = 0.0;
 		double num11 = 0.0;
-		double num12 = 0.0;
+		double includedArea = 0.0;
 		ICollection<ElementId> levelIdsWithResults = GetLevelIdsWithResults();
 		foreach (ElementId item in levelIdsWithResults)
 		{
@@ -1681,23 +1681,23 @@ public class ResultsDataUtil
 				num11 += TryGetDictDouble(value, "PMAverage") * value2;
 				if (Math.Abs(num) > 0.0 || Math.Abs(num2) > 0.0 || Math.Abs(num3) > 0.0)
 				{
-					num12 += value2;
+					includedArea += value2;
 				}
 			}
 		}
-		if (num12 > 0.0)
+		if (includedArea > 0.0)
 		{
-			runJobsInfo.WholeBuildingResults[AnalysisInfo.IllumPercentBelowTime1] = num / num12;
-			runJobsInfo.WholeBuildingResults[AnalysisInfo.IllumPercentWithinTime1] = num2 / num12;
-			runJobsInfo.WholeBuildingResults[AnalysisInfo.IllumPercentAboveTime1] = num3 / num12;
-			runJobsInfo.WholeBuildingResults[AnalysisInfo.IllumPercentBelowTime2] = num4 / num12;
-			runJobsInfo.WholeBuildingResults[AnalysisInfo.IllumPercentWithinTime2] = num5 / num12;
-			runJobsInfo.WholeBuildingResults[AnalysisInfo.IllumPercentAboveTime2] = num6 / num12;
-			runJobsInfo.WholeBuildingResults[AnalysisInfo.IllumPercentBelowTimes] = num7 / num12;
-			runJobsInfo.WholeBuildingResults[AnalysisInfo.IllumPercentWithinTimes] = num8 / num12;
-			runJobsInfo.WholeBuildingResults[AnalysisInfo.IllumPercentAboveTimes] = num9 / num12;
-			runJobsInfo.WholeBuildingResults[AnalysisInfo.IllumAverageTime1] = num10 / num12;
-			runJobsInfo.WholeBuildingResults[AnalysisInfo.IllumAverageTime2] = num11 / num12;
+			runJobsInfo.WholeBuildingResults[AnalysisInfo.IllumPercentBelowTime1] = num / includedArea;
+			runJobsInfo.WholeBuildingResults[AnalysisInfo.IllumPercentWithinTime1] = num2 / includedArea;
+			runJobsInfo.WholeBuildingResults[AnalysisInfo.IllumPercentAboveTime1] = num3 / includedArea;
+			runJobsInfo.WholeBuildingResults[AnalysisInfo.IllumPercentBelowTime2] = num4 / includedArea;
+			runJobsInfo.WholeBuildingResults[AnalysisInfo.IllumPercentWithinTime2] = num5 / includedArea;
+			runJobsInfo.WholeBuildingResults[AnalysisInfo.IllumPercentAboveTime2] = num6 / includedArea;
+			runJobsInfo.WholeBuildingResults[AnalysisInfo.IllumPercentBelowTimes] = num7 / includedArea;
+			runJobsInfo.WholeBuildingResults[AnalysisInfo.IllumPercentWithinTimes] = num8 / includedArea;
+			runJobsInfo.WholeBuildingResults[AnalysisInfo.IllumPercentAboveTimes] = num9 / includedArea;
+			runJobsInfo.WholeBuildingResults[AnalysisInfo.IllumAverageTime1] = num10 / includedArea;
+			runJobsInfo.WholeBuildingResults[AnalysisInfo.IllumAverageTime2] = num11 / includedArea;
 		}
 	}
 
