@@ -280,11 +280,11 @@ namespace ThresholdResults
                 = phaseFilterCollector.Where(element => element.Name == defaultPhaseFilterName);
 
             List<Autodesk.Revit.DB.PhaseFilter> filters
-                = fildered.Cast<Autodesk.Revit.DB.PhaseFilter>().ToList<Autodesk.Revit.DB.PhaseFilter>();
+                = fildered.Cast<Autodesk.Revit.DB.PhaseFilter>().ToList();
 
             if (filters.Count > 0)
             {
-                phaseFilter = filters.First<Autodesk.Revit.DB.PhaseFilter>();
+                phaseFilter = filters.First();
             }
             if (phaseFilter == null)
             {
@@ -820,7 +820,7 @@ namespace ThresholdResults
             ElementDesignOptionFilter designOptionFilter = new ElementDesignOptionFilter(designOptionId);
             floorsByType.WherePasses(designOptionFilter);
 
-            return floorsByType.ToElements().ToList<Element>();
+            return floorsByType.ToElements().ToList();
         }
 
         public static List<ElementId> GetElementsByActiveDesignOption(View view)
@@ -1164,7 +1164,7 @@ namespace ThresholdResults
                   let type = elem as ViewFamilyType
                   where type.ViewFamily == ViewFamily.FloorPlan
                   select type;
-            ElementId viewTypeId = viewTypes.First<ViewFamilyType>().Id;
+            ElementId viewTypeId = viewTypes.First().Id;
 
             using Autodesk.Revit.DB.Transaction newTrans
                 = new Autodesk.Revit.DB.Transaction(revitDocument, ThresholdResultsResources.CreatePlanViewsRDA);
@@ -1187,7 +1187,7 @@ namespace ThresholdResults
                 string planViewName = string.Format(ThresholdResultsResources.ViewPlanNameNew, ThresholdResultsResources.ViewNamePrefix, level.Name);
                 IEnumerable<Element> fildered = allViews.Where(element => element.Name == planViewName);
                 List<Autodesk.Revit.DB.ViewPlan> viewList
-                    = fildered.Cast<Autodesk.Revit.DB.ViewPlan>().ToList<Autodesk.Revit.DB.ViewPlan>();
+                    = fildered.Cast<Autodesk.Revit.DB.ViewPlan>().ToList();
 
                 if (viewList.Count > 0) { viewExists = true; }
 
@@ -1273,14 +1273,14 @@ namespace ThresholdResults
 
                             IEnumerable<Autodesk.Revit.DB.Element> fildered = allViews.Where(element => element.Name == newPlanViewName);
                             List<Autodesk.Revit.DB.ViewPlan> newViewList
-                                = fildered.Cast<Autodesk.Revit.DB.ViewPlan>().ToList<Autodesk.Revit.DB.ViewPlan>();
+                                = fildered.Cast<Autodesk.Revit.DB.ViewPlan>().ToList();
 
                             // Check for an Old Plan View and rename it, or even delete it
                             foreach (string oldViewName in oldPlanViewNames)
                             {
                                 IEnumerable<Autodesk.Revit.DB.Element> filderedOld = allViews.Where(element => element.Name == oldViewName);
                                 List<Autodesk.Revit.DB.ViewPlan> viewListOld
-                                    = filderedOld.Cast<Autodesk.Revit.DB.ViewPlan>().ToList<Autodesk.Revit.DB.ViewPlan>();
+                                    = filderedOld.Cast<Autodesk.Revit.DB.ViewPlan>().ToList();
                                 if (viewListOld.Count > 0)
                                 {
                                     // New Plan Views exists, so just nuke the oldones
@@ -1309,11 +1309,11 @@ namespace ThresholdResults
                         string new3DViewName = ThresholdResultsResources.LARViewName;
                         string old3DViewName = ThresholdResultsResources.LARViewName0;
                         IEnumerable<Element> fildered3D = allViews3D.Where(element => element.Name == new3DViewName);
-                        List<View3D> newView3DList = fildered3D.Cast<View3D>().ToList<View3D>();
+                        List<View3D> newView3DList = fildered3D.Cast<View3D>().ToList();
                         
                         IEnumerable<Element> filderedOld3D = allViews3D.Where(element => element.Name == old3DViewName);
                         List<Autodesk.Revit.DB.View3D> oldView3DList
-                            = filderedOld3D.Cast<Autodesk.Revit.DB.View3D>().ToList<Autodesk.Revit.DB.View3D>();
+                            = filderedOld3D.Cast<Autodesk.Revit.DB.View3D>().ToList();
                         foreach (Autodesk.Revit.DB.View3D fireView in oldView3DList)
                         {
                             if (newView3DList.Any())
