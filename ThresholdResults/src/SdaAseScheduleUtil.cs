@@ -86,7 +86,7 @@ namespace ThresholdResults
                                     GetRoomScheduleFields(schedulableFields);
                             ScheduleFieldId keyScheduleFieldId =
                                     new ScheduleFieldId(0);
-                            int countSchedFields = schedFields.Count<SchedulableField>();
+                            int countSchedFields = schedFields.Count();
                             RDALogger.LogMessage(RDALogger.MainLog,
                                     "Adding " + countSchedFields.ToString() + " fields to schedule.", 0);
                             FormatOptions roomAreaFormatOpts =
@@ -182,16 +182,16 @@ namespace ThresholdResults
                                             RDALogger.LogMessage(RDALogger.MainLog, string.Format("{0} levelIds without results. Clipping level filter to 8 items",
                                                 levelIdsThatHaveNoResults.Count()), 0);
                                         }
-                                        var levelIds = levelIdsThatHaveNoResults.Take<ElementId>(8);
+                                        var levelIds = levelIdsThatHaveNoResults.Take(8);
                                         foreach (var levelId in levelIds)
                                         {
                                             Level level = this.revitDocument.GetElement(levelId) as Level;
-                                            ScheduleFilter cFilterName = new ScheduleFilter(
+                                            ScheduleFilter levelFilter = new ScheduleFilter(
                                                 keyScheduleFieldId, ScheduleFilterType.NotEqual, levelId);
                                             if (roomSchedule.Definition.CanFilter() &&
                                                     roomSchedule.Definition.GetFilterCount() < 8)
                                             {
-                                                roomSchedule.Definition.AddFilter(cFilterName);
+                                                roomSchedule.Definition.AddFilter(levelFilter);
                                             }
                                         }
                                     }
@@ -383,7 +383,7 @@ namespace ThresholdResults
             ICollection<Element> collection = collector.WherePasses(filter).ToElements();
             if (collection.Count > 0)
             {
-                Room testRoom = collection.First<Element>() as Room;
+                Room testRoom = collection.First() as Room;
                 Parameter testParam = testRoom.get_Parameter(includeInDaylighting);
                 if (null != testParam)
                 {
