@@ -96,7 +96,7 @@ namespace ThresholdResults
 
               SchedulableField[] fields = GetRoomScheduleFields(schedulableFields);
 
-              ScheduleFieldId levelId = new ScheduleFieldId(default(int));
+              ScheduleFieldId levelFieldId = new ScheduleFieldId(0);
 
               int FieldsCount = fields.Count();
 
@@ -135,7 +135,7 @@ namespace ThresholdResults
                   }
                   if (field.GetName().CompareTo(ThresholdResultsResources.Level) == 0)   //level is stored as same parameter in data utils and RevitRaaSData, so use the field from RevitRaaS
                   {
-                    levelId = field.FieldId;
+                    levelFieldId = field.FieldId;
                   }
                 }
                 else
@@ -171,10 +171,10 @@ namespace ThresholdResults
                     {
                       RDALogger.LogMessage(RDALogger.MainLog, string.Format("{0} levelIds without results. Clipping level filter to 8 items", levelIds.Count()), eLogLevelType.DebugInfo);
                     }
-                    foreach (var levelId1 in levelIds.Take(8))  // you can have 8 max filters total
+                    foreach (var levelId in levelIds.Take(8))  // you can have 8 max filters total
                     {
-                      Level l = revitDocument.GetElement(levelId1) as Level;
-                      ScheduleFilter sf = new ScheduleFilter(levelId, ScheduleFilterType.NotEqual, levelId1);
+                      Level l = revitDocument.GetElement(levelId) as Level;
+                      ScheduleFilter sf = new ScheduleFilter(levelFieldId, ScheduleFilterType.NotEqual, levelId);
                       if (ret.Definition.CanFilter() && ret.Definition.GetFilterCount() < 8)
                       {
                         ret.Definition.AddFilter(sf);
@@ -305,11 +305,11 @@ namespace ThresholdResults
       roomAreaId = ElementId.InvalidElementId;
       roomNumberId = ElementId.InvalidElementId;
 
-      FilteredElementCollector collector1 = new FilteredElementCollector(revitDocument);
+      FilteredElementCollector collector = new FilteredElementCollector(revitDocument);
 
       Autodesk.Revit.DB.Architecture.RoomFilter roomFilter = new Autodesk.Revit.DB.Architecture.RoomFilter();
 
-      ICollection<Autodesk.Revit.DB.Element> roomElements = (collector1.WherePasses(roomFilter).ToElements());
+      ICollection<Autodesk.Revit.DB.Element> roomElements = (collector.WherePasses(roomFilter).ToElements());
 
       if (roomElements.Count > 0)
       {
