@@ -1,4 +1,4 @@
-// Own code of ThresholdResults (missing from the first commit): the coloured display of the point results of
+// The coloured display of the point results of
 // an analysis run in views, through Revit's Analysis Visualization Framework (SpatialFieldManager, result
 // schemas and analysis display styles). The values shown of a result point are its properties marked with
 // [DisplayAVF]: Display3d ones in 3D views, DisplayPlanA ones in plan views; each is one result of the view.
@@ -214,7 +214,7 @@ namespace ThresholdResults
                 legend.ShowDataName = true;
                 Modify(doc, ThresholdResultsResources.DisplayResults, () => style.SetLegendSettings(legend));
             }
-            // Placing the legend at (x, y, z) needs a host member that moves a view's legend; the stand-in has none.
+            // Placing the legend at (x, y, z) needs a host member that moves a view's legend; the Revit API referenced here has none.
         }
 
         #region helpers
