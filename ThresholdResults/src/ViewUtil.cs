@@ -1209,14 +1209,14 @@ namespace ThresholdResults
                     }
                     else
                     {
-                        foreach (Autodesk.Revit.DB.ViewPlan fireView in viewList)
+                        foreach (Autodesk.Revit.DB.ViewPlan planView in viewList)
                         {
-                            ViewUtil.SetPhaseFilterForView(fireView, viewSpd);
-                            ViewUtil.SetPhaseForView(fireView, viewSpd);
-                            ErrorHandler ehdo = ViewUtil.SetDesignOptionsForView(fireView, viewSpd);
+                            ViewUtil.SetPhaseFilterForView(planView, viewSpd);
+                            ViewUtil.SetPhaseForView(planView, viewSpd);
+                            ErrorHandler ehdo = ViewUtil.SetDesignOptionsForView(planView, viewSpd);
                             if (!ehdo.GoodEnough)
                             {
-                                RDALogger.LogMessage(RDALogger.MainLog, string.Format("* View [{0}] has possible mismatched Design Options", fireView.Name));
+                                RDALogger.LogMessage(RDALogger.MainLog, string.Format("* View [{0}] has possible mismatched Design Options", planView.Name));
                             }
                             updatePFCount++;
                         }
@@ -1284,17 +1284,17 @@ namespace ThresholdResults
                                 if (viewListOld.Count > 0)
                                 {
                                     // New Plan Views exists, so just nuke the oldones
-                                    foreach (Autodesk.Revit.DB.ViewPlan fireView in viewListOld)
+                                    foreach (Autodesk.Revit.DB.ViewPlan oldPlanView in viewListOld)
                                     {
                                         if (newViewList.Any())
                                         {
-                                            fireView.Document.Delete(fireView.Id);
+                                            oldPlanView.Document.Delete(oldPlanView.Id);
                                         }
                                         else
                                         {
                                             // New Plan View doesn't exist, so rename the old ones
-                                            fireView.Name = newPlanViewName;
-                                            newViewList.Add(fireView);
+                                            oldPlanView.Name = newPlanViewName;
+                                            newViewList.Add(oldPlanView);
                                         }
                                     }
                                 }
@@ -1314,16 +1314,16 @@ namespace ThresholdResults
                         IEnumerable<Element> filderedOld3D = allViews3D.Where(element => element.Name == old3DViewName);
                         List<Autodesk.Revit.DB.View3D> oldView3DList
                             = filderedOld3D.Cast<Autodesk.Revit.DB.View3D>().ToList();
-                        foreach (Autodesk.Revit.DB.View3D fireView in oldView3DList)
+                        foreach (Autodesk.Revit.DB.View3D oldView3D in oldView3DList)
                         {
                             if (newView3DList.Any())
                             {
-                                fireView.Document.Delete(fireView.Id);
+                                oldView3D.Document.Delete(oldView3D.Id);
                             }
                             else
                             {
                                 // New 3D View doesn't exist, so rename the old ones
-                                fireView.Name = new3DViewName;
+                                oldView3D.Name = new3DViewName;
                             }
                         }
                         t1.Commit();
