@@ -195,24 +195,24 @@ namespace ThresholdResults
                     }
  
                     // Old v2012 LEED 2009 schedule name
-                    bool val = ScheduleUtilBase.RenameOrDeleteOldSchedule(revitDocument, viewFilter, ThresholdResultsResources.LEED2009FloorScheduleName0, newScheduleName, !existingScheduleFound && !includingNew, trans);
-                    existingScheduleFound = val || existingScheduleFound;
+                    bool renamed = ScheduleUtilBase.RenameOrDeleteOldSchedule(revitDocument, viewFilter, ThresholdResultsResources.LEED2009FloorScheduleName0, newScheduleName, !existingScheduleFound && !includingNew, trans);
+                    existingScheduleFound = renamed || existingScheduleFound;
 
                     // Old v2012 SDA-ASE 2012 schedule name
-                    val = ScheduleUtilBase.RenameOrDeleteOldSchedule(revitDocument, viewFilter, string.Format(ThresholdResultsResources.SdaAseFloorScheduleName, ThresholdResultsResources.ViewNamePrefix0), newScheduleName, !existingScheduleFound && !includingNew, trans);
-                    existingScheduleFound = val || existingScheduleFound;
+                    renamed = ScheduleUtilBase.RenameOrDeleteOldSchedule(revitDocument, viewFilter, string.Format(ThresholdResultsResources.SdaAseFloorScheduleName, ThresholdResultsResources.ViewNamePrefix0), newScheduleName, !existingScheduleFound && !includingNew, trans);
+                    existingScheduleFound = renamed || existingScheduleFound;
 
                     // Old v2013 SDA-ASE schedule name
-                    val = ScheduleUtilBase.RenameOrDeleteOldSchedule(revitDocument, viewFilter, ThresholdResultsResources.SdaAseFloorScheduleName0, newScheduleName, !existingScheduleFound && !includingNew, trans);
-                    existingScheduleFound = val || existingScheduleFound;
+                    renamed = ScheduleUtilBase.RenameOrDeleteOldSchedule(revitDocument, viewFilter, ThresholdResultsResources.SdaAseFloorScheduleName0, newScheduleName, !existingScheduleFound && !includingNew, trans);
+                    existingScheduleFound = renamed || existingScheduleFound;
 
                     // Old v2013 DA View Schedule schedule name
-                    val = ScheduleUtilBase.RenameOrDeleteOldSchedule(revitDocument, viewFilter, ThresholdResultsResources.ViewFloorScheduleName0, newScheduleName, !existingScheduleFound && !includingNew, trans);
-                    existingScheduleFound = val || existingScheduleFound;
+                    renamed = ScheduleUtilBase.RenameOrDeleteOldSchedule(revitDocument, viewFilter, ThresholdResultsResources.ViewFloorScheduleName0, newScheduleName, !existingScheduleFound && !includingNew, trans);
+                    existingScheduleFound = renamed || existingScheduleFound;
 
                     // Old v2013 DA View Schedule schedule name
-                    val = ScheduleUtilBase.RenameOrDeleteOldSchedule(revitDocument, viewFilter, ThresholdResultsResources.ViewFloorScheduleName1, newScheduleName, !existingScheduleFound && !includingNew, trans);
-                    existingScheduleFound = val || existingScheduleFound;
+                    renamed = ScheduleUtilBase.RenameOrDeleteOldSchedule(revitDocument, viewFilter, ThresholdResultsResources.ViewFloorScheduleName1, newScheduleName, !existingScheduleFound && !includingNew, trans);
+                    existingScheduleFound = renamed || existingScheduleFound;
 
                     trans.Commit();
             }                   
@@ -271,20 +271,20 @@ namespace ThresholdResults
                     }
 
                     // Old v2012 LEED 2009 schedule name
-                    bool val = ScheduleUtilBase.RenameOrDeleteOldSchedule(revitDocument, viewFilter, ThresholdResultsResources.LEED2009RoomScheduleName0, newScheduleName, !existingScheduleFound && !includingNew, trans);
-                    existingScheduleFound = val || existingScheduleFound;
+                    bool renamed = ScheduleUtilBase.RenameOrDeleteOldSchedule(revitDocument, viewFilter, ThresholdResultsResources.LEED2009RoomScheduleName0, newScheduleName, !existingScheduleFound && !includingNew, trans);
+                    existingScheduleFound = renamed || existingScheduleFound;
 
                     // Old v2013 DA View Schedule schedule name
-                    val = ScheduleUtilBase.RenameOrDeleteOldSchedule(revitDocument, viewFilter, ThresholdResultsResources.ViewRoomScheduleName0, newScheduleName, !existingScheduleFound && !includingNew, trans);
-                    existingScheduleFound = val || existingScheduleFound;
+                    renamed = ScheduleUtilBase.RenameOrDeleteOldSchedule(revitDocument, viewFilter, ThresholdResultsResources.ViewRoomScheduleName0, newScheduleName, !existingScheduleFound && !includingNew, trans);
+                    existingScheduleFound = renamed || existingScheduleFound;
 
                     // Old v2013 DA View Schedule schedule name
-                    val = ScheduleUtilBase.RenameOrDeleteOldSchedule(revitDocument, viewFilter, ThresholdResultsResources.ViewRoomScheduleName1, newScheduleName, !existingScheduleFound && !includingNew, trans);
-                    existingScheduleFound = val || existingScheduleFound;
+                    renamed = ScheduleUtilBase.RenameOrDeleteOldSchedule(revitDocument, viewFilter, ThresholdResultsResources.ViewRoomScheduleName1, newScheduleName, !existingScheduleFound && !includingNew, trans);
+                    existingScheduleFound = renamed || existingScheduleFound;
 
                     // Old v2013 SolarAccess schedule name
-                    val = ScheduleUtilBase.RenameOrDeleteOldSchedule(revitDocument, viewFilter, ThresholdResultsResources.SolarAccessRoomScheduleName0, newScheduleName, !existingScheduleFound && !includingNew, trans);
-                    existingScheduleFound = val || existingScheduleFound;
+                    renamed = ScheduleUtilBase.RenameOrDeleteOldSchedule(revitDocument, viewFilter, ThresholdResultsResources.SolarAccessRoomScheduleName0, newScheduleName, !existingScheduleFound && !includingNew, trans);
+                    existingScheduleFound = renamed || existingScheduleFound;
 
                     trans.Commit();
                 }
