@@ -1,4 +1,4 @@
-// Own code of ThresholdResults (missing from the first commit): the result of one analysis point of an
+// The result of one analysis point of an
 // illuminance analysis (Custom, DaylightFactor, LEED2009, LEEDv40): its location and the illuminance at the
 // two analysis times (first and second environment).
 using Autodesk.Revit.DB;

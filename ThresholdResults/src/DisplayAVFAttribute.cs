@@ -1,4 +1,4 @@
-// Own code of ThresholdResults (missing from the first commit): marks the properties of a result point that
+// Marks the properties of a result point that
 // AVFUtil shows through Revit's Analysis Visualization Framework, in 3D views and in plan views.
 using System;
 

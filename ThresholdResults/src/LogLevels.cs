@@ -1,4 +1,4 @@
-// Own code of ThresholdResults (missing from the first commit): the message kinds that the schedule utilities
+// The message kinds that the schedule utilities
 // and the error handler pass as the indent of RDALogger.LogMessage.
 namespace ThresholdResults
 {

@@ -1,4 +1,4 @@
-// Own code of ThresholdResults (missing from the first commit): the summary dialog of an illuminance analysis
+// The summary dialog of an illuminance analysis
 // (Custom, DaylightFactor, LEED2009, LEEDv40): the whole-building % of area below, within and above the
 // thresholds at each analysis time, the sky values, and for a daylight factor its single result and average.
 // Windows Forms, laid out in code.

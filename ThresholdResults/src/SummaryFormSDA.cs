@@ -1,4 +1,4 @@
-// Own code of ThresholdResults (missing from the first commit): the summary dialog of an sDA/ASE analysis
+// The summary dialog of an sDA/ASE analysis
 // (sDA, sDAinsight): the LEED points, the whole-building and room-area percentages, advice from the sDA and
 // ASE outcome, and the choice of the alternative compliance path (altPointsUse). Windows Forms, laid out in code.
 using System;

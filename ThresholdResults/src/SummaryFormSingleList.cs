@@ -1,4 +1,4 @@
-// Own code of ThresholdResults (missing from the first commit): the summary dialog of a solar access analysis:
+// The summary dialog of a solar access analysis:
 // the % of room area passing, the % without direct sun, the minimum hours and the analysed date and hours.
 // Windows Forms, laid out in code.
 using System;
