@@ -255,25 +255,25 @@ namespace ThresholdResults
                         Room room = daylightingRooms.Where(i => i.Id == roomId).First() as Room;
                         if (level.Id == room.LevelId)
                         {
-                            var u = 0D;
-                            var v = 0D;
+                            var average1 = 0D;
+                            var average2 = 0D;
                             foreach (DaylightingResultPoint curPt in roomResultsMap[roomId])
                             {
                                 List<string> currow = new List<string> { level.Id.ToString(), level.Name, room.Id.ToString(), room.Name, curPt.Location.X.ToString("F2"), curPt.Location.Y.ToString("F2"), curPt.Location.Z.ToString("F2"), curPt.Illuminance1.ToString("F2"), curPt.Illuminance2.ToString("F2") };
                                 rmrws.Add(currow);
-                                u += curPt.Illuminance1;
-                                v += curPt.Illuminance2;
+                                average1 += curPt.Illuminance1;
+                                average2 += curPt.Illuminance2;
                             }
                             if (doAvg)
                             {
                                 var denom = roomResultsMap[room.Id].Count;
                                 if (denom > 0)
                                 {
-                                    u /= roomResultsMap[room.Id].Count;
-                                    v /= roomResultsMap[room.Id].Count;
+                                    average1 /= roomResultsMap[room.Id].Count;
+                                    average2 /= roomResultsMap[room.Id].Count;
                                 }
 
-                                rmavgrws.Add(new List<string> { level.Id.ToString(), level.Name, room.Id.ToString(), room.Name, u.ToString("F2"), v.ToString("F2") });
+                                rmavgrws.Add(new List<string> { level.Id.ToString(), level.Name, room.Id.ToString(), room.Name, average1.ToString("F2"), average2.ToString("F2") });
                             }
                         }
                     }

@@ -161,8 +161,8 @@ namespace ThresholdResults
             if (roomPoints.Count > 0)
             {
                 int numPoints = roomPoints.Count;
-                AggregateResultPoint ggPoint1 = roomPoints[0] as AggregateResultPoint;
-                int numdaytimehours = ggPoint1.GetTotalHours();
+                AggregateResultPoint firstPoint = roomPoints[0] as AggregateResultPoint;
+                int numdaytimehours = firstPoint.GetTotalHours();
                 BitArray totalPassingHours = new BitArray(numdaytimehours, false);
                 foreach (AggregateResultPoint point in roomPoints)
                 {
