@@ -117,7 +117,7 @@ namespace ThresholdResults
     private void Clear()
     {
       this.logMessages.Clear();
-      this.mainProcess = (this.mainProcess == MainProcessType.IdleProcesses) ? this.mainProcess : 0;
+      this.mainProcess = (this.mainProcess == MainProcessType.IdleProcesses) ? this.mainProcess : MainProcessType.Default;
     }
     private bool SetLogFileName(bool append = false)
     {

@@ -36,7 +36,7 @@ namespace ThresholdResults
       {
         skyModelDisplayStringsToShow.Add(pair.Value);
       }
-      return skyModelDisplayStringsToShow.ToList<string>();
+      return skyModelDisplayStringsToShow.ToList();
     }
 
     /// <summary>
