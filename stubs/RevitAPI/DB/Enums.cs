@@ -34,7 +34,7 @@ namespace Autodesk.Revit.DB
         HOST_AREA_COMPUTED = -4000009,
         FLOOR_HEIGHTABOVELEVEL_PARAM = -4000010,
         VIEW_PHASE = -4000012,
-        /// <summary>The view's phase filter (the add-in also reads it by its number, -1012103).</summary>
+        /// <summary>The view's phase filter.</summary>
         VIEW_PHASE_FILTER = -1012103,
         OPTION_NAME = -4000013,
         OPTION_SET_NAME = -4000014,
