@@ -239,7 +239,7 @@ namespace LightingAnalysis.Tests
 
                 string ts = run.GetAnalysisTimeStamp();
                 Assert.Equal(AnalysisRunStatus.JobPending, LARDataAccess.GetRunStatus(host.Doc, ts));   // kept, to be paid later
-                IList<FloorJobInfo> stored = LARDataAccess.GetFloorJobsInfos(host.Doc, ts, run._Version_);
+                IList<FloorJobInfo> stored = LARDataAccess.GetFloorJobsInfos(host.Doc, ts, run.Version);
                 Assert.Equal(run.RDAJobMonitor.Jobs.Count, stored.Count);
                 Assert.All(stored, f => Assert.False(string.IsNullOrEmpty(f.JobPathInfo)));   // finalized: its results are kept
                 Assert.Contains(ts, LARDataAccess.GetListOfStoredAnalysisRunTimeStamps(host.Doc));

@@ -124,7 +124,7 @@ namespace LightingAnalysis.Tests
             Assert.Equal((run.MinThreshold, run.MaxThreshold), (loaded.MinThreshold, loaded.MaxThreshold));
             Assert.Equal(run.Environments.Count, loaded.Environments.Count);
             Assert.Equal(run.FloorJobsInfos.Select(j => j.JobId), loaded.FloorJobsInfos.Select(j => j.JobId));
-            Assert.Equal((Environment.UserName, 2), (loaded.UserIdOnSubmit, loaded._Version_));
+            Assert.Equal((Environment.UserName, 2), (loaded.UserIdOnSubmit, loaded.Version));
         }
 
         [Fact]

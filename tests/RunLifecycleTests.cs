@@ -50,7 +50,7 @@ namespace LightingAnalysis.Tests
             Assert.False(host.UIApp.HasIdlingHandlers);      // released once nothing is pending
             Assert.True(run.AllJobsUploaded);
             Assert.Equal(run.RDAJobMonitor.Jobs.Select(j => j.Id),
-                LARDataAccess.GetFloorJobsInfos(host.Doc, ts, run._Version_).Select(f => f.JobId));
+                LARDataAccess.GetFloorJobsInfos(host.Doc, ts, run.Version).Select(f => f.JobId));
             Assert.Equal(AnalysisRunStatus.READY_TO_PRESENT, LARDataAccess.GetRunStatus(host.Doc, ts));
             Assert.InRange(TestHost.Credits(), 0, 9);            // charged
             TestHost.SpendAllCredits();

@@ -70,7 +70,7 @@ namespace LightingAnalysis.Tests
             run.FloorJobsInfos = new List<FloorJobInfo> {
                 new FloorJobInfo("jobA", Floor1A, 2, "", "{\"JobId\":\"jobA\",\"ResultFile\":" + Newtonsoft.Json.JsonConvert.ToString(exrFile) + "}", false),
                 new FloorJobInfo("jobB", Floor2A, 1, "", sdfFile, false) };
-            run._Version_ = 2;
+            run.Version = 2;
 
             Assert.True(new DaylightingResultsManager(host.Doc, run, new RecordedAnalysisInfo(), null).DownloadAndStorePointsResults());
 
@@ -117,7 +117,7 @@ namespace LightingAnalysis.Tests
                 EXR.EXRFile.Write(file, planes);
             var run = NewRun(host.Doc, AnalysisType.SolarAccess, "01/02/2024 10:00:00");
             run.SolarAccessIllumThreshold = 4000;
-            run._Version_ = version;
+            run.Version = version;
             string path = version == 1 ? file : "{\"JobId\":\"sa\",\"ResultFile\":" + Newtonsoft.Json.JsonConvert.ToString(file) + "}";
             run.FloorJobsInfos = new List<FloorJobInfo> { new FloorJobInfo("sa", Floor1A, version, "", path, false) };
 

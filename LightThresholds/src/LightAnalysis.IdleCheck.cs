@@ -59,7 +59,7 @@ namespace LightThresholds
 										bool allJobsRunIdsUpdated = true;
 										bool allJobsRunsIdsSaved = false;
 										int numJobs = runJobsPending.RDAJobMonitor.Jobs.Count;
-										int runVersion = runJobsPending._Version_;
+										int runVersion = runJobsPending.Version;
 
 										RDALogger.LogMessage(RDALogger.ProcLog,
 											"- " + numJobs + " jobs in JobMonitor", 1);
@@ -120,11 +120,11 @@ namespace LightThresholds
 											}
 
 											if (job.CurrentCompletionState == CompletionState.Complete &&
-											    runJobsPending._Version_ != job.Version)
+											    runJobsPending.Version != job.Version)
 											{
 												RDALogger.LogMessage(RDALogger.ProcLog,
 													"- *Updating Run Version from complete Job to v" + runVersion, 1);
-												runJobsPending._Version_ = job.Version;
+												runJobsPending.Version = job.Version;
 											}
 
 											if (!runJobsPending.ReconnectedRun)
@@ -217,7 +217,7 @@ namespace LightThresholds
 												{
 													t.Start();
 													LARDataAccess.SetFloorJobInfo(doc, runJobsPending.FloorJobsInfos,
-														runJobsPending.GetAnalysisTimeStamp(), runJobsPending._Version_);
+														runJobsPending.GetAnalysisTimeStamp(), runJobsPending.Version);
 													t.Commit();
 												}
 

@@ -128,7 +128,7 @@ namespace LightThresholds
 
                     runJobsInfo.SaveRemoteImagePaths();
                     runJobsInfo.NeedSave = true;
-                    LARDataAccess.SetFloorJobInfo(doc, runJobsInfo.FloorJobsInfos, runJobsInfo.GetAnalysisTimeStamp(), runJobsInfo._Version_);
+                    LARDataAccess.SetFloorJobInfo(doc, runJobsInfo.FloorJobsInfos, runJobsInfo.GetAnalysisTimeStamp(), runJobsInfo.Version);
 
                     t2.Commit();
 

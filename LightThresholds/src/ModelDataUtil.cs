@@ -591,8 +591,8 @@ namespace LightThresholds
                             double version;
                             if (double.TryParse(header.ProductVersion.Split('.')[0], out version))
                             {
-                                runJobsInfo._Version_ = version >= 4 ? 2 : 1;
-                                RTH.RDALogger.LogMessage(RTH.RDALogger.MainLog, "- Setting version to v" + runJobsInfo._Version_ + " from JsonSubmittal ProductVersion " + header.ProductVersion, 1);
+                                runJobsInfo.Version = version >= 4 ? 2 : 1;
+                                RTH.RDALogger.LogMessage(RTH.RDALogger.MainLog, "- Setting version to v" + runJobsInfo.Version + " from JsonSubmittal ProductVersion " + header.ProductVersion, 1);
                             }
                         }
                     }
@@ -614,7 +614,7 @@ namespace LightThresholds
                     LoadWholeBuildingResultsFromStorage(doc, ref runJobsInfo);
                 }
 
-                IList<RTH.FloorJobInfo> floorsInfo = RTH.LARDataAccess.GetFloorJobsInfos(doc, timeStamp, runJobsInfo._Version_);
+                IList<RTH.FloorJobInfo> floorsInfo = RTH.LARDataAccess.GetFloorJobsInfos(doc, timeStamp, runJobsInfo.Version);
 
                 if (floorsInfo.Count > 0)
                 {

@@ -150,7 +150,7 @@ namespace ThresholdResults
             set { listFont = value; }
             get { return listFont; }
         }
-		public int _Version_
+		public int Version
 		{
 			get
 			{
@@ -1072,7 +1072,7 @@ namespace ThresholdResults
 							{
 								this.floorJobsInfos[index].Version = job.Version;
 								this.floorJobsInfos[index].JobPathInfo = job.FullImageRemoteUrl;
-								this.floorJobsInfos[index]._SceneJson_ = job.SceneJson;
+								this.floorJobsInfos[index].SceneJson = job.SceneJson;
 								this.floorJobsInfos[index].PathProcessed = false;
 								RDALogger.LogMessage(RDALogger.ProcLog, string.Format("- Saving job Version v{0}" , job.Version), 1, false);
 								break;

@@ -158,9 +158,9 @@ namespace ThresholdResults
     public static string SDFPath = "SDFPath";
     public static string PathProcessed = "PathProcessed";
     // new fields
-    public static string _Version_ = "Version";
-    public static string _SceneJson_ = "SceneJson";
-    public static string _FramesJson_ = "FramesJson";
+    public static string Version = "Version";
+    public static string SceneJson = "SceneJson";
+    public static string FramesJson = "FramesJson";
 
     public static Schema GetSchema()
     {

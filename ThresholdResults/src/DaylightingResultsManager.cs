@@ -174,7 +174,7 @@ namespace ThresholdResults
 			Stopwatch sw = new Stopwatch();
 			Stopwatch swTotal = new Stopwatch();
 
-			if ( (isReplayingRecordedAnalysis || saveLocal) && _runJobsInfo._Version_ == 2 )
+			if ( (isReplayingRecordedAnalysis || saveLocal) && _runJobsInfo.Version == 2 )
             {
 				TaskDialog td = new TaskDialog(ThresholdResultsResources.Title);
 				td.TitleAutoPrefix = false;
@@ -206,10 +206,10 @@ namespace ThresholdResults
 				RDALogger.LogMessage(RDALogger.MainLog, "- Run name is " + resultName);
 				RDALogger.LogMessage(RDALogger.MainLog, "- Timestamp is " + _runJobsInfo.GetAnalysisTimeStamp());
 				RDALogger.LogMessage(RDALogger.MainLog, "- AnalysisType is " + _runJobsInfo.AnalysisType);
-				if ( _runJobsInfo._Version_ != listJobInfo[0].Version )
-					{ RDALogger.LogMessage(RDALogger.MainLog, "- *Updating Run Version from first job Version to v" + _runJobsInfo._Version_); _runJobsInfo._Version_ = listJobInfo[0].Version; }
+				if ( _runJobsInfo.Version != listJobInfo[0].Version )
+					{ RDALogger.LogMessage(RDALogger.MainLog, "- *Updating Run Version from first job Version to v" + _runJobsInfo.Version); _runJobsInfo.Version = listJobInfo[0].Version; }
 				else
-					RDALogger.LogMessage(RDALogger.MainLog, "- Run Version matches first job Version v" + _runJobsInfo._Version_);
+					RDALogger.LogMessage(RDALogger.MainLog, "- Run Version matches first job Version v" + _runJobsInfo.Version);
 
 				RDALogger.LogMessage(RDALogger.MainLog, "- SaveResultsLocal is " + saveLocal.ToString());
 

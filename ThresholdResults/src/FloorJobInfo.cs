@@ -10,7 +10,7 @@ namespace ThresholdResults
     private string jobPathInfo = string.Empty;
     private bool pathProcessed = false;
     // new data
-    private string _sceneJson_ = string.Empty;
+    private string sceneJson = string.Empty;
     private int version = -1;
     private string framesJson = string.Empty;
     private JobStatus status;
@@ -27,7 +27,7 @@ namespace ThresholdResults
       this.floorId = floor;
       this.version = ver;
       this.pathProcessed = processed;
-      this._sceneJson_ = json;
+      this.sceneJson = json;
       this.jobPathInfo = pathinfo;
     }
 
@@ -54,7 +54,7 @@ namespace ThresholdResults
     // new accessors
     public int Version { get => this.version; set => this.version = value; }
 
-    public string _SceneJson_ { get => this._sceneJson_; set => this._sceneJson_ = value; }
+    public string SceneJson { get => this.sceneJson; set => this.sceneJson = value; }
 
     public JobStatus Status { get => this.status; set => this.status = value; }
   }
