@@ -1,4 +1,4 @@
-// The add-in's own answer of the "analysis complete" credits dialog (missing from the source):
+// The answer of the "analysis complete" credits dialog:
 // DisplayAnalysisCompleteMessage returns it and DoJobsComplete charges, frees or keeps the run by it.
 namespace LightThresholds
 {
