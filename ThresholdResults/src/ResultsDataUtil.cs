@@ -1517,50 +1517,50 @@ public class ResultsDataUtil
 		average2 = 0.0;
 		daylightingArea = 0.0;
 		totalFloorArea = 0.0;
-		double num = 0.0;
-		double num2 = 0.0;
-		double num3 = 0.0;
-		double num4 = 0.0;
-		double num5 = 0.0;
-		double num6 = 0.0;
-		double num7 = 0.0;
-		double num8 = 0.0;
-		double num9 = 0.0;
-		double num10 = 0.0;
-		double num11 = 0.0;
+		double weightedBelow1 = 0.0;
+		double weightedWithin1 = 0.0;
+		double weightedAbove1 = 0.0;
+		double weightedBelow2 = 0.0;
+		double weightedWithin2 = 0.0;
+		double weightedAbove2 = 0.0;
+		double weightedBelows = 0.0;
+		double weightedWithins = 0.0;
+		double weightedAboves = 0.0;
+		double weightedAverage1 = 0.0;
+		double weightedAverage2 = 0.0;
 		foreach (Floor floor in floors)
 		{
 			double floorArea = SharedParamUtil.GetFloorArea(floor);
 			totalFloorArea += floorArea;
-			Dictionary<string, double> value = null;
-			if (runJobsInfo.FloorResults.TryGetValue(floor.Id.Value, out value))
+			Dictionary<string, double> floorResults = null;
+			if (runJobsInfo.FloorResults.TryGetValue(floor.Id.Value, out floorResults))
 			{
-				num += TryGetDictDouble(value, "AMPercentBelow") * floorArea;
-				num2 += TryGetDictDouble(value, "AMPercentWithin") * floorArea;
-				num3 += TryGetDictDouble(value, "AMPercentAbove") * floorArea;
-				num4 += TryGetDictDouble(value, "PMPercentBelow") * floorArea;
-				num5 += TryGetDictDouble(value, "PMPercentWithin") * floorArea;
-				num6 += TryGetDictDouble(value, "PMPercentAbove") * floorArea;
-				num7 += TryGetDictDouble(value, "EitherPercentBelow") * floorArea;
-				num8 += TryGetDictDouble(value, "BothPercentWithin") * floorArea;
-				num9 += TryGetDictDouble(value, "EitherPercentAbove") * floorArea;
-				num10 += TryGetDictDouble(value, "AMAverage") * floorArea;
-				num11 += TryGetDictDouble(value, "PMAverage") * floorArea;
+				weightedBelow1 += TryGetDictDouble(floorResults, "AMPercentBelow") * floorArea;
+				weightedWithin1 += TryGetDictDouble(floorResults, "AMPercentWithin") * floorArea;
+				weightedAbove1 += TryGetDictDouble(floorResults, "AMPercentAbove") * floorArea;
+				weightedBelow2 += TryGetDictDouble(floorResults, "PMPercentBelow") * floorArea;
+				weightedWithin2 += TryGetDictDouble(floorResults, "PMPercentWithin") * floorArea;
+				weightedAbove2 += TryGetDictDouble(floorResults, "PMPercentAbove") * floorArea;
+				weightedBelows += TryGetDictDouble(floorResults, "EitherPercentBelow") * floorArea;
+				weightedWithins += TryGetDictDouble(floorResults, "BothPercentWithin") * floorArea;
+				weightedAboves += TryGetDictDouble(floorResults, "EitherPercentAbove") * floorArea;
+				weightedAverage1 += TryGetDictDouble(floorResults, "AMAverage") * floorArea;
+				weightedAverage2 += TryGetDictDouble(floorResults, "PMAverage") * floorArea;
 			}
 		}
 		if (totalFloorArea > 0.01)
 		{
-			percentAbove1 = num3 / totalFloorArea;
-			percentBelow1 = num / totalFloorArea;
-			percentWithin1 = num2 / totalFloorArea;
-			percentAbove2 = num6 / totalFloorArea;
-			percentBelow2 = num4 / totalFloorArea;
-			percentWithin2 = num5 / totalFloorArea;
-			percentAboves = num9 / totalFloorArea;
-			percentBelows = num7 / totalFloorArea;
-			percentWithins = num8 / totalFloorArea;
-			average1 = num10 / totalFloorArea;
-			average2 = num11 / totalFloorArea;
+			percentAbove1 = weightedAbove1 / totalFloorArea;
+			percentBelow1 = weightedBelow1 / totalFloorArea;
+			percentWithin1 = weightedWithin1 / totalFloorArea;
+			percentAbove2 = weightedAbove2 / totalFloorArea;
+			percentBelow2 = weightedBelow2 / totalFloorArea;
+			percentWithin2 = weightedWithin2 / totalFloorArea;
+			percentAboves = weightedAboves / totalFloorArea;
+			percentBelows = weightedBelows / totalFloorArea;
+			percentWithins = weightedWithins / totalFloorArea;
+			average1 = weightedAverage1 / totalFloorArea;
+			average2 = weightedAverage2 / totalFloorArea;
 			daylightingArea = totalFloorArea;
 			result = true;
 		}
@@ -1583,54 +1583,54 @@ public class ResultsDataUtil
 		average2 = 0.0;
 		daylightingArea = 0.0;
 		totalFloorArea = 0.0;
-		double num = 0.0;
-		double num2 = 0.0;
-		double num3 = 0.0;
-		double num4 = 0.0;
-		double num5 = 0.0;
-		double num6 = 0.0;
-		double num7 = 0.0;
-		double num8 = 0.0;
-		double num9 = 0.0;
-		double num10 = 0.0;
-		double num11 = 0.0;
+		double weightedBelow1 = 0.0;
+		double weightedWithin1 = 0.0;
+		double weightedAbove1 = 0.0;
+		double weightedBelow2 = 0.0;
+		double weightedWithin2 = 0.0;
+		double weightedAbove2 = 0.0;
+		double weightedBelows = 0.0;
+		double weightedWithins = 0.0;
+		double weightedAboves = 0.0;
+		double weightedAverage1 = 0.0;
+		double weightedAverage2 = 0.0;
 		foreach (Room room in rooms)
 		{
 			double area = room.Area;
 			totalFloorArea += area;
-			Dictionary<string, double> value = null;
-			if (runJobsInfo.RoomResults.TryGetValue(room.Id.Value, out value))
+			Dictionary<string, double> roomResults = null;
+			if (runJobsInfo.RoomResults.TryGetValue(room.Id.Value, out roomResults))
 			{
 				if (runJobsInfo.ResultsDataMgr.DoesRoomHaveResults(room.Id))
 				{
 					daylightingArea += area;
-					num += TryGetDictDouble(value, "AMPercentBelow") * area;
-					num2 += TryGetDictDouble(value, "AMPercentWithin") * area;
-					num3 += TryGetDictDouble(value, "AMPercentAbove") * area;
-					num4 += TryGetDictDouble(value, "PMPercentBelow") * area;
-					num5 += TryGetDictDouble(value, "PMPercentWithin") * area;
-					num6 += TryGetDictDouble(value, "PMPercentAbove") * area;
-					num7 += TryGetDictDouble(value, "EitherPercentBelow") * area;
-					num8 += TryGetDictDouble(value, "BothPercentWithin") * area;
-					num9 += TryGetDictDouble(value, "EitherPercentAbove") * area;
-					num10 += TryGetDictDouble(value, "AMAverage") * area;
-					num11 += TryGetDictDouble(value, "PMAverage") * area;
+					weightedBelow1 += TryGetDictDouble(roomResults, "AMPercentBelow") * area;
+					weightedWithin1 += TryGetDictDouble(roomResults, "AMPercentWithin") * area;
+					weightedAbove1 += TryGetDictDouble(roomResults, "AMPercentAbove") * area;
+					weightedBelow2 += TryGetDictDouble(roomResults, "PMPercentBelow") * area;
+					weightedWithin2 += TryGetDictDouble(roomResults, "PMPercentWithin") * area;
+					weightedAbove2 += TryGetDictDouble(roomResults, "PMPercentAbove") * area;
+					weightedBelows += TryGetDictDouble(roomResults, "EitherPercentBelow") * area;
+					weightedWithins += TryGetDictDouble(roomResults, "BothPercentWithin") * area;
+					weightedAboves += TryGetDictDouble(roomResults, "EitherPercentAbove") * area;
+					weightedAverage1 += TryGetDictDouble(roomResults, "AMAverage") * area;
+					weightedAverage2 += TryGetDictDouble(roomResults, "PMAverage") * area;
 				}
 			}
 		}
 		if (daylightingArea > 0.01)
 		{
-			percentAbove1 = num3 / daylightingArea;
-			percentBelow1 = num / daylightingArea;
-			percentWithin1 = num2 / daylightingArea;
-			percentAbove2 = num6 / daylightingArea;
-			percentBelow2 = num4 / daylightingArea;
-			percentWithin2 = num5 / daylightingArea;
-			percentAboves = num9 / daylightingArea;
-			percentBelows = num7 / daylightingArea;
-			percentWithins = num8 / daylightingArea;
-			average1 = num10 / daylightingArea;
-			average2 = num11 / daylightingArea;
+			percentAbove1 = weightedAbove1 / daylightingArea;
+			percentBelow1 = weightedBelow1 / daylightingArea;
+			percentWithin1 = weightedWithin1 / daylightingArea;
+			percentAbove2 = weightedAbove2 / daylightingArea;
+			percentBelow2 = weightedBelow2 / daylightingArea;
+			percentWithin2 = weightedWithin2 / daylightingArea;
+			percentAboves = weightedAboves / daylightingArea;
+			percentBelows = weightedBelows / daylightingArea;
+			percentWithins = weightedWithins / daylightingArea;
+			average1 = weightedAverage1 / daylightingArea;
+			average2 = weightedAverage2 / daylightingArea;
 		}
 		return result;
 	}
@@ -1647,57 +1647,57 @@ public class ResultsDataUtil
 
 	public void CalcLeedWholeBuildingResults(AnalysisRunInfoLive runJobsInfo)
 	{
-		double num = 0.0;
-		double num2 = 0.0;
-		double num3 = 0.0;
-		double num4 = 0.0;
-		double num5 = 0.0;
-		double num6 = 0.0;
-		double num7 = 0.0;
-		double num8 = 0.0;
-		double num9 = 0.0;
-		double num10 = 0.0;
-		double num11 = 0.0;
+		double weightedBelow1 = 0.0;
+		double weightedWithin1 = 0.0;
+		double weightedAbove1 = 0.0;
+		double weightedBelow2 = 0.0;
+		double weightedWithin2 = 0.0;
+		double weightedAbove2 = 0.0;
+		double weightedBelows = 0.0;
+		double weightedWithins = 0.0;
+		double weightedAboves = 0.0;
+		double weightedAverage1 = 0.0;
+		double weightedAverage2 = 0.0;
 		double includedArea = 0.0;
 		ICollection<ElementId> levelIdsWithResults = GetLevelIdsWithResults();
-		foreach (ElementId item in levelIdsWithResults)
+		foreach (ElementId levelId in levelIdsWithResults)
 		{
-			if (!(_revitDocument.GetElement(item) is Level level))
+			if (!(_revitDocument.GetElement(levelId) is Level level))
 			{
 				continue;
 			}
-			if (runJobsInfo.LevelResults.TryGetValue(level.Id.Value, out var value) && value.TryGetValue("FloorAreaIncluded", out var value2) && value2 > 0.0)
+			if (runJobsInfo.LevelResults.TryGetValue(level.Id.Value, out var levelResults) && levelResults.TryGetValue("FloorAreaIncluded", out var levelIncludedArea) && levelIncludedArea > 0.0)
 			{
-				num += TryGetDictDouble(value, "AMPercentBelow") * value2;
-				num2 += TryGetDictDouble(value, "AMPercentWithin") * value2;
-				num3 += TryGetDictDouble(value, "AMPercentAbove") * value2;
-				num4 += TryGetDictDouble(value, "PMPercentBelow") * value2;
-				num5 += TryGetDictDouble(value, "PMPercentWithin") * value2;
-				num6 += TryGetDictDouble(value, "PMPercentAbove") * value2;
-				num7 += TryGetDictDouble(value, "EitherPercentBelow") * value2;
-				num8 += TryGetDictDouble(value, "BothPercentWithin") * value2;
-				num9 += TryGetDictDouble(value, "EitherPercentAbove") * value2;
-				num10 += TryGetDictDouble(value, "AMAverage") * value2;
-				num11 += TryGetDictDouble(value, "PMAverage") * value2;
-				if (Math.Abs(num) > 0.0 || Math.Abs(num2) > 0.0 || Math.Abs(num3) > 0.0)
+				weightedBelow1 += TryGetDictDouble(levelResults, "AMPercentBelow") * levelIncludedArea;
+				weightedWithin1 += TryGetDictDouble(levelResults, "AMPercentWithin") * levelIncludedArea;
+				weightedAbove1 += TryGetDictDouble(levelResults, "AMPercentAbove") * levelIncludedArea;
+				weightedBelow2 += TryGetDictDouble(levelResults, "PMPercentBelow") * levelIncludedArea;
+				weightedWithin2 += TryGetDictDouble(levelResults, "PMPercentWithin") * levelIncludedArea;
+				weightedAbove2 += TryGetDictDouble(levelResults, "PMPercentAbove") * levelIncludedArea;
+				weightedBelows += TryGetDictDouble(levelResults, "EitherPercentBelow") * levelIncludedArea;
+				weightedWithins += TryGetDictDouble(levelResults, "BothPercentWithin") * levelIncludedArea;
+				weightedAboves += TryGetDictDouble(levelResults, "EitherPercentAbove") * levelIncludedArea;
+				weightedAverage1 += TryGetDictDouble(levelResults, "AMAverage") * levelIncludedArea;
+				weightedAverage2 += TryGetDictDouble(levelResults, "PMAverage") * levelIncludedArea;
+				if (Math.Abs(weightedBelow1) > 0.0 || Math.Abs(weightedWithin1) > 0.0 || Math.Abs(weightedAbove1) > 0.0)
 				{
-					includedArea += value2;
+					includedArea += levelIncludedArea;
 				}
 			}
 		}
 		if (includedArea > 0.0)
 		{
-			runJobsInfo.WholeBuildingResults[AnalysisInfo.IllumPercentBelowTime1] = num / includedArea;
-			runJobsInfo.WholeBuildingResults[AnalysisInfo.IllumPercentWithinTime1] = num2 / includedArea;
-			runJobsInfo.WholeBuildingResults[AnalysisInfo.IllumPercentAboveTime1] = num3 / includedArea;
-			runJobsInfo.WholeBuildingResults[AnalysisInfo.IllumPercentBelowTime2] = num4 / includedArea;
-			runJobsInfo.WholeBuildingResults[AnalysisInfo.IllumPercentWithinTime2] = num5 / includedArea;
-			runJobsInfo.WholeBuildingResults[AnalysisInfo.IllumPercentAboveTime2] = num6 / includedArea;
-			runJobsInfo.WholeBuildingResults[AnalysisInfo.IllumPercentBelowTimes] = num7 / includedArea;
-			runJobsInfo.WholeBuildingResults[AnalysisInfo.IllumPercentWithinTimes] = num8 / includedArea;
-			runJobsInfo.WholeBuildingResults[AnalysisInfo.IllumPercentAboveTimes] = num9 / includedArea;
-			runJobsInfo.WholeBuildingResults[AnalysisInfo.IllumAverageTime1] = num10 / includedArea;
-			runJobsInfo.WholeBuildingResults[AnalysisInfo.IllumAverageTime2] = num11 / includedArea;
+			runJobsInfo.WholeBuildingResults[AnalysisInfo.IllumPercentBelowTime1] = weightedBelow1 / includedArea;
+			runJobsInfo.WholeBuildingResults[AnalysisInfo.IllumPercentWithinTime1] = weightedWithin1 / includedArea;
+			runJobsInfo.WholeBuildingResults[AnalysisInfo.IllumPercentAboveTime1] = weightedAbove1 / includedArea;
+			runJobsInfo.WholeBuildingResults[AnalysisInfo.IllumPercentBelowTime2] = weightedBelow2 / includedArea;
+			runJobsInfo.WholeBuildingResults[AnalysisInfo.IllumPercentWithinTime2] = weightedWithin2 / includedArea;
+			runJobsInfo.WholeBuildingResults[AnalysisInfo.IllumPercentAboveTime2] = weightedAbove2 / includedArea;
+			runJobsInfo.WholeBuildingResults[AnalysisInfo.IllumPercentBelowTimes] = weightedBelows / includedArea;
+			runJobsInfo.WholeBuildingResults[AnalysisInfo.IllumPercentWithinTimes] = weightedWithins / includedArea;
+			runJobsInfo.WholeBuildingResults[AnalysisInfo.IllumPercentAboveTimes] = weightedAboves / includedArea;
+			runJobsInfo.WholeBuildingResults[AnalysisInfo.IllumAverageTime1] = weightedAverage1 / includedArea;
+			runJobsInfo.WholeBuildingResults[AnalysisInfo.IllumAverageTime2] = weightedAverage2 / includedArea;
 		}
 	}
 
