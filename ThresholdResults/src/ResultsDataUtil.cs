@@ -1141,7 +1141,7 @@ public class ResultsDataUtil
 				}
 			}
 			stopwatch2.Stop();
-			string levelSeconds = ((double)stopwatch2.ElapsedMilliseconds / 1000.0).ToString("F2");
+			string levelSeconds = (stopwatch2.ElapsedMilliseconds / 1000.0).ToString("F2");
 			RDALogger.LogMessage(RDALogger.MainLog, "- " + levelSeconds + "s for Level", 2);
 			stopwatch2.Reset();
 		}
@@ -1158,7 +1158,7 @@ public class ResultsDataUtil
 			floorResultsMap.Add(x.Key, x.Value);
 		});
 		stopwatch.Stop();
-		string allLevelsSeconds = ((double)stopwatch.ElapsedMilliseconds / 1000.0).ToString("F2");
+		string allLevelsSeconds = (stopwatch.ElapsedMilliseconds / 1000.0).ToString("F2");
 		RDALogger.LogMessage(RDALogger.MainLog, "- " + allLevelsSeconds + "s for all Levels", 1);
 		stopwatch.Reset();
 		if (export)
@@ -1178,7 +1178,7 @@ public class ResultsDataUtil
 			string timestamp = runJobsInfo.GetAnalysisTimeStamp().Replace(":", "_").Replace("/", "_");
 			ExportUtil.WriteListsToCsv(exportFileName, timestamp, runJobsInfo.AnalysisType == AnalysisType.Custom || runJobsInfo.AnalysisType == AnalysisType.DaylightFactor, allResults, allRoomResults, allFloorResults);
 			stopwatch.Stop();
-			string exportSeconds = ((double)stopwatch.ElapsedMilliseconds / 1000.0).ToString("F2");
+			string exportSeconds = (stopwatch.ElapsedMilliseconds / 1000.0).ToString("F2");
 			RDALogger.LogMessage(RDALogger.MainLog, "- " + exportSeconds + "s to write export csv data", 1);
 			stopwatch.Reset();
 		}
@@ -1213,8 +1213,8 @@ public class ResultsDataUtil
 		}
 		}
 		stopwatch.Stop();
-		string text = ((double)stopwatch.ElapsedMilliseconds / 1000.0).ToString("F2");
-		RDALogger.LogMessage(RDALogger.MainLog, "- " + text + "s for CalcRoomResults()", 1);
+		string seconds = (stopwatch.ElapsedMilliseconds / 1000.0).ToString("F2");
+		RDALogger.LogMessage(RDALogger.MainLog, "- " + seconds + "s for CalcRoomResults()", 1);
 		stopwatch.Reset();
 		return result;
 	}
@@ -1245,8 +1245,8 @@ public class ResultsDataUtil
 			break;
 		}
 		stopwatch.Stop();
-		string text = ((double)stopwatch.ElapsedMilliseconds / 1000.0).ToString("F2");
-		RDALogger.LogMessage(RDALogger.MainLog, "- " + text + "s for CalcWholeBuildingResults()", 1);
+		string seconds = (stopwatch.ElapsedMilliseconds / 1000.0).ToString("F2");
+		RDALogger.LogMessage(RDALogger.MainLog, "- " + seconds + "s for CalcWholeBuildingResults()", 1);
 		stopwatch.Reset();
 	}
 
@@ -1258,13 +1258,13 @@ public class ResultsDataUtil
 		{
 			ICollection<ElementId> levelIdsWithResults = GetLevelIdsWithResults();
 			RDALogger.LogMessage(RDALogger.MainLog, "- " + levelIdsWithResults.Count + " Levels with Results", 0);
-			foreach (ElementId item in levelIdsWithResults)
+			foreach (ElementId levelId in levelIdsWithResults)
 			{
-				ICollection<ElementId> placedRoomIdsAtLevel = GetPlacedRoomIdsAtLevel(item);
+				ICollection<ElementId> placedRoomIdsAtLevel = GetPlacedRoomIdsAtLevel(levelId);
 				RDALogger.LogMessage(RDALogger.MainLog, "- " + placedRoomIdsAtLevel.Count + " Rooms at Level to check for Results", 1);
-				foreach (ElementId item2 in placedRoomIdsAtLevel)
+				foreach (ElementId roomId in placedRoomIdsAtLevel)
 				{
-					Room room = _revitDocument.GetElement(item2) as Room;
+					Room room = _revitDocument.GetElement(roomId) as Room;
 					if (room == null || !SharedParamUtil.IsRoomIncludedInDaylighting(room))
 					{
 						continue;
@@ -1284,19 +1284,19 @@ public class ResultsDataUtil
 						double average;
 						double average2;
 						ResultCalcs.GetThresholdResults(roomResultPoints, SharedParamUtil.GetAutomatedShades(room), runJobsInfo.MinThreshold, runJobsInfo.MaxThreshold, out percentBelow1, out percentWithin1, out percentAbove1, out percentBelow2, out percentWithin2, out percentAbove2, out percentBelows, out percentWithins, out percentAboves, out average, out average2, -1.0);
-						Dictionary<string, double> dictionary = new Dictionary<string, double>();
-						dictionary["AMPercentBelow"] = percentBelow1;
-						dictionary["AMPercentWithin"] = percentWithin1;
-						dictionary["AMPercentAbove"] = percentAbove1;
-						dictionary["PMPercentBelow"] = percentBelow2;
-						dictionary["PMPercentWithin"] = percentWithin2;
-						dictionary["PMPercentAbove"] = percentAbove2;
-						dictionary["EitherPercentBelow"] = percentBelows;
-						dictionary["BothPercentWithin"] = percentWithins;
-						dictionary["EitherPercentAbove"] = percentAboves;
-						dictionary["AMAverage"] = average;
-						dictionary["PMAverage"] = average2;
-						runJobsInfo.RoomResults[room.Id.Value] = dictionary;
+						Dictionary<string, double> roomResults = new Dictionary<string, double>();
+						roomResults["AMPercentBelow"] = percentBelow1;
+						roomResults["AMPercentWithin"] = percentWithin1;
+						roomResults["AMPercentAbove"] = percentAbove1;
+						roomResults["PMPercentBelow"] = percentBelow2;
+						roomResults["PMPercentWithin"] = percentWithin2;
+						roomResults["PMPercentAbove"] = percentAbove2;
+						roomResults["EitherPercentBelow"] = percentBelows;
+						roomResults["BothPercentWithin"] = percentWithins;
+						roomResults["EitherPercentAbove"] = percentAboves;
+						roomResults["AMAverage"] = average;
+						roomResults["PMAverage"] = average2;
+						runJobsInfo.RoomResults[room.Id.Value] = roomResults;
 					}
 				}
 			}
@@ -1317,13 +1317,13 @@ public class ResultsDataUtil
 		{
 			ICollection<ElementId> levelIdsWithResults = GetLevelIdsWithResults();
 			RDALogger.LogMessage(RDALogger.MainLog, "- " + levelIdsWithResults.Count + " Levels with Results", 0);
-			foreach (ElementId item in levelIdsWithResults)
+			foreach (ElementId levelId in levelIdsWithResults)
 			{
-				ICollection<ElementId> placedRoomIdsAtLevel = GetPlacedRoomIdsAtLevel(item);
+				ICollection<ElementId> placedRoomIdsAtLevel = GetPlacedRoomIdsAtLevel(levelId);
 				RDALogger.LogMessage(RDALogger.MainLog, "- " + placedRoomIdsAtLevel.Count + " Rooms at Level to check for Results", 1);
-				foreach (ElementId item2 in placedRoomIdsAtLevel)
+				foreach (ElementId roomId in placedRoomIdsAtLevel)
 				{
-					if (!(_revitDocument.GetElement(item2) is Room room) || !SharedParamUtil.IsRoomIncludedInDaylighting(room))
+					if (!(_revitDocument.GetElement(roomId) is Room room) || !SharedParamUtil.IsRoomIncludedInDaylighting(room))
 					{
 						continue;
 					}
@@ -1331,9 +1331,9 @@ public class ResultsDataUtil
 					IList<ResultPointBase> roomResultPoints = GetRoomResultPoints(room.Id);
 					if (ResultCalcs.GetSolarAccessRoomThresholdResults(roomResultPoints, out hours))
 					{
-						Dictionary<string, double> dictionary = new Dictionary<string, double>();
-						dictionary["RoomHoursValAboveSolarAccess"] = hours;
-						runJobsInfo.RoomResults[room.Id.Value] = dictionary;
+						Dictionary<string, double> roomResults = new Dictionary<string, double>();
+						roomResults["RoomHoursValAboveSolarAccess"] = hours;
+						runJobsInfo.RoomResults[room.Id.Value] = roomResults;
 					}
 				}
 			}
@@ -1355,13 +1355,13 @@ public class ResultsDataUtil
 		{
 			ICollection<ElementId> levelIdsWithResults = GetLevelIdsWithResults();
 			RDALogger.LogMessage(RDALogger.MainLog, "- " + levelIdsWithResults.Count + " Levels with Results", 0);
-			foreach (ElementId item in levelIdsWithResults)
+			foreach (ElementId levelId in levelIdsWithResults)
 			{
-				ICollection<ElementId> placedRoomIdsAtLevel = GetPlacedRoomIdsAtLevel(item);
+				ICollection<ElementId> placedRoomIdsAtLevel = GetPlacedRoomIdsAtLevel(levelId);
 				RDALogger.LogMessage(RDALogger.MainLog, "- " + placedRoomIdsAtLevel.Count + " Rooms at Level to check for Results", 1);
-				foreach (ElementId item2 in placedRoomIdsAtLevel)
+				foreach (ElementId roomId in placedRoomIdsAtLevel)
 				{
-					if (!(_revitDocument.GetElement(item2) is Room room) || !SharedParamUtil.IsRoomIncludedInDaylighting(room))
+					if (!(_revitDocument.GetElement(roomId) is Room room) || !SharedParamUtil.IsRoomIncludedInDaylighting(room))
 					{
 						continue;
 					}
@@ -1371,11 +1371,11 @@ public class ResultsDataUtil
 					IList<ResultPointBase> roomResultPoints = GetRoomResultPoints(room.Id);
 					if (ResultCalcs.GetSDARoomThresholdResults(roomResultPoints, out percentageSdaPass, out percentageAseFail, out percentageSdaPassAndAseFail, settings))
 					{
-						Dictionary<string, double> dictionary = new Dictionary<string, double>();
-						dictionary["RoomPercentValBothPass"] = percentageSdaPassAndAseFail;
-						dictionary["RoomPercentValSDAPass"] = percentageSdaPass;
-						dictionary["RoomPercentValASEFail"] = percentageAseFail;
-						runJobsInfo.RoomResults[room.Id.Value] = dictionary;
+						Dictionary<string, double> roomResults = new Dictionary<string, double>();
+						roomResults["RoomPercentValBothPass"] = percentageSdaPassAndAseFail;
+						roomResults["RoomPercentValSDAPass"] = percentageSdaPass;
+						roomResults["RoomPercentValASEFail"] = percentageAseFail;
+						runJobsInfo.RoomResults[room.Id.Value] = roomResults;
 					}
 				}
 			}
@@ -1395,11 +1395,11 @@ public class ResultsDataUtil
 		try
 		{
 			FilteredElementCollector filteredElementCollector = new FilteredElementCollector(_revitDocument);
-			IList<Element> collection = filteredElementCollector.OfClass(typeof(Floor)).ToElements();
-			foreach (Floor item in collection)
+			IList<Element> floors = filteredElementCollector.OfClass(typeof(Floor)).ToElements();
+			foreach (Floor floor in floors)
 			{
 				double upperClip = ((runJobsInfo.AnalysisType == AnalysisType.DaylightFactor) ? 100 : (-1));
-				IList<ResultPointBase> floorResultPoints = runJobsInfo.ResultsDataMgr.GetFloorResultPoints(item.Id);
+				IList<ResultPointBase> floorResultPoints = runJobsInfo.ResultsDataMgr.GetFloorResultPoints(floor.Id);
 				if (floorResultPoints == null || floorResultPoints.Count <= 0)
 				{
 					continue;
@@ -1416,19 +1416,19 @@ public class ResultsDataUtil
 				double average;
 				double average2;
 				ResultCalcs.GetThresholdResults(floorResultPoints, automatedShades: false, runJobsInfo.MinThreshold, runJobsInfo.MaxThreshold, out percentBelow, out percentWithin, out percentAbove, out percentBelow2, out percentWithin2, out percentAbove2, out percentBelows, out percentWithins, out percentAboves, out average, out average2, upperClip);
-				Dictionary<string, double> dictionary = new Dictionary<string, double>();
-				dictionary["AMPercentBelow"] = percentBelow;
-				dictionary["AMPercentWithin"] = percentWithin;
-				dictionary["AMPercentAbove"] = percentAbove;
-				dictionary["PMPercentBelow"] = percentBelow2;
-				dictionary["PMPercentWithin"] = percentWithin2;
-				dictionary["PMPercentAbove"] = percentAbove2;
-				dictionary["EitherPercentBelow"] = percentBelows;
-				dictionary["BothPercentWithin"] = percentWithins;
-				dictionary["EitherPercentAbove"] = percentAboves;
-				dictionary["AMAverage"] = average;
-				dictionary["PMAverage"] = average2;
-				runJobsInfo.FloorResults[item.Id.Value] = dictionary;
+				Dictionary<string, double> floorResults = new Dictionary<string, double>();
+				floorResults["AMPercentBelow"] = percentBelow;
+				floorResults["AMPercentWithin"] = percentWithin;
+				floorResults["AMPercentAbove"] = percentAbove;
+				floorResults["PMPercentBelow"] = percentBelow2;
+				floorResults["PMPercentWithin"] = percentWithin2;
+				floorResults["PMPercentAbove"] = percentAbove2;
+				floorResults["EitherPercentBelow"] = percentBelows;
+				floorResults["BothPercentWithin"] = percentWithins;
+				floorResults["EitherPercentAbove"] = percentAboves;
+				floorResults["AMAverage"] = average;
+				floorResults["PMAverage"] = average2;
+				runJobsInfo.FloorResults[floor.Id.Value] = floorResults;
 			}
 			return result;
 		}
@@ -1446,10 +1446,10 @@ public class ResultsDataUtil
 		try
 		{
 			FilteredElementCollector filteredElementCollector = new FilteredElementCollector(_revitDocument);
-			IList<Element> collection = filteredElementCollector.OfClass(typeof(Level)).ToElements();
-			foreach (Level item in collection)
+			IList<Element> levels = filteredElementCollector.OfClass(typeof(Level)).ToElements();
+			foreach (Level level in levels)
 			{
-				IList<Floor> floorsAtLevel = runJobsInfo.ResultsDataMgr.GetFloorsAtLevel(item.Id, _viewSpd);
+				IList<Floor> floorsAtLevel = runJobsInfo.ResultsDataMgr.GetFloorsAtLevel(level.Id, _viewSpd);
 				if (floorsAtLevel.Count <= 0)
 				{
 					continue;
@@ -1473,24 +1473,24 @@ public class ResultsDataUtil
 				}
 				else
 				{
-					IList<Room> placedRoomsAtLevel = runJobsInfo.ResultsDataMgr.GetPlacedRoomsAtLevel(item.Id);
+					IList<Room> placedRoomsAtLevel = runJobsInfo.ResultsDataMgr.GetPlacedRoomsAtLevel(level.Id);
 					GetLevelThresholdResultsByRoom(runJobsInfo, placedRoomsAtLevel, out percentBelow, out percentWithin, out percentAbove, out percentBelow2, out percentWithin2, out percentAbove2, out percentBelows, out percentWithins, out percentAboves, out average, out average2, out floorAreaIncluded, out floorAreaTotal);
 				}
-				Dictionary<string, double> dictionary = new Dictionary<string, double>();
-				dictionary["AMPercentBelow"] = percentBelow;
-				dictionary["AMPercentWithin"] = percentWithin;
-				dictionary["AMPercentAbove"] = percentAbove;
-				dictionary["PMPercentBelow"] = percentBelow2;
-				dictionary["PMPercentWithin"] = percentWithin2;
-				dictionary["PMPercentAbove"] = percentAbove2;
-				dictionary["EitherPercentBelow"] = percentBelows;
-				dictionary["BothPercentWithin"] = percentWithins;
-				dictionary["EitherPercentAbove"] = percentAboves;
-				dictionary["FloorAreaIncluded"] = floorAreaIncluded;
-				dictionary["FloorAreaTotal"] = floorAreaTotal;
-				dictionary["AMAverage"] = average;
-				dictionary["PMAverage"] = average2;
-				runJobsInfo.LevelResults[item.Id.Value] = dictionary;
+				Dictionary<string, double> levelResults = new Dictionary<string, double>();
+				levelResults["AMPercentBelow"] = percentBelow;
+				levelResults["AMPercentWithin"] = percentWithin;
+				levelResults["AMPercentAbove"] = percentAbove;
+				levelResults["PMPercentBelow"] = percentBelow2;
+				levelResults["PMPercentWithin"] = percentWithin2;
+				levelResults["PMPercentAbove"] = percentAbove2;
+				levelResults["EitherPercentBelow"] = percentBelows;
+				levelResults["BothPercentWithin"] = percentWithins;
+				levelResults["EitherPercentAbove"] = percentAboves;
+				levelResults["FloorAreaIncluded"] = floorAreaIncluded;
+				levelResults["FloorAreaTotal"] = floorAreaTotal;
+				levelResults["AMAverage"] = average;
+				levelResults["PMAverage"] = average2;
+				runJobsInfo.LevelResults[level.Id.Value] = levelResults;
 			}
 			return result;
 		}
@@ -1715,16 +1715,16 @@ public class ResultsDataUtil
 		double aseFailingRoomArea = 0.0;
 		double sdaPassingAreaFailingAse = 0.0;
 		IEnumerable<RoomsWithElevation> roomsIncludedInDaylighting = GetRoomsIncludedInDaylighting(_viewSpd);
-		foreach (RoomsWithElevation item in roomsIncludedInDaylighting)
+		foreach (RoomsWithElevation elevationRoom in roomsIncludedInDaylighting)
 		{
-			Room room = item.room;
-			if (!runJobsInfo.RoomResults.TryGetValue(room.Id.Value, out var value))
+			Room room = elevationRoom.room;
+			if (!runJobsInfo.RoomResults.TryGetValue(room.Id.Value, out var roomResults))
 			{
 				continue;
 			}
 			totalArea += room.Area;
-			double sdaPassPercent = TryGetDictDouble(value, "RoomPercentValSDAPass");
-			double aseFailPercent = TryGetDictDouble(value, "RoomPercentValASEFail");
+			double sdaPassPercent = TryGetDictDouble(roomResults, "RoomPercentValSDAPass");
+			double aseFailPercent = TryGetDictDouble(roomResults, "RoomPercentValASEFail");
 			sdaPassingArea += sdaPassPercent / 100.0 * room.Area;
 			aseFailingArea += aseFailPercent / 100.0 * room.Area;
 			if (sdaPassPercent >= sda2PointThresh)
@@ -1765,12 +1765,12 @@ public class ResultsDataUtil
 		int zeroHourRoomCount = 0;
 		IEnumerable<RoomsWithElevation> roomsIncludedInDaylighting = GetRoomsIncludedInDaylighting(_viewSpd);
 		int roomsWithResultsCount = roomsIncludedInDaylighting.Count();
-		foreach (RoomsWithElevation item in roomsIncludedInDaylighting)
+		foreach (RoomsWithElevation elevationRoom in roomsIncludedInDaylighting)
 		{
-			Room room = item.room;
-			if (runJobsInfo.RoomResults.TryGetValue(room.Id.Value, out var value))
+			Room room = elevationRoom.room;
+			if (runJobsInfo.RoomResults.TryGetValue(room.Id.Value, out var roomResults))
 			{
-				int roomHours = Convert.ToInt32(TryGetDictDouble(value, "RoomHoursValAboveSolarAccess"));
+				int roomHours = Convert.ToInt32(TryGetDictDouble(roomResults, "RoomHoursValAboveSolarAccess"));
 				if (roomHours >= runJobsInfo.SolarAccessMinimumNmHours)
 				{
 					passingRoomCount++;
