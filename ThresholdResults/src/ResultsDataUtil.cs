@@ -1049,7 +1049,7 @@ public class ResultsDataUtil
 		_viewSpd = viewSpd;
 		RDALogger.LogMessage(RDALogger.MainLog, MethodInfo.GetCurrentMethod().Name, 0);
 		Stopwatch stopwatch = new Stopwatch();
-		Stopwatch stopwatch2 = new Stopwatch();
+		Stopwatch levelStopwatch = new Stopwatch();
 		Stopwatch stopwatch3 = new Stopwatch();
 		Stopwatch stopwatch4 = new Stopwatch();
 		roomResultsMap = new Dictionary<ElementId, IList<ResultPointBase>>();
@@ -1057,34 +1057,34 @@ public class ResultsDataUtil
 		Dictionary<ElementId, IList<ResultPointBase>> roomPoints = new Dictionary<ElementId, IList<ResultPointBase>>();
 		Dictionary<ElementId, IList<ResultPointBase>> floorPoints = new Dictionary<ElementId, IList<ResultPointBase>>();
 		FilteredElementCollector filteredElementCollector = new FilteredElementCollector(_revitDocument);
-		IList<Element> list = filteredElementCollector.OfClass(typeof(Level)).ToElements();
+		IList<Element> levels = filteredElementCollector.OfClass(typeof(Level)).ToElements();
 		warnNoRoomPoints = true;
 		bool pointInAnyRoom = false;
 		stopwatch.Reset();
 		stopwatch.Start();
 		ICollection<RoomsWithElevation> roomsIncludedInDaylighting = GetRoomsIncludedInDaylighting(_viewSpd);
-		foreach (RoomsWithElevation item in roomsIncludedInDaylighting)
+		foreach (RoomsWithElevation elevationRoom in roomsIncludedInDaylighting)
 		{
-			roomPoints[item.room.Id] = new List<ResultPointBase>();
+			roomPoints[elevationRoom.room.Id] = new List<ResultPointBase>();
 		}
-		RDALogger.LogMessage(RDALogger.MainLog, "MapResultPointsToRoomsAndFloors for " + list.Count + " Levels", 1);
+		RDALogger.LogMessage(RDALogger.MainLog, "MapResultPointsToRoomsAndFloors for " + levels.Count + " Levels", 1);
 		RDALogger.LogMessage(RDALogger.MainLog, "- Export is " + export, 1);
 		stopwatch3.Reset();
 		stopwatch4.Reset();
-		foreach (Level level in list.Cast<Level>())
+		foreach (Level level in levels.Cast<Level>())
 		{
-			levelResultsMap.TryGetValue(level.Id, out var value);
-			if (value == null || value.Count <= 0)
+			levelResultsMap.TryGetValue(level.Id, out var levelPoints);
+			if (levelPoints == null || levelPoints.Count <= 0)
 			{
 				RDALogger.LogMessage(RDALogger.MainLog, "No results for Level [" + level.Name + "]", 2);
 				continue;
 			}
-			stopwatch2.Reset();
-			stopwatch2.Start();
-			double resPtsElMin = value.Select((ResultPointBase x) => x.Location.Z).Min();
-			double resPtsElMax = value.Select((ResultPointBase x) => x.Location.Z).Max();
+			levelStopwatch.Reset();
+			levelStopwatch.Start();
+			double resPtsElMin = levelPoints.Select((ResultPointBase x) => x.Location.Z).Min();
+			double resPtsElMax = levelPoints.Select((ResultPointBase x) => x.Location.Z).Max();
 			RDALogger.LogMessage(RDALogger.MainLog, "Working on Level [" + level.Name + "]", 2);
-			RDALogger.LogMessage(RDALogger.MainLog, "- " + value.Count + " Points", 2);
+			RDALogger.LogMessage(RDALogger.MainLog, "- " + levelPoints.Count + " Points", 2);
 			RDALogger.LogMessage(RDALogger.MainLog, "- Point Z-range " + resPtsElMin.ToString("F2") + " to " + resPtsElMax.ToString("F2"), 2);
 			RDALogger.LogMessage(RDALogger.MainLog, "- " + roomsIncludedInDaylighting.Count + " Total Daylighting Rooms", 2);
 			List<RoomsWithElevation> roomsInZRange = roomsIncludedInDaylighting.Where((RoomsWithElevation x) => x.zmin <= resPtsElMax && x.zmax >= resPtsElMin).ToList();
@@ -1095,16 +1095,16 @@ public class ResultsDataUtil
 			candidateRooms.AddRange(roomsInZRange.Where((RoomsWithElevation r) => r.room.LevelId != level.Id));
 			RDALogger.LogMessage(RDALogger.MainLog, "  (" + (candidateRooms.Count - roomsOnLevelCount) + " Daylighting Rooms spanning Point Z-range not on Level)", 2);
 			IList<Floor> floorsAtLevel = GetFloorsAtLevel(level.Id, _viewSpd);
-			foreach (Floor item3 in floorsAtLevel)
+			foreach (Floor floor in floorsAtLevel)
 			{
-				floorPoints[item3.Id] = new List<ResultPointBase>();
+				floorPoints[floor.Id] = new List<ResultPointBase>();
 			}
 			RDALogger.LogMessage(RDALogger.MainLog, "- " + floorsAtLevel.Count + " Floors", 2);
-			foreach (ResultPointBase item4 in value)
+			foreach (ResultPointBase point in levelPoints)
 			{
-				foreach (RoomsWithElevation item5 in candidateRooms)
+				foreach (RoomsWithElevation candidateRoom in candidateRooms)
 				{
-					if (item5.room.IsPointInRoom(item4.Location))
+					if (candidateRoom.room.IsPointInRoom(point.Location))
 					{
 						try
 						{
@@ -1112,11 +1112,11 @@ public class ResultsDataUtil
 							bool nearEdge = false;
 							if (EdgeBuffer > 0.0)
 							{
-								nearEdge = IsPointWithinDistOfFaceEdges(ViewUtil.GetBottomFaceOfRoom(item5.room), item4.Location);
+								nearEdge = IsPointWithinDistOfFaceEdges(ViewUtil.GetBottomFaceOfRoom(candidateRoom.room), point.Location);
 							}
 							if (!nearEdge)
 							{
-								roomPoints[item5.room.Id].Add(item4);
+								roomPoints[candidateRoom.room.Id].Add(point);
 								break;
 							}
 						}
@@ -1125,13 +1125,13 @@ public class ResultsDataUtil
 						}
 					}
 				}
-				foreach (Floor item6 in floorsAtLevel)
+				foreach (Floor floor in floorsAtLevel)
 				{
 					try
 					{
-						if (IsPointInFloorBounds(item4.Location, item6))
+						if (IsPointInFloorBounds(point.Location, floor))
 						{
-							floorPoints[item6.Id].Add(item4);
+							floorPoints[floor.Id].Add(point);
 							break;
 						}
 					}
@@ -1140,10 +1140,10 @@ public class ResultsDataUtil
 					}
 				}
 			}
-			stopwatch2.Stop();
-			string levelSeconds = (stopwatch2.ElapsedMilliseconds / 1000.0).ToString("F2");
+			levelStopwatch.Stop();
+			string levelSeconds = (levelStopwatch.ElapsedMilliseconds / 1000.0).ToString("F2");
 			RDALogger.LogMessage(RDALogger.MainLog, "- " + levelSeconds + "s for Level", 2);
-			stopwatch2.Reset();
+			levelStopwatch.Reset();
 		}
 		(from x in roomPoints
 			where x.Value.Count > 0
@@ -1168,11 +1168,11 @@ public class ResultsDataUtil
 			List<List<string>> allResults = new List<List<string>>();
 			List<List<string>> allRoomResults = new List<List<string>>();
 			List<List<string>> allFloorResults = new List<List<string>>();
-			foreach (Level item7 in list.Cast<Level>())
+			foreach (Level level in levels.Cast<Level>())
 			{
-				IList<Floor> floorsAtLevel2 = GetFloorsAtLevel(item7.Id, _viewSpd);
+				IList<Floor> floorsAtLevel = GetFloorsAtLevel(level.Id, _viewSpd);
 				IEnumerable<Element> rooms = roomsIncludedInDaylighting.Select((RoomsWithElevation d) => d.room);
-				ExportUtil.AddResultsToLists(item7, floorsAtLevel2, rooms, roomResultsMap, floorResultsMap, runJobsInfo.AnalysisType == AnalysisType.Custom || runJobsInfo.AnalysisType == AnalysisType.DaylightFactor, ref allResults, ref allRoomResults, ref allFloorResults);
+				ExportUtil.AddResultsToLists(level, floorsAtLevel, rooms, roomResultsMap, floorResultsMap, runJobsInfo.AnalysisType == AnalysisType.Custom || runJobsInfo.AnalysisType == AnalysisType.DaylightFactor, ref allResults, ref allRoomResults, ref allFloorResults);
 			}
 			string exportFileName = (string.IsNullOrEmpty(runJobsInfo.UserRunName) ? AnalysisUtil.AnalysisTypeDisplayNameMap[runJobsInfo.AnalysisType] : runJobsInfo.UserRunName);
 			string timestamp = runJobsInfo.GetAnalysisTimeStamp().Replace(":", "_").Replace("/", "_");
