@@ -1794,7 +1794,7 @@ public class ResultsDataUtil
 
 	public List<RefObject> GetFloorDataForXML(IList<ElementId> floorIds)
 	{
-		List<RefObject> list = new List<RefObject>();
+		List<RefObject> refObjects = new List<RefObject>();
 		foreach (ElementId floorId in floorIds)
 		{
 			RefObject refObject = new RefObject();
@@ -1807,22 +1807,22 @@ public class ResultsDataUtil
 			refObject.LevelName = level.Name;
 			List<RefSurface> refSurfaces = new List<RefSurface>();
 			IList<Reference> topFaces = HostObjectUtils.GetTopFaces(floor);
-			foreach (Reference item in topFaces)
+			foreach (Reference faceReference in topFaces)
 			{
-				if (_revitDocument.GetElement(item).GetGeometryObjectFromReference(item) is Face face)
+				if (_revitDocument.GetElement(faceReference).GetGeometryObjectFromReference(faceReference) is Face face)
 				{
 					List<PolyLoop> polyLoops = new List<PolyLoop>();
 					EdgeArrayArray edgeLoops = face.EdgeLoops;
-					foreach (EdgeArray item2 in edgeLoops)
+					foreach (EdgeArray edgeLoop in edgeLoops)
 					{
 						List<CartesianPoint> loopPoints = new List<CartesianPoint>();
-						for (int i = 0; i < item2.Size; i++)
+						for (int i = 0; i < edgeLoop.Size; i++)
 						{
-							Edge edge = item2[i];
+							Edge edge = edgeLoop[i];
 							Curve curve = edge.AsCurveFollowingFace(face);
 							CartesianPoint point = new CartesianPoint(curve.GetEndPoint(0).X, curve.GetEndPoint(0).Y, curve.GetEndPoint(0).Z);
 							loopPoints.Add(point);
-							if (i == item2.Size - 1)
+							if (i == edgeLoop.Size - 1)
 							{
 								point = new CartesianPoint(curve.GetEndPoint(1).X, curve.GetEndPoint(1).Y, curve.GetEndPoint(1).Z);
 								loopPoints.Add(point);
@@ -1834,9 +1834,9 @@ public class ResultsDataUtil
 				}
 			}
 			refObject.RefSurfaces = refSurfaces;
-			list.Add(refObject);
+			refObjects.Add(refObject);
 		}
-		return list;
+		return refObjects;
 	}
 
 	public void SaveResultSettingsForXML(AnalysisRunInfoLive runJobsInfo)
@@ -1911,27 +1911,27 @@ public class ResultsDataUtil
 		}
 		AnalysisResult analysisResult = runJobsInfo.AnalysisRunData.AnalysisResults[0];
 		List<BuildingLevel> buildingLevels = analysisResult.BuildingLevels;
-		foreach (KeyValuePair<ElementId, IList<ResultPointBase>> item in levelResultsMap)
+		foreach (KeyValuePair<ElementId, IList<ResultPointBase>> levelEntry in levelResultsMap)
 		{
-			if (_revitDocument.GetElement(item.Key) is Level level)
+			if (_revitDocument.GetElement(levelEntry.Key) is Level level)
 			{
 				BuildingLevel buildingLevel = new BuildingLevel();
 				buildingLevel.Id = level.Id.ToString();
 				buildingLevel.Name = level.Name;
 				buildingLevel.Elevation = level.Elevation;
-				IList<ResultPointBase> value = item.Value;
-				for (int i = 0; i < value.Count; i++)
+				IList<ResultPointBase> levelPoints = levelEntry.Value;
+				for (int i = 0; i < levelPoints.Count; i++)
 				{
-					ResultPointBase baseRoomPt = value[i];
-					PointResult pointResult = GetPointResult(runJobsInfo.AnalysisType, baseRoomPt);
+					ResultPointBase levelPoint = levelPoints[i];
+					PointResult pointResult = GetPointResult(runJobsInfo.AnalysisType, levelPoint);
 					buildingLevel.PointResults.Add(pointResult);
 				}
-				if (runJobsInfo.LevelResults.TryGetValue(level.Id.Value, out var value2))
+				if (runJobsInfo.LevelResults.TryGetValue(level.Id.Value, out var levelResults))
 				{
-					foreach (KeyValuePair<string, double> item2 in value2)
+					foreach (KeyValuePair<string, double> levelResult in levelResults)
 					{
-						Result item3 = new Result(item2.Key, item2.Value);
-						buildingLevel.LevelResults.Add(item3);
+						Result result = new Result(levelResult.Key, levelResult.Value);
+						buildingLevel.LevelResults.Add(result);
 					}
 				}
 				buildingLevels.Add(buildingLevel);
@@ -1939,8 +1939,8 @@ public class ResultsDataUtil
 		}
 		foreach (KeyValuePair<string, double> wholeBuildingResult in runJobsInfo.WholeBuildingResults)
 		{
-			Result item4 = new Result(wholeBuildingResult.Key, wholeBuildingResult.Value);
-			analysisResult.BuildingResults.Add(item4);
+			Result buildingResult = new Result(wholeBuildingResult.Key, wholeBuildingResult.Value);
+			analysisResult.BuildingResults.Add(buildingResult);
 		}
 	}
 
@@ -1952,16 +1952,16 @@ public class ResultsDataUtil
 		}
 		AnalysisResult analysisResult = runJobsInfo.AnalysisRunData.AnalysisResults[0];
 		List<BuildingLevel> buildingLevels = analysisResult.BuildingLevels;
-		foreach (BuildingLevel item2 in buildingLevels)
+		foreach (BuildingLevel buildingLevel in buildingLevels)
 		{
-			if (!ElementId.TryParse(item2.Id, out var id))
+			if (!ElementId.TryParse(buildingLevel.Id, out var levelId))
 			{
 				continue;
 			}
-			ICollection<ElementId> placedRoomIdsAtLevel = GetPlacedRoomIdsAtLevel(id);
-			foreach (ElementId item3 in placedRoomIdsAtLevel)
+			ICollection<ElementId> placedRoomIdsAtLevel = GetPlacedRoomIdsAtLevel(levelId);
+			foreach (ElementId roomId in placedRoomIdsAtLevel)
 			{
-				if (_revitDocument.GetElement(item3) is Room room)
+				if (_revitDocument.GetElement(roomId) is Room room)
 				{
 					RoomObject roomObject = new RoomObject();
 					roomObject.Id = room.Id.ToString();
@@ -1969,7 +1969,7 @@ public class ResultsDataUtil
 					roomObject.IncludeInDaylighting = SharedParamUtil.IsRoomIncludedInDaylighting(room);
 					roomObject.AutomatedShades = SharedParamUtil.GetAutomatedShades(room);
 					roomObject.RoomArea = room.Area;
-					IList<ResultPointBase> roomResultPoints = runJobsInfo.ResultsDataMgr.GetRoomResultPoints(item3);
+					IList<ResultPointBase> roomResultPoints = runJobsInfo.ResultsDataMgr.GetRoomResultPoints(roomId);
 					if (roomResultPoints != null && roomResultPoints.Count > 0)
 					{
 						for (int i = 0; i < roomResultPoints.Count; i++)
@@ -1979,15 +1979,15 @@ public class ResultsDataUtil
 							roomObject.PointResults.Add(pointResult);
 						}
 					}
-					if (runJobsInfo.RoomResults.TryGetValue(item3.Value, out var value))
+					if (runJobsInfo.RoomResults.TryGetValue(roomId.Value, out var roomResults))
 					{
-						foreach (KeyValuePair<string, double> item4 in value)
+						foreach (KeyValuePair<string, double> roomResult in roomResults)
 						{
-							Result item = new Result(item4.Key, item4.Value);
-							roomObject.Results.Add(item);
+							Result result = new Result(roomResult.Key, roomResult.Value);
+							roomObject.Results.Add(result);
 						}
 					}
-					item2.Rooms.Add(roomObject);
+					buildingLevel.Rooms.Add(roomObject);
 				}
 			}
 		}
@@ -2001,126 +2001,126 @@ public class ResultsDataUtil
 		}
 		AnalysisResult analysisResult = runJobsInfo.AnalysisRunData.AnalysisResults[0];
 		List<BuildingLevel> buildingLevels = analysisResult.BuildingLevels;
-		foreach (BuildingLevel item2 in buildingLevels)
+		foreach (BuildingLevel buildingLevel in buildingLevels)
 		{
-			if (!ElementId.TryParse(item2.Id, out var id))
+			if (!ElementId.TryParse(buildingLevel.Id, out var levelId))
 			{
 				continue;
 			}
-			ICollection<Floor> floorsAtLevel = GetFloorsAtLevel(id, _viewSpd);
-			foreach (Floor item3 in floorsAtLevel)
+			ICollection<Floor> floorsAtLevel = GetFloorsAtLevel(levelId, _viewSpd);
+			foreach (Floor floor in floorsAtLevel)
 			{
-				if (item3 != null)
+				if (floor != null)
 				{
 					LevelRefObject levelRefObject = new LevelRefObject();
-					levelRefObject.Id = item3.Id.ToString();
-					IList<ResultPointBase> floorResultPoints = runJobsInfo.ResultsDataMgr.GetFloorResultPoints(item3.Id);
+					levelRefObject.Id = floor.Id.ToString();
+					IList<ResultPointBase> floorResultPoints = runJobsInfo.ResultsDataMgr.GetFloorResultPoints(floor.Id);
 					if (floorResultPoints != null && floorResultPoints.Count > 0)
 					{
 						for (int i = 0; i < floorResultPoints.Count; i++)
 						{
-							ResultPointBase baseRoomPt = floorResultPoints[i];
-							PointResult pointResult = GetPointResult(runJobsInfo.AnalysisType, baseRoomPt);
+							ResultPointBase floorPoint = floorResultPoints[i];
+							PointResult pointResult = GetPointResult(runJobsInfo.AnalysisType, floorPoint);
 							levelRefObject.PointResults.Add(pointResult);
 						}
 					}
-					if (runJobsInfo.FloorResults.TryGetValue(item3.Id.Value, out var value))
+					if (runJobsInfo.FloorResults.TryGetValue(floor.Id.Value, out var floorResults))
 					{
-						foreach (KeyValuePair<string, double> item4 in value)
+						foreach (KeyValuePair<string, double> floorResult in floorResults)
 						{
-							Result item = new Result(item4.Key, item4.Value);
-							levelRefObject.Results.Add(item);
+							Result result = new Result(floorResult.Key, floorResult.Value);
+							levelRefObject.Results.Add(result);
 						}
 					}
-					item2.LevelRefObjects.Add(levelRefObject);
+					buildingLevel.LevelRefObjects.Add(levelRefObject);
 				}
 			}
 		}
 	}
 
-	private static PointResult GetPointResult(AnalysisType analysisType, ResultPointBase baseRoomPt)
+	private static PointResult GetPointResult(AnalysisType analysisType, ResultPointBase resultPoint)
 	{
-		PointResult pointResult = new PointResult(baseRoomPt.Location.X, baseRoomPt.Location.Y, baseRoomPt.Location.Z);
+		PointResult pointResult = new PointResult(resultPoint.Location.X, resultPoint.Location.Y, resultPoint.Location.Z);
 		switch (analysisType)
 		{
 		case AnalysisType.Custom:
 		case AnalysisType.LEED2009:
 		case AnalysisType.LEEDv40:
-			if (baseRoomPt is DaylightingResultPoint daylightingResultPoint)
+			if (resultPoint is DaylightingResultPoint daylightingResultPoint)
 			{
-				Result item = new Result
+				Result illuminance1Result = new Result
 				{
 					Name = ThresholdResultsResources.Illuminance1,
 					Description = ThresholdResultsResources.Illuminance1Desc,
 					Unit = ThresholdResultsResources.LUX,
 					Value = daylightingResultPoint.Illuminance1
 				};
-				pointResult.Values.Add(item);
-				Result item2 = new Result
+				pointResult.Values.Add(illuminance1Result);
+				Result illuminance2Result = new Result
 				{
 					Name = ThresholdResultsResources.Illuminance2,
 					Description = ThresholdResultsResources.Illuminance2Desc,
 					Unit = ThresholdResultsResources.LUX,
 					Value = daylightingResultPoint.Illuminance2
 				};
-				pointResult.Values.Add(item2);
+				pointResult.Values.Add(illuminance2Result);
 			}
 			break;
 		default:
 			if (analysisType == AnalysisType.DaylightFactor)
 			{
-				if (baseRoomPt is DaylightingResultPoint daylightingResultPoint2)
+				if (resultPoint is DaylightingResultPoint daylightFactorPoint)
 				{
-					Result item3 = new Result
+					Result daylightFactor1Result = new Result
 					{
 						Name = ThresholdResultsResources.DaylightFactor1,
 						Description = ThresholdResultsResources.DaylightFactor1Desc,
 						Unit = ThresholdResultsResources.Percent,
-						Value = daylightingResultPoint2.Illuminance1
+						Value = daylightFactorPoint.Illuminance1
 					};
-					pointResult.Values.Add(item3);
-					Result item4 = new Result
+					pointResult.Values.Add(daylightFactor1Result);
+					Result daylightFactor2Result = new Result
 					{
 						Name = ThresholdResultsResources.DaylightFactor2,
 						Description = ThresholdResultsResources.DaylightFactor2Desc,
 						Unit = ThresholdResultsResources.Percent,
-						Value = daylightingResultPoint2.Illuminance2
+						Value = daylightFactorPoint.Illuminance2
 					};
-					pointResult.Values.Add(item4);
+					pointResult.Values.Add(daylightFactor2Result);
 				}
 			}
 			else if (analysisType == AnalysisType.SolarAccess)
 			{
-				if (baseRoomPt is AggregateResultPoint aggregateResultPoint)
+				if (resultPoint is AggregateResultPoint aggregateResultPoint)
 				{
-					Result item5 = new Result
+					Result directSunHoursResult = new Result
 					{
 						Name = ThresholdResultsResources.DirectSunHours,
 						Description = ThresholdResultsResources.DirectSunHoursDesc,
 						Unit = ThresholdResultsResources.Hours,
 						Value = aggregateResultPoint.HoursAboveThreshold
 					};
-					pointResult.Values.Add(item5);
+					pointResult.Values.Add(directSunHoursResult);
 				}
 			}
-			else if (baseRoomPt is AggregateSDAResultPoint aggregateSDAResultPoint)
+			else if (resultPoint is AggregateSDAResultPoint aggregateSDAResultPoint)
 			{
-				Result item6 = new Result
+				Result sdaHoursResult = new Result
 				{
 					Name = ThresholdResultsResources.SDAHours,
 					Description = ThresholdResultsResources.SDAHoursDesc,
 					Unit = ThresholdResultsResources.Hours,
 					Value = aggregateSDAResultPoint.HoursAboveSDAThreshold
 				};
-				Result item7 = new Result
+				Result aseHoursResult = new Result
 				{
 					Name = ThresholdResultsResources.ASEHours,
 					Description = ThresholdResultsResources.ASEHoursDesc,
 					Unit = ThresholdResultsResources.Hours,
 					Value = aggregateSDAResultPoint.HoursAboveASEThreshold
 				};
-				pointResult.Values.Add(item6);
-				pointResult.Values.Add(item7);
+				pointResult.Values.Add(sdaHoursResult);
+				pointResult.Values.Add(aseHoursResult);
 			}
 			break;
 		}
