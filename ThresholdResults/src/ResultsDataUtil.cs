@@ -166,22 +166,22 @@ public class ResultsDataUtil
 
 	public IList<ResultPointBase> GetLevelFloorsResultPoints(ElementId levelId, View view)
 	{
-		IList<ResultPointBase> list = null;
-		foreach (Floor item in GetFloorsAtLevel(levelId, view))
+		IList<ResultPointBase> points = null;
+		foreach (Floor floor in GetFloorsAtLevel(levelId, view))
 		{
-			IList<ResultPointBase> floorResultPoints = GetFloorResultPoints(item.Id);
+			IList<ResultPointBase> floorResultPoints = GetFloorResultPoints(floor.Id);
 			if (floorResultPoints == null)
 			{
 				continue;
 			}
-			if (list == null)
+			if (points == null)
 			{
-				list = floorResultPoints;
+				points = floorResultPoints;
 				continue;
 			}
-			list = list.Concat(floorResultPoints).ToList();
+			points = points.Concat(floorResultPoints).ToList();
 		}
-		return list;
+		return points;
 	}
 
 	public IList<ResultPointBase> GetRoomResultPoints(ElementId roomId)
@@ -267,10 +267,10 @@ public class ResultsDataUtil
 		bool result = false;
 		try
 		{
-			IList<Element> list = new FilteredElementCollector(_revitDocument).OfClass(typeof(Level)).ToElements();
-			foreach (Element item in list)
+			IList<Element> levels = new FilteredElementCollector(_revitDocument).OfClass(typeof(Level)).ToElements();
+			foreach (Element level in levels)
 			{
-				ExtensibleStorageUtil.ClearLevelResults(_revitDocument, item as Level);
+				ExtensibleStorageUtil.ClearLevelResults(_revitDocument, level as Level);
 			}
 			result = true;
 			return result;
@@ -287,11 +287,11 @@ public class ResultsDataUtil
 		bool result = false;
 		try
 		{
-			foreach (KeyValuePair<ElementId, IList<ResultPointBase>> item in levelResultsMap)
+			foreach (KeyValuePair<ElementId, IList<ResultPointBase>> levelEntry in levelResultsMap)
 			{
-				if (_revitDocument.GetElement(item.Key) is Level level)
+				if (_revitDocument.GetElement(levelEntry.Key) is Level level)
 				{
-					ExtensibleStorageUtil.SetLevelResults(_revitDocument, level, item.Value);
+					ExtensibleStorageUtil.SetLevelResults(_revitDocument, level, levelEntry.Value);
 				}
 			}
 			result = true;
@@ -323,11 +323,11 @@ public class ResultsDataUtil
 		bool result = false;
 		try
 		{
-			foreach (KeyValuePair<ElementId, IList<ResultPointBase>> item in levelResultsMap)
+			foreach (KeyValuePair<ElementId, IList<ResultPointBase>> levelEntry in levelResultsMap)
 			{
-				if (_revitDocument.GetElement(item.Key) is Level level)
+				if (_revitDocument.GetElement(levelEntry.Key) is Level level)
 				{
-					LARDataAccess.SetAggregateLevelResult(_revitDocument, level.Id, analysisType, item.Value);
+					LARDataAccess.SetAggregateLevelResult(_revitDocument, level.Id, analysisType, levelEntry.Value);
 				}
 			}
 			result = true;
@@ -344,28 +344,28 @@ public class ResultsDataUtil
 		RDALogger.LogMessage(RDALogger.MainLog, MethodInfo.GetCurrentMethod().Name, 0);
 		levelResultsMap = new Dictionary<ElementId, IList<ResultPointBase>>();
 		bool result = false;
-		IList<Element> list = new FilteredElementCollector(_revitDocument).OfClass(typeof(Level)).ToElements();
-		foreach (Element item in list)
+		IList<Element> levels = new FilteredElementCollector(_revitDocument).OfClass(typeof(Level)).ToElements();
+		foreach (Element level in levels)
 		{
 			if (analysisType > AnalysisType.None)
 			{
-				IList<ResultPointBase> levelPointsFromStorage = GetLevelPointsFromStorage(analysisType, item as Level);
+				IList<ResultPointBase> levelPointsFromStorage = GetLevelPointsFromStorage(analysisType, level as Level);
 				if (levelPointsFromStorage.Count > 0)
 				{
-					levelResultsMap[item.Id] = levelPointsFromStorage;
+					levelResultsMap[level.Id] = levelPointsFromStorage;
 					result = true;
 				}
 				continue;
 			}
 			Array values = Enum.GetValues(typeof(AnalysisType));
-			foreach (AnalysisType item2 in values)
+			foreach (AnalysisType storedType in values)
 			{
 				try
 				{
-					IList<ResultPointBase> levelPointsFromStorage2 = GetLevelPointsFromStorage(item2, item as Level);
-					if (levelPointsFromStorage2.Count > 0)
+					IList<ResultPointBase> storedTypePoints = GetLevelPointsFromStorage(storedType, level as Level);
+					if (storedTypePoints.Count > 0)
 					{
-						levelResultsMap[item.Id] = levelPointsFromStorage2;
+						levelResultsMap[level.Id] = storedTypePoints;
 						result = true;
 						break;
 					}
@@ -380,30 +380,30 @@ public class ResultsDataUtil
 
 	public static void GetResultPointFieldsV2(Schema schema, out Field location, out Field illuminanceAM, out Field illuminancePM)
 	{
-		IList<Field> list = schema.ListFields();
+		IList<Field> fields = schema.ListFields();
 		location = null;
 		illuminanceAM = null;
 		illuminancePM = null;
-		foreach (Field item in list)
+		foreach (Field field in fields)
 		{
-			if (item.FieldName.CompareTo("Location") == 0)
+			if (field.FieldName.CompareTo("Location") == 0)
 			{
-				location = item;
+				location = field;
 			}
-			else if (item.FieldName.CompareTo("Illuminance9am") == 0)
+			else if (field.FieldName.CompareTo("Illuminance9am") == 0)
 			{
-				illuminanceAM = item;
+				illuminanceAM = field;
 			}
-			else if (item.FieldName.CompareTo("Illuminance3pm") == 0)
+			else if (field.FieldName.CompareTo("Illuminance3pm") == 0)
 			{
-				illuminancePM = item;
+				illuminancePM = field;
 			}
 		}
 	}
 
 	public IList<ResultPointBase> GetLevelPointsFromStorage(AnalysisType analysisType, Level level)
 	{
-		IList<ResultPointBase> list = new List<ResultPointBase>();
+		IList<ResultPointBase> points = new List<ResultPointBase>();
 		if (analysisType != AnalysisType.SolarAccess && analysisType != AnalysisType.sDA && analysisType != AnalysisType.sDAinsight)
 		{
 			try
@@ -416,23 +416,23 @@ public class ResultsDataUtil
 				Entity entity = level.GetEntity(schema);
 				if (entity != null)
 				{
-					Schema schema2 = Schema.Lookup(ExtensibleStorageUtil.GuidLEEDAnalysisResults);
-					if (schema2 == null)
+					Schema resultSchema = Schema.Lookup(ExtensibleStorageUtil.GuidLEEDAnalysisResults);
+					if (resultSchema == null)
 					{
 						throw new Exception("LEEDAnalysisResults Schema not found");
 					}
-					GetResultPointFieldsV2(schema2, out var location, out var illuminanceAM, out var illuminancePM);
+					GetResultPointFieldsV2(resultSchema, out var location, out var illuminanceAM, out var illuminancePM);
 					if (location != null && illuminanceAM != null && illuminancePM != null)
 					{
 						IList<Entity> pointEntities = entity.Get<IList<Entity>>("LevelResults");
 						for (int i = 0; i < pointEntities.Count; i++)
 						{
-							Entity entity2 = pointEntities[i];
-							XYZ location2 = entity2.Get<XYZ>(location, UnitTypeId.Feet);
-							double illuminance = entity2.Get<double>(illuminanceAM, UnitTypeId.Lux);
-							double illuminance2 = entity2.Get<double>(illuminancePM, UnitTypeId.Lux);
-							DaylightingResultPoint item = new DaylightingResultPoint(location2, illuminance, illuminance2);
-							list.Add(item);
+							Entity pointEntity = pointEntities[i];
+							XYZ pointLocation = pointEntity.Get<XYZ>(location, UnitTypeId.Feet);
+							double illuminance = pointEntity.Get<double>(illuminanceAM, UnitTypeId.Lux);
+							double illuminance2 = pointEntity.Get<double>(illuminancePM, UnitTypeId.Lux);
+							DaylightingResultPoint point = new DaylightingResultPoint(pointLocation, illuminance, illuminance2);
+							points.Add(point);
 						}
 					}
 				}
@@ -443,9 +443,9 @@ public class ResultsDataUtil
 		}
 		else
 		{
-			list = LARDataAccess.GetAggregateLevelResults(_revitDocument, level.Id, analysisType);
+			points = LARDataAccess.GetAggregateLevelResults(_revitDocument, level.Id, analysisType);
 		}
-		return list;
+		return points;
 	}
 
 	public static string GetDateTimeStringFormatted(string time1, bool clearSky, string skyType = "Perez", bool includeLux = true)
