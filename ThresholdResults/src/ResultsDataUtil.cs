@@ -224,9 +224,9 @@ public class ResultsDataUtil
 		{
 			LoadResultsFromStorage(runJobsInfo.AnalysisType);
 		}
-		doesModelHaveRooms = Enumerable.Any(PlacedValidRooms);
-		IEnumerable<RoomsWithElevation> enumerable = MapResultPointsToRoomsAndFloors(runJobsInfo, out warnNoRoomPoints, viewSpd, export);
-		RDALogger.LogMessage(RDALogger.MainLog, "MapResultPointsToRoomsAndFloors() returned " + Enumerable.Count(enumerable) + " Rooms, warnNoRoomPoints is " + warnNoRoomPoints, 1);
+		doesModelHaveRooms = PlacedValidRooms.Any();
+		IEnumerable<RoomsWithElevation> includedRooms = MapResultPointsToRoomsAndFloors(runJobsInfo, out warnNoRoomPoints, viewSpd, export);
+		RDALogger.LogMessage(RDALogger.MainLog, "MapResultPointsToRoomsAndFloors() returned " + includedRooms.Count() + " Rooms, warnNoRoomPoints is " + warnNoRoomPoints, 1);
 		if (!isUIMode || !warnNoRoomPoints)
 		{
 			return;
@@ -580,12 +580,12 @@ public class ResultsDataUtil
 
 	public ICollection<ElementId> GetLevelIdsWithResults(bool excludeLevelsWithoutRooms = false)
 	{
-		ICollection<ElementId> collection = new List<ElementId>();
+		ICollection<ElementId> levelIdsWithResults = new List<ElementId>();
 		if (levelResultsMap != null)
 		{
 			FilteredElementCollector filteredElementCollector = new FilteredElementCollector(_revitDocument);
-			ICollection<ElementId> collection2 = filteredElementCollector.OfClass(typeof(Level)).ToElementIds();
-			foreach (ElementId levelId in collection2)
+			ICollection<ElementId> levelIds = filteredElementCollector.OfClass(typeof(Level)).ToElementIds();
+			foreach (ElementId levelId in levelIds)
 			{
 				if (!levelResultsMap.ContainsKey(levelId))
 				{
@@ -594,21 +594,21 @@ public class ResultsDataUtil
 				bool includeLevel = true;
 				if (excludeLevelsWithoutRooms)
 				{
-					IEnumerable<ElementId> source = from e in ElevationRooms
+					IEnumerable<ElementId> levelRoomIds = from e in ElevationRooms
 						where e.room.LevelId == levelId
 						select e.room.Id;
-					if (source.Count() == 0)
+					if (levelRoomIds.Count() == 0)
 					{
 						includeLevel = false;
 					}
 				}
 				if (includeLevel)
 				{
-					collection.Add(levelId);
+					levelIdsWithResults.Add(levelId);
 				}
 			}
 		}
-		return collection;
+		return levelIdsWithResults;
 	}
 
 	public ElementId GetFloorLevel(Floor floor)
@@ -627,41 +627,41 @@ public class ResultsDataUtil
 		{
 			MapLevelsAndFloors();
 		}
-		IList<Floor> list = new List<Floor>();
-		if (levelFloorMap.TryGetValue(levelId, out var value))
+		IList<Floor> floors = new List<Floor>();
+		if (levelFloorMap.TryGetValue(levelId, out var floorIds))
 		{
-			foreach (ElementId item in value)
+			foreach (ElementId floorId in floorIds)
 			{
-				if (!(_revitDocument.GetElement(item) is Floor floor))
+				if (!(_revitDocument.GetElement(floorId) is Floor floor))
 				{
 					continue;
 				}
 				if (view == null)
 				{
-					list.Add(floor);
+					floors.Add(floor);
 				}
 				else if (ViewUtil.IsFloorVisibleInView(floor, view, useLinked))
 				{
-					list.Add(floor);
+					floors.Add(floor);
 				}
 			}
 		}
-		return list;
+		return floors;
 	}
 
 	public int GetNumFloorsAtLevel(ElementId levelId, View view = null, bool useLinked = false)
 	{
 		FilteredElementCollector filteredElementCollector = new FilteredElementCollector(_revitDocument);
-		IList<Element> collection = filteredElementCollector.OfClass(typeof(Floor)).ToElements();
-		IList<Element> list = collection.Where((Element f) => f.LevelId == levelId).ToList();
+		IList<Element> floors = filteredElementCollector.OfClass(typeof(Floor)).ToElements();
+		IList<Element> levelFloors = floors.Where((Element f) => f.LevelId == levelId).ToList();
 		int visibleFloorCount = 0;
 		if (view == null)
 		{
-			return list.Count;
+			return levelFloors.Count;
 		}
-		foreach (Element item2 in list)
+		foreach (Element floor in levelFloors)
 		{
-			if (ViewUtil.IsFloorVisibleInView(item2, view, useLinked))
+			if (ViewUtil.IsFloorVisibleInView(floor, view, useLinked))
 			{
 				visibleFloorCount++;
 			}
@@ -672,13 +672,13 @@ public class ResultsDataUtil
 	public static void CheckAnyFloorsActiveSecondaryDesignOption(Document doc)
 	{
 		FilteredElementCollector filteredElementCollector = new FilteredElementCollector(doc);
-		IList<Element> collection = filteredElementCollector.OfClass(typeof(Floor)).ToElements();
-		foreach (Floor item2 in collection)
+		IList<Element> floors = filteredElementCollector.OfClass(typeof(Floor)).ToElements();
+		foreach (Floor floor in floors)
 		{
-			if (!(item2.LevelId == ElementId.InvalidElementId) && item2.DesignOption != null && !item2.DesignOption.IsPrimary)
+			if (!(floor.LevelId == ElementId.InvalidElementId) && floor.DesignOption != null && !floor.DesignOption.IsPrimary)
 			{
 				ElementId activeDesignOptionId = DesignOption.GetActiveDesignOptionId(doc);
-				if (activeDesignOptionId != null && activeDesignOptionId != ElementId.InvalidElementId && activeDesignOptionId == item2.DesignOption.Id && doc.GetElement(activeDesignOptionId) is DesignOption { IsPrimary: false })
+				if (activeDesignOptionId != null && activeDesignOptionId != ElementId.InvalidElementId && activeDesignOptionId == floor.DesignOption.Id && doc.GetElement(activeDesignOptionId) is DesignOption { IsPrimary: false })
 				{
 					throw new Exception("Unable to support Floors in an Active Secondary Design Option.  In Manage > Design Options, please make the Design Option primary, or change the Active Design Option, or select the Main Model.");
 				}
@@ -691,19 +691,19 @@ public class ResultsDataUtil
 		levelFloorMap = new Dictionary<ElementId, IList<ElementId>>();
 		floorLevelMap = new Dictionary<ElementId, ElementId>();
 		FilteredElementCollector filteredElementCollector = new FilteredElementCollector(_revitDocument);
-		IList<Element> collection = filteredElementCollector.OfClass(typeof(Floor)).ToElements();
-		foreach (Floor item in collection)
+		IList<Element> floors = filteredElementCollector.OfClass(typeof(Floor)).ToElements();
+		foreach (Floor floor in floors)
 		{
-			ElementId levelId = item.LevelId;
+			ElementId levelId = floor.LevelId;
 			if (!(levelId == ElementId.InvalidElementId))
 			{
-				floorLevelMap.Add(item.Id, item.LevelId);
-				if (!levelFloorMap.TryGetValue(item.LevelId, out var value))
+				floorLevelMap.Add(floor.Id, floor.LevelId);
+				if (!levelFloorMap.TryGetValue(floor.LevelId, out var floorIds))
 				{
-					value = new List<ElementId>();
+					floorIds = new List<ElementId>();
 				}
-				value.Add(item.Id);
-				levelFloorMap[item.LevelId] = value;
+				floorIds.Add(floor.Id);
+				levelFloorMap[floor.LevelId] = floorIds;
 			}
 		}
 	}
@@ -713,11 +713,11 @@ public class ResultsDataUtil
 		bool result = false;
 		Face face = null;
 		IList<Reference> topFaces = HostObjectUtils.GetTopFaces(floor);
-		foreach (Reference item in topFaces)
+		foreach (Reference faceReference in topFaces)
 		{
-			if (_revitDocument.GetElement(item).GetGeometryObjectFromReference(item) is Face face2)
+			if (_revitDocument.GetElement(faceReference).GetGeometryObjectFromReference(faceReference) is Face topFace)
 			{
-				face = face2;
+				face = topFace;
 				IntersectionResult intersectionResult = face.Project(pt);
 				if (intersectionResult != null && intersectionResult.UVPoint != null)
 				{
@@ -741,13 +741,13 @@ public class ResultsDataUtil
 			{
 				XYZ xyzPoint = face.Project(pt).XYZPoint;
 				IList<CurveLoop> edgesAsCurveLoops = face.GetEdgesAsCurveLoops();
-				foreach (CurveLoop item in edgesAsCurveLoops)
+				foreach (CurveLoop edgeLoop in edgesAsCurveLoops)
 				{
-					foreach (Curve item2 in item)
+					foreach (Curve edgeCurve in edgeLoop)
 					{
 						try
 						{
-							if (item2.Distance(xyzPoint) < EdgeBuffer)
+							if (edgeCurve.Distance(xyzPoint) < EdgeBuffer)
 							{
 								return true;
 							}
@@ -797,11 +797,11 @@ public class ResultsDataUtil
 
 	private ICollection<RoomsWithElevation> GetRoomsIncludedInDaylighting(View view = null)
 	{
-		ICollection<RoomsWithElevation> collection = new List<RoomsWithElevation>();
+		ICollection<RoomsWithElevation> includedRooms = new List<RoomsWithElevation>();
 		bool filterByViewPhase = false;
 		ElementId viewPhaseId = ((view != null) ? ViewUtil.GetPhaseIdForView(view) : ElementId.InvalidElementId);
 		Dictionary<ElementId, int> phaseRoomCount = GetPhaseRoomCount();
-		if (Enumerable.Any(phaseRoomCount) && viewPhaseId != ElementId.InvalidElementId && phaseRoomCount.ContainsKey(viewPhaseId))
+		if (phaseRoomCount.Any() && viewPhaseId != ElementId.InvalidElementId && phaseRoomCount.ContainsKey(viewPhaseId))
 		{
 			filterByViewPhase = true;
 		}
@@ -812,53 +812,53 @@ public class ResultsDataUtil
 			{
 				if (!filterByViewPhase)
 				{
-					collection.Add(elevationRoom);
+					includedRooms.Add(elevationRoom);
 				}
 				else if (ViewUtil.IsRoomValidInPhase(viewPhaseId, room))
 				{
-					collection.Add(elevationRoom);
+					includedRooms.Add(elevationRoom);
 				}
 			}
 		}
-		RDALogger.LogMessage(RDALogger.MainLog, "- " + collection.Count + " RoomIncludedInDaylighting in doc", 1);
-		return collection;
+		RDALogger.LogMessage(RDALogger.MainLog, "- " + includedRooms.Count + " RoomIncludedInDaylighting in doc", 1);
+		return includedRooms;
 	}
 
 	public Dictionary<ElementId, int> GetPhaseRoomCount()
 	{
-		Dictionary<ElementId, int> dictionary = new Dictionary<ElementId, int>();
+		Dictionary<ElementId, int> roomCountByPhase = new Dictionary<ElementId, int>();
 		foreach (RoomsWithElevation elevationRoom in ElevationRooms)
 		{
-			ElementId parameterAsId = ModelUtil.GetParameterAsId(elevationRoom.room, BuiltInParameter.ROOM_PHASE);
-			if (dictionary.ContainsKey(parameterAsId))
+			ElementId phaseId = ModelUtil.GetParameterAsId(elevationRoom.room, BuiltInParameter.ROOM_PHASE);
+			if (roomCountByPhase.ContainsKey(phaseId))
 			{
-				dictionary[parameterAsId]++;
+				roomCountByPhase[phaseId]++;
 			}
 			else
 			{
-				dictionary[parameterAsId] = 1;
+				roomCountByPhase[phaseId] = 1;
 			}
 		}
-		return dictionary;
+		return roomCountByPhase;
 	}
 
 	public static Dictionary<ElementId, int> GetPhaseRoomCount(Document doc)
 	{
-		Dictionary<ElementId, int> dictionary = new Dictionary<ElementId, int>();
-		ICollection<Element> collection = GetPlacedValidRooms(doc);
-		foreach (Room item in collection)
+		Dictionary<ElementId, int> roomCountByPhase = new Dictionary<ElementId, int>();
+		ICollection<Element> rooms = GetPlacedValidRooms(doc);
+		foreach (Room room in rooms)
 		{
-			ElementId parameterAsId = ModelUtil.GetParameterAsId(item, BuiltInParameter.ROOM_PHASE);
-			if (dictionary.ContainsKey(parameterAsId))
+			ElementId phaseId = ModelUtil.GetParameterAsId(room, BuiltInParameter.ROOM_PHASE);
+			if (roomCountByPhase.ContainsKey(phaseId))
 			{
-				dictionary[parameterAsId]++;
+				roomCountByPhase[phaseId]++;
 			}
 			else
 			{
-				dictionary[parameterAsId] = 1;
+				roomCountByPhase[phaseId] = 1;
 			}
 		}
-		return dictionary;
+		return roomCountByPhase;
 	}
 
 	public static ICollection<Element> GetAllRooms(Document document)
@@ -871,53 +871,53 @@ public class ResultsDataUtil
 
 	public static ICollection<Element> GetPlacedRooms(Document document)
 	{
-		ICollection<Element> collection = new List<Element>();
-		foreach (Room allRoom in GetAllRooms(document))
+		ICollection<Element> placedRooms = new List<Element>();
+		foreach (Room room in GetAllRooms(document))
 		{
-			if (allRoom.Area > 0.0)
+			if (room.Area > 0.0)
 			{
-				collection.Add(allRoom);
+				placedRooms.Add(room);
 			}
 		}
-		return collection;
+		return placedRooms;
 	}
 
 	public static ICollection<Element> GetPlacedValidRooms(Document document, View view = null, List<ElementId> levelIds = null, bool report = false)
 	{
-		ICollection<Element> collection = new List<Element>();
+		ICollection<Element> validRooms = new List<Element>();
 		int corruptRoomCount = 0;
 		ICollection<Element> allRooms = GetAllRooms(document);
-		foreach (Room item in allRooms)
+		foreach (Room room in allRooms)
 		{
-			if (!(item.Area > 0.0) || (levelIds != null && !levelIds.Contains(item.LevelId)))
+			if (!(room.Area > 0.0) || (levelIds != null && !levelIds.Contains(room.LevelId)))
 			{
 				continue;
 			}
-			if (ViewUtil.GetGeometryExtents(item.ClosedShell, out var _, out var _))
+			if (ViewUtil.GetGeometryExtents(room.ClosedShell, out var _, out var _))
 			{
 				if (view == null)
 				{
-					collection.Add(item);
+					validRooms.Add(room);
 					continue;
 				}
 				ElementId phaseIdForView = ViewUtil.GetPhaseIdForView(view);
-				if (ViewUtil.IsRoomValidInPhase(phaseIdForView, item))
+				if (ViewUtil.IsRoomValidInPhase(phaseIdForView, room))
 				{
-					collection.Add(item);
+					validRooms.Add(room);
 				}
 			}
 			else if (report)
 			{
-				RDALogger.LogMessage(RDALogger.MainLog, "- " + item.Name + ", Id " + item.Id.ToString() + " geometry is corrupt", 3);
+				RDALogger.LogMessage(RDALogger.MainLog, "- " + room.Name + ", Id " + room.Id.ToString() + " geometry is corrupt", 3);
 				corruptRoomCount++;
 			}
 		}
 		RDALogger.LogMessage(RDALogger.MainLog, MethodInfo.GetCurrentMethod().Name, 0);
 		RDALogger.LogMessage(RDALogger.MainLog, "- View Phase check is " + (view != null), 1);
 		RDALogger.LogMessage(RDALogger.MainLog, "- " + allRooms.Count + " Rooms in doc", 1);
-		RDALogger.LogMessage(RDALogger.MainLog, "  (" + collection.Count + " Valid Placed Rooms)", 1);
+		RDALogger.LogMessage(RDALogger.MainLog, "  (" + validRooms.Count + " Valid Placed Rooms)", 1);
 		RDALogger.LogMessage(RDALogger.MainLog, "  (" + corruptRoomCount + " Corrupt Rooms)", 1);
-		return collection;
+		return validRooms;
 	}
 
 	public ICollection<ElementId> GetPlacedRoomIdsAtLevel(ElementId levelId, View view = null)
@@ -928,18 +928,18 @@ public class ResultsDataUtil
 
 	public IList<Room> GetPlacedRoomsAtLevel(ElementId levelId, View view = null)
 	{
-		List<Room> list = PlacedValidRooms.Where((Element r) => r.LevelId == levelId).Cast<Room>().ToList();
+		List<Room> levelRooms = PlacedValidRooms.Where((Element r) => r.LevelId == levelId).Cast<Room>().ToList();
 		if (view == null)
 		{
-			return list;
+			return levelRooms;
 		}
 		ElementId phaseIdForView = ViewUtil.GetPhaseIdForView(view);
 		List<Room> roomsInViewPhase = new List<Room>();
-		foreach (Room item in list)
+		foreach (Room room in levelRooms)
 		{
-			if (ViewUtil.IsRoomValidInPhase(phaseIdForView, item))
+			if (ViewUtil.IsRoomValidInPhase(phaseIdForView, room))
 			{
-				roomsInViewPhase.Add(item);
+				roomsInViewPhase.Add(room);
 			}
 		}
 		return roomsInViewPhase;
@@ -953,7 +953,7 @@ public class ResultsDataUtil
 
 	public IList<Room> GetRoomsAtLevelElevation(ElementId levelId, View view = null)
 	{
-		IList<Room> list = new List<Room>();
+		IList<Room> rooms = new List<Room>();
 		Level level = _revitDocument.GetElement(levelId) as Level;
 		double elevation = level.Elevation;
 		foreach (Element placedValidRoom in PlacedValidRooms)
@@ -968,22 +968,22 @@ public class ResultsDataUtil
 			{
 				if (view == null)
 				{
-					list.Add(room);
+					rooms.Add(room);
 					continue;
 				}
 				ElementId phaseIdForView = ViewUtil.GetPhaseIdForView(view);
 				if (ViewUtil.IsRoomValidInPhase(phaseIdForView, room))
 				{
-					list.Add(room);
+					rooms.Add(room);
 				}
 			}
 		}
-		return list;
+		return rooms;
 	}
 
 	public IEnumerable<RoomsWithElevation> GetRoomsWithElevation()
 	{
-		List<RoomsWithElevation> list = new List<RoomsWithElevation>();
+		List<RoomsWithElevation> roomsWithElevation = new List<RoomsWithElevation>();
 		foreach (Element placedValidRoom in PlacedValidRooms)
 		{
 			bool foundHorizontalFace = false;
@@ -994,20 +994,20 @@ public class ResultsDataUtil
 				GeometryElement geometryElement = room.ClosedShell;
 				if (geometryElement != null)
 				{
-					foreach (GeometryObject item in geometryElement)
+					foreach (GeometryObject geometryObject in geometryElement)
 					{
-						if (!(item is Solid solid))
+						if (!(geometryObject is Solid solid))
 						{
 							continue;
 						}
 						FaceArray faces = solid.Faces;
-						foreach (Face item2 in faces)
+						foreach (Face face in faces)
 						{
-							if (!(item2 is PlanarFace))
+							if (!(face is PlanarFace))
 							{
 								continue;
 							}
-							PlanarFace planarFace = item2 as PlanarFace;
+							PlanarFace planarFace = face as PlanarFace;
 							if (!(Math.Abs(planarFace.FaceNormal.Z - 1.0) < 0.01) && !(Math.Abs(planarFace.FaceNormal.Z + 1.0) < 0.01))
 							{
 								continue;
@@ -1025,16 +1025,16 @@ public class ResultsDataUtil
 					}
 				}
 			}
-			ElementId parameterAsId = ModelUtil.GetParameterAsId(placedValidRoom as Room, BuiltInParameter.ROOM_PHASE);
+			ElementId phaseId = ModelUtil.GetParameterAsId(placedValidRoom as Room, BuiltInParameter.ROOM_PHASE);
 			if (foundHorizontalFace)
 			{
-				list.Add(new RoomsWithElevation(placedValidRoom as Room, zMin, zMax, parameterAsId));
+				roomsWithElevation.Add(new RoomsWithElevation(placedValidRoom as Room, zMin, zMax, phaseId));
 				continue;
 			}
-			list.Add(new RoomsWithElevation(placedValidRoom as Room, double.MinValue, double.MaxValue, parameterAsId));
+			roomsWithElevation.Add(new RoomsWithElevation(placedValidRoom as Room, double.MinValue, double.MaxValue, phaseId));
 			RDALogger.LogMessage(RDALogger.MainLog, "* Adding ElevationRoom without found geometry: [" + placedValidRoom.Id?.ToString() + "]", 1);
 		}
-		return list;
+		return roomsWithElevation;
 	}
 
 	public IEnumerable<RoomsWithElevation> OrderRoomsByElevation(bool top = false, bool descending = false)
@@ -1467,7 +1467,7 @@ public class ResultsDataUtil
 				double floorAreaTotal;
 				double average;
 				double average2;
-				if (!Enumerable.Any(runJobsInfo.ResultsDataMgr.PlacedValidRooms))
+				if (!runJobsInfo.ResultsDataMgr.PlacedValidRooms.Any())
 				{
 					GetLevelThresholdResultsByFloor(runJobsInfo, floorsAtLevel, out percentBelow, out percentWithin, out percentAbove, out percentBelow2, out percentWithin2, out percentAbove2, out percentBelows, out percentWithins, out percentAboves, out average, out average2, out floorAreaIncluded, out floorAreaTotal);
 				}
