@@ -551,9 +551,9 @@ public class ResultsDataUtil
 		FilteredElementCollector filteredElementCollector = new FilteredElementCollector(_revitDocument);
 		ICollection<ElementId> levelIds = filteredElementCollector.OfClass(typeof(Level)).ToElementIds();
 		ICollection<ElementId> levelIdsWithoutResults = new List<ElementId>(levelIds);
-		FilteredElementCollector filteredElementCollector2 = new FilteredElementCollector(_revitDocument);
+		FilteredElementCollector roomCollector = new FilteredElementCollector(_revitDocument);
 		RoomFilter filter = new RoomFilter();
-		ICollection<Element> rooms = filteredElementCollector2.WherePasses(filter).ToElements();
+		ICollection<Element> rooms = roomCollector.WherePasses(filter).ToElements();
 		if (levelResultsMap != null)
 		{
 			foreach (ElementId levelId in levelIds)
